@@ -1,0 +1,17 @@
+using Concept.Model;
+
+namespace Concept.Components
+{
+    /// <summary>
+    /// class to handle fn
+    /// </summary>
+    public class IoMappingChannelCyclicInputDigital : IoMappingChannelCyclicInput<bool>
+    {
+        /// <summary>
+        /// Gets or sets the bit.
+        /// </summary>
+        /// <value>The bit.</value>
+        [ConceptSerialized(2, "")]
+        public int Bit { get; set; }
+    }
+}

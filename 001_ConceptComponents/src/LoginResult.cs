@@ -1,0 +1,9 @@
+namespace Concept.Components
+{
+    public enum LoginResult
+    {
+        Success,
+        BadUsername,
+        BadPassword
+    }
+}

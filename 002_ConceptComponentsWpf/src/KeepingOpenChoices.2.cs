@@ -1,0 +1,11 @@
+namespace Concept.Components.Wpf
+{
+    /// <summary>
+    /// Closing choice: keep the item open, or dispose it.
+    /// </summary>
+    public enum KeepingOpenChoices
+    {
+        KeepOpen,
+        Dispose
+    }
+}

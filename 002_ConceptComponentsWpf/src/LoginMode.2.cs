@@ -1,0 +1,11 @@
+namespace Concept.Components.Wpf
+{
+    /// <summary>
+    /// Login through a graphical interface or through textual input.
+    /// </summary>
+    public enum LoginMode
+    {
+        Graphical,
+        Textual
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Concept.Model;
+
+namespace Concept.Components.Wpf
+{
+	[ConceptView(typeof(User))]
+	public class UserEditor : ContentControl
+	{
+		static UserEditor()
+		{
+            // Makes the control use the default style keyed by its own type instead of the
+            // ContentControl style.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(UserEditor), new FrameworkPropertyMetadata(typeof(UserEditor)));
+		}
+	}
+}

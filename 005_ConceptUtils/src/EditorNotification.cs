@@ -1,0 +1,14 @@
+namespace Concept.Utils
+{
+	public enum EditorNotification
+	{
+		BeforeDisplay,
+		AfterDisplay,
+		BeforeValidation,
+		AfterValidation,
+		BeforeCancel,
+		AfterCancel,
+		HelpDisabled,
+		HelpOpen
+	}
+}

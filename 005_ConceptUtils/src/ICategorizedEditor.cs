@@ -1,0 +1,7 @@
+namespace Concept.Utils
+{
+    public interface ICategorizedEditor
+    {
+        IntlText Category { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Concept.Utils
+{
+    public interface INotifiableEditor
+    {
+        void Notification(EditorNotification notification, ref bool result);
+    }
+}

@@ -1,0 +1,12 @@
+namespace Concept.Utils
+{
+    public enum TranslationStatus
+    {
+        UnDefined,
+        None,
+        Low,
+        Half,
+        High,
+        All
+    }
+}

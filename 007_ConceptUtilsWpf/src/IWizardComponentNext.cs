@@ -1,0 +1,7 @@
+namespace Concept.Utils.Wpf
+{
+	public interface IWizardComponentNext
+	{
+		IWizardComponent Next { get; }
+	}
+}

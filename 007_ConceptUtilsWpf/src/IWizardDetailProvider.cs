@@ -1,0 +1,7 @@
+namespace Concept.Utils.Wpf
+{
+	public interface IWizardDetailProvider
+	{
+		IntlText Subtitle { get; }
+	}
+}

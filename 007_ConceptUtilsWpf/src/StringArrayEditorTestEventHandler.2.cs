@@ -1,0 +1,4 @@
+namespace Concept.Utils.Wpf
+{
+	public delegate void StringArrayEditorTestEventHandler(object sender, StringArrayEditorTestEventArgs e);
+}

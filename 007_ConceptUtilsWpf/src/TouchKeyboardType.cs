@@ -1,0 +1,8 @@
+namespace Concept.Utils.Wpf
+{
+	public enum TouchKeyboardType
+	{
+		AlphaNumeric,
+		Numeric
+	}
+}
