@@ -99,7 +99,7 @@ namespace Concept.Model
       return string.Empty;
     }
 
-    public static bool GetAttributeVisible(Type type)
+    public static bool GetAttributeVisible(this Type type)
     {
       object[] attributes = type.GetCustomAttributes(typeof(ConceptVisibleAttribute), true);
       
@@ -374,7 +374,7 @@ namespace Concept.Model
     #endregion
 
     #region Flags
-    public static bool HasFlagSet(ConceptOptions options, ConceptOptions flags)
+    public static bool HasFlagSet(this ConceptOptions options, ConceptOptions flags)
     {
       // True only when every bit of flags is set. An empty flags value always yields true.
       return (options & flags) == flags;
@@ -763,7 +763,7 @@ namespace Concept.Model
     /// When the item declares one of the requested subjects, the default subject is added as well,
     /// so the item's children are also read and written in full.
     /// </summary>
-    public static IEnumerable<string> SubjectsForChildren(IEnumerable<string> subjects, ConceptElement item)
+    public static IEnumerable<string> SubjectsForChildren(this IEnumerable<string> subjects, ConceptElement item)
     {
       if (subjects.Contains(string.Empty))
       {

@@ -7,7 +7,8 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.ComponentModel.Design;
 using Concept.Utils;
-using Concept.Utils.UserPreference;
+using static Concept.Utils.UserPreference;
+using System.Collections.ObjectModel;
 
 namespace Concept.Model {
 	/// <summary>

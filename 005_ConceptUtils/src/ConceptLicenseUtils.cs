@@ -10,7 +10,6 @@ namespace Concept.Utils
     using System.Timers;
     using System.Xml;
     using Concept.Utils.Properties;
-    using Timer = System.Timers.Timer;
 
     /// <summary>
     /// Holds the process-wide license state. The first read of IsLicenseValid runs the startup
@@ -211,7 +210,7 @@ namespace Concept.Utils
                 {
                     // First recheck at 55 minutes; the handler then shortens the interval to 5
                     // minutes.
-                    _checkLicenseTimer = new Timer(3300000 /*55 minutes*/);
+                    _checkLicenseTimer = new System.Timers.Timer(3300000 /*55 minutes*/);
                     _checkLicenseTimer.Elapsed += CheckLicenseTimer_Elapsed;
                     _checkLicenseTimer.Start();
 
@@ -610,7 +609,7 @@ namespace Concept.Utils
         #region Timer
 
         private static bool _lastNotificationDone;
-        private static Timer _checkLicenseTimer;
+        private static System.Timers.Timer _checkLicenseTimer;
         private static DateTime _applicationStartupDate;
 
         /// <summary>

@@ -383,7 +383,7 @@ namespace Concept.Utils
         /// <returns>
         ///   <c>true</c> if the specified type is a; otherwise, <c>false</c>.
         /// </returns>
-        public static bool IsA(Type type, Type refType)
+        public static bool IsA(this Type type, Type refType)
         {
             // The equality test is already covered by IsAssignableFrom; it is kept as an explicit
             // case.

@@ -316,7 +316,7 @@ namespace Concept.Utils
 
         public abstract void Clear();
 		
-		public abstract string ReadString(string path, string defaultValue, IMessageCollector messageCollector);
+		public abstract string ReadString(string path, string defaultValue = "", IMessageCollector messageCollector = null);
 		
 		public abstract void WriteString(string path, string value);
 

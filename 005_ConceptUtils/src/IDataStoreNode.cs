@@ -53,7 +53,7 @@ namespace Concept.Utils
         /// <param name="defaultValue">Value returned if there is no node found at the path.</param>
         /// <param name="messageCollector">Collector of messages.</param>
         /// <returns>The value read or defaultValue if the reading fails.</returns>
-        bool ReadBool(string path, bool defaultValue, IMessageCollector messageCollector);
+        bool ReadBool(string path, bool defaultValue, IMessageCollector messageCollector = null);
 
         /// <summary>
         /// Writes a simple data type at the path as an bool.
@@ -70,7 +70,7 @@ namespace Concept.Utils
         /// <param name="defaultValue">Value returned if there is no node found at the path.</param>
         /// <param name="messageCollector">Collector of messages.</param>
         /// <returns>The value read or defaultValue if the reading fails.</returns>
-        int ReadInt(string path, int defaultValue, IMessageCollector messageCollector);
+        int ReadInt(string path, int defaultValue, IMessageCollector messageCollector = null);
 
         /// <summary>
         /// Writes a simple data type at the path as an int.
@@ -87,7 +87,7 @@ namespace Concept.Utils
         /// <param name="defaultValue">Value returned if there is no node found at the path.</param>
         /// <param name="messageCollector">Collector of messages.</param>
         /// <returns>The value read or defaultValue if the reading fails.</returns>
-        double ReadDouble(string path, double defaultValue, IMessageCollector messageCollector);
+        double ReadDouble(string path, double defaultValue, IMessageCollector messageCollector = null);
 
         /// <summary>
         /// Writes a simple data type at the path as an double.
@@ -104,7 +104,7 @@ namespace Concept.Utils
         /// <param name="defaultValue">Value returned if there is no node found at the path.</param>
         /// <param name="messageCollector">Collector of messages.</param>
         /// <returns>The value read or defaultValue if the reading fails.</returns>
-        string ReadString(string path, string defaultValue, IMessageCollector messageCollector);
+        string ReadString(string path, string defaultValue = "", IMessageCollector messageCollector = null);
 
         /// <summary>
         /// Writes a simple data type at the path as an string.

@@ -539,7 +539,7 @@ namespace Concept.Utils
         }
 
         #region File Path
-        static public string ExtractFilePath(string filePath)
+        static public string ExtractFilePath(this string filePath)
         {
             return System.IO.Path.GetDirectoryName(filePath);
         }
