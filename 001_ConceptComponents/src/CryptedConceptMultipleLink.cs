@@ -16,13 +16,13 @@ namespace Concept.Components
 
         public override void ReadFrom(IDataStoreNode node, ConceptFactories factories, IMessageCollector messageCollector)
         {
-            ((ConceptLink)this).OnBeforeChange();
+            OnBeforeChange();
 
             lock (this)
             {
                 LinkPaths = ReadCryptedRightsLink(node, messageCollector);
             }
-            ((ConceptLink)this).OnChange();
+            OnChange();
         }
 
         public override void WriteTo(IDataStoreNode node)

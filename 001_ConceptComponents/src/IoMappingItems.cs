@@ -33,7 +33,7 @@ namespace Concept.Components
                 // An item without a valid link is saved without it and reads back as having no
                 // factory.
                 if (item.IoFactoryLink.ValidReference)
-                    itemNode.WriteString("Factory", item.IoFactoryLink.Reference.DisplayName);
+                    itemNode.WriteString("Factory", item.IoFactoryLink.Reference.DisplayName.ToString());
                 itemNode.WriteString("Name", item.Name);
                 item.WriteTo(itemNode.GetNode("Data", true));
                 i++;
@@ -92,11 +92,11 @@ namespace Concept.Components
                             factoryPath = factoryPath.Replace("IoMappingNullItem", "");
                             factoryPath = "IoSimulation\\Simulation" + factoryPath;
                         }
-						// An unresolved path leaves the link null. The item is kept, but with no
-						// payload its data is not applied.
-						item.IoFactoryLink.Reference = configuration.IoTechnologies.Find(factoryPath) as BaseIoTechnologyFactory;
                         if (item!=null)
                         {
+                            // An unresolved path leaves the link null. The item is kept, but with no
+                            // payload its data is not applied.
+                            item.IoFactoryLink.Reference = configuration.IoTechnologies.Find(factoryPath) as BaseIoTechnologyFactory;
                             item.Name = itemNode.ReadString("Name", "", messageCollector);
                             var dataNode = itemNode.GetNode("Data", false);
                             if (dataNode != null)

@@ -70,7 +70,7 @@ namespace Concept.Components
         {
             AllowedFeatures = new ObservableCollection<string>();
             _allFeatures = new ObservableCollection<Feature>();
-            LicenseDirectory = Path.Combine(ConceptUtilsUtils.ApplicationDataPath, DefaultLicensesFolder);
+            LicenseDirectory = System.IO.Path.Combine(ConceptUtilsUtils.ApplicationDataPath, DefaultLicensesFolder);
             _internalLicensesThreadShared = new List<BaseLicense>();
             _signedLicenseFilesThreadShared = new List<SignedLicenseFile>();
             AllowedFeaturesChanged = new ConceptWeakEventSource();

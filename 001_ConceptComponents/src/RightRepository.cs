@@ -60,7 +60,7 @@ namespace Concept.Components
 		/// </summary>
 		public string FilePath
 		{
-			get { return Path.Combine(ConceptUtilsUtils.ApplicationDataPath, DefaultFolder, this._fileName); }
+			get { return System.IO.Path.Combine(ConceptUtilsUtils.ApplicationDataPath, DefaultFolder, this._fileName); }
 		}
 
 		/// <summary>
@@ -69,7 +69,7 @@ namespace Concept.Components
 		public string DefaultFileName
 		{
 			// The application name's extension is replaced, e.g. "App.exe" gives "App.cxml".
-			get { return Path.ChangeExtension(ConceptUtilsUtils.ApplicationName, ".cxml"); }
+			get { return System.IO.Path.ChangeExtension(ConceptUtilsUtils.ApplicationName, ".cxml"); }
 		}
 
 		/// <summary>
@@ -97,7 +97,7 @@ namespace Concept.Components
 		{
 			// Only a name with no extension gets ".cxml"; a name with another extension is kept as
 			// given.
-			if (!Path.HasExtension(fileName))
+			if (!System.IO.Path.HasExtension(fileName))
 				fileName += ".cxml";
 			var features = new List<string>();
 			// A type that is not an enum gives an empty feature list. Any loaded rights are then
@@ -130,14 +130,14 @@ namespace Concept.Components
 		/// </remarks>
 		public void Initialize(IEnumerable<string> features, string fileName)
 		{
-			if (!Path.HasExtension(fileName))
+			if (!System.IO.Path.HasExtension(fileName))
 				fileName += ".cxml";
 
 			this._fileName = fileName;
 			// _fileName must be set before this line, because FilePath reads it. The file is
 			// loaded only when the folder already exists; otherwise the folder is created and
 			// rights start from what is in memory.
-			var repositoryPath = Path.GetDirectoryName(this.FilePath);
+			var repositoryPath = System.IO.Path.GetDirectoryName(this.FilePath);
 
 			//Check if the right repository exists
 			//If yes then check if the current right in the repository are consistent

@@ -84,7 +84,7 @@ namespace Concept.Components
                 if (_filePath != value)
                 {
                     _filePath = value;
-                    LicenseNameThreadShared = Path.GetFileNameWithoutExtension(_filePath);
+                    LicenseNameThreadShared = System.IO.Path.GetFileNameWithoutExtension(_filePath);
                 }
             }
         }
