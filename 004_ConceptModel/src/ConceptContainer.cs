@@ -770,12 +770,11 @@ namespace Concept.Model
         {
             if (property.Type == typeof(string[]))
             {
-                node.WriteStrings(property.Name, (string[])property.GetValue(this));
+                node.WriteStrings(property.Name, (string[])property.GetValue(this) ?? new string[0]);
             }
             else if (ConceptUtilsUtils.IsA(property.Type, typeof(IList<string>)))
             {
-                // A null list writes nothing, whereas a null string[] is passed on to
-                // WriteStrings.
+                // A null list writes nothing, whereas a null string[] is written as an empty one.
                 var stringList = property.GetValue(this) as IList<string>;
                 if (stringList != null)
                 {

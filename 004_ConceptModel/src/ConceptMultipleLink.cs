@@ -341,10 +341,8 @@ namespace Concept.Model
         {
             lock (this)
             {
-                // Rebuilds only when the counts differ, so the diagnostic is not recomputed while
-                // every path resolves. A broken path keeps the counts apart and forces a rebuild
-                // on every read.
-                if(_references.Count != PathList.Count)
+                // Rebuilt on every read, so the diagnostic and the count limits also follow
+                // AddReference and an empty path list.
                 {
                     _diagnostic = ConceptLinkDiagnostic.Ok;
                     _diagnosticText = string.Empty;
@@ -353,8 +351,7 @@ namespace Concept.Model
                         ConceptElement? reference = ResolveLink(path);
                         if (IsReferenceValid(reference))
                         {
-                            // Duplicate paths to one element are added once, which also keeps the
-                            // counts different and the rebuild repeating.
+                            // Duplicate paths to one element are added once.
                             if (!_references.Contains(reference))
                             {
                                 RegisterReferenceIdentityChange(reference);
