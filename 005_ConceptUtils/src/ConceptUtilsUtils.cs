@@ -36,6 +36,13 @@ namespace Concept.Utils
         public const string ConceptFileFilter = "Concept File (*.cxml)|*.cxml";
 
         public const string DefaultSubject = "";
+
+        /// <summary>
+        /// Text that editors show for a null value and read back as null (a binding's
+        /// TargetNullValue). Empty by default, so clearing a nullable field gives null.
+        /// </summary>
+        public static string CurrentNullableValue { get; set; } = string.Empty;
+
         private static List<string> _defaultSubjects;
 
         /// <summary>
@@ -283,7 +290,7 @@ namespace Concept.Utils
         /// </summary>
         /// <param name="e">exception to work on</param>
         /// <returns>Message of Exception</returns>
-        static public string GetMessageOf(Exception e)
+        static public string GetMessageOf(this Exception e)
         {
             string buffer = string.Empty;
             // Each level adds its type name and message. Inner exceptions follow recursively, each
@@ -502,7 +509,7 @@ namespace Concept.Utils
 
         #region Converters
 
-        static public PhysicalUnitDimension GetAttributePhysicalUnitDimension(PropertyInfo property)
+        static public PhysicalUnitDimension GetAttributePhysicalUnitDimension(this PropertyInfo property)
         {
             // Only the first attribute found is used. Returns null when the property has none.
             object[] Attrs = property.GetCustomAttributes(typeof(ConceptPhysicalUnitDimensionAttribute), true);

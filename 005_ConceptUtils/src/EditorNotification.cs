@@ -9,6 +9,24 @@ namespace Concept.Utils
 		BeforeCancel,
 		AfterCancel,
 		HelpDisabled,
-		HelpOpen
+		HelpOpen,
+		BeforeOpen,
+		AfterOpen,
+		BeforeClose,
+		AfterClose,
+		BeforeClosingOK,
+		AfterClosingOK,
+		BeforeClosingCancel,
+		AfterClosingCancel,
+		BeforeEditing,
+		AfterEditing,
+		Created,
+		Loaded,
+		GotFocus,
+		Closing,
+		Closed,
+		Canceling,
+		Canceled,
+		Removed
 	}
 }

@@ -98,6 +98,15 @@ namespace Concept.Utils
                 case StringFormatSpecifier.Hexadecimal:
                     formatSpecifier = "X";
                     break;
+
+                case StringFormatSpecifier.EngineeringWithUnit:
+                    // Engineering notation (exponent a multiple of three) followed by the symbol,
+                    // for example 12340 with a factor of 1 and 2 decimals gives "12.34E+03 m".
+                    double unitValue = value / ValueOfUnit;
+                    int exponent = (unitValue == 0 || double.IsNaN(unitValue) || double.IsInfinity(unitValue))
+                        ? 0 : (int)Math.Floor(Math.Log10(Math.Abs(unitValue)) / 3) * 3;
+                    string mantissa = (unitValue / Math.Pow(10, exponent)).ToString("F" + Decimals.ToString(CultureInfo.InvariantCulture));
+                    return (exponent == 0 ? mantissa : mantissa + "E" + exponent.ToString("+00;-00", CultureInfo.InvariantCulture)) + " " + Symbol;
             }
             // The format string is the specifier plus the decimal count, for example "{0:N2}" for
             // Number with 2 decimals. A value of 2500 with a factor of 1000 gives "2.50" in the

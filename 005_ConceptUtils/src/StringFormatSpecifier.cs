@@ -10,6 +10,7 @@ namespace Concept.Utils
 		Number,
 		Percent,
 		RoundTrip,
-		Hexadecimal
+		Hexadecimal,
+		EngineeringWithUnit
 	}
 }

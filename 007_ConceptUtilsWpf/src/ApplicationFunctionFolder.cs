@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows.Media;
-using IntlApp;
+using Concept.Utils;
 
 namespace Concept.Utils.Wpf
 {

@@ -228,9 +228,9 @@ namespace Concept.Utils.Wpf
 
                 // The threshold is strict: with MinimalTouchMove at 5, a move of exactly 5 does
                 // not start a drag. Horizontal moves are ignored only for Vertical, and vertical
-                // moves only for None.
+                // moves only for Horizontal.
                 bool horizontalMove = TouchMovesDetection != TouchMovesDetections.Vertical && Math.Abs(TouchMoveVector.X) > MinimalTouchMove;
-                bool verticalMove = TouchMovesDetection != TouchMovesDetections.None && Math.Abs(TouchMoveVector.Y) > MinimalTouchMove;
+                bool verticalMove = TouchMovesDetection != TouchMovesDetections.Horizontal && Math.Abs(TouchMoveVector.Y) > MinimalTouchMove;
 
                 // TryActivateTouchGroup comes last so the group is claimed only once a real move
                 // has been detected.

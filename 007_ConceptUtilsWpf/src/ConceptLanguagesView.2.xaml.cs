@@ -24,7 +24,7 @@ namespace Concept.Utils.Wpf
         }
 
         public static readonly DependencyProperty IsAdminModeProperty =
-            DependencyProperty.Register("IsAdminMode", typeof(bool), typeof(ConceptLanguagesView),
+            DependencyProperty.Register("IsAdminMode", typeof(bool), typeof(ConceptLanguagesViewUserControl),
                                     new UIPropertyMetadata(false));
 
         #endregion

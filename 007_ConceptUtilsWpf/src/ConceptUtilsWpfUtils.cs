@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Controls;
-using Concept.Utils.Wpf.Controls;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Diagnostics;

@@ -57,7 +57,7 @@ namespace Concept.Utils.Wpf
             // gave it.
             if (!DisableValidationRule)
             {
-                ApplyValidationRules(AutoValidateOnShow && !(IsReadOnly == true || Editors.GetIsReadOnly(this) || IsEnabled));
+                ApplyValidationRules(AutoValidateOnShow && !(IsReadOnly == true || Editors.GetIsReadOnly(this) || !IsEnabled));
             }
         }
 
@@ -84,7 +84,7 @@ namespace Concept.Utils.Wpf
                 // so the type check runs first.
                 if (bindingBase != null)
                 {
-                    if (bindingIsMultiBinding)
+                    if (!bindingIsMultiBinding)
                     {
                         Binding bindingClone = (Binding)bindingBase;
                         bindingClone.ValidationRules.Clear();
@@ -140,7 +140,7 @@ namespace Concept.Utils.Wpf
                 // is attached instead.
                 if (bindingBase != null)
                 {
-                    if (bindingIsMultiBinding)
+                    if (!bindingIsMultiBinding)
                     {
                         Binding bindingClone = ConceptUtilsWpfUtils.CloneBinding((Binding)bindingBase);
                         bindingClone.UpdateSourceTrigger = ValueUpdateSourceTrigger;

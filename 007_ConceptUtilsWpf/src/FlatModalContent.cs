@@ -27,7 +27,7 @@ namespace Concept.Utils.Wpf
 		DispatcherFrame _waitingDispatcherFrame;
 
 		public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title"
-			, typeof(string), typeof(FlatModalZone));
+			, typeof(string), typeof(FlatModalContent));
 		private bool _hideRequest = false;
 
 		public void Show(FrameworkElement element, string title)

@@ -25,11 +25,11 @@ namespace Concept.Utils.Wpf
 		/// <returns></returns>
 		public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			// No type check is done here. Through covariance only sequences of reference types
-			// match; a List<int> or a non-generic IEnumerable gives false even when it has items.
-			IEnumerable<object> items = value as IEnumerable<object>;
-			// Any() stops at the first item, so the sequence is never fully enumerated.
-			return items != null && items.Any();
+			// No type check is done here. Any sequence counts, value-type and non-generic ones
+			// included; anything else gives false.
+			IEnumerable items = value as IEnumerable;
+			// MoveNext stops at the first item, so the sequence is never fully enumerated.
+			return items != null && items.GetEnumerator().MoveNext();
 		}
 
 		#endregion

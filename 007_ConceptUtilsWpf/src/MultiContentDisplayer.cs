@@ -4,9 +4,6 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
-using Concept.Helpers.Wpf;
-using Concept.Helpers;
-using Concept.Helpers.Framework;
 using System.Windows.Threading;
 
 namespace Concept.Utils.Wpf

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using Concept.Utils.Wpf.Transitions;
 using System.Windows.Ink;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
 using Concept.Utils;
-using Concept.Intl;
 
 namespace Concept.Utils.Wpf
 {

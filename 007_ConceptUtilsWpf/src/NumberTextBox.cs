@@ -139,7 +139,7 @@ namespace Concept.Utils.Wpf
 							DragIncrement = DefaultDragIncrement;
 						}
 							// ELSE IF we have fix point, we must get rid of fractional parts
-						else if (CurrentType == SupportedTypes.DotNetInt)
+						else if (CurrentType == SupportedTypes.Integer)
 						{
 							DragIncrement = Math.Floor(DragIncrement);
 						}
@@ -214,7 +214,7 @@ namespace Concept.Utils.Wpf
 
 					case Key.Decimal:
 					case Key.OemPeriod:
-						if (CurrentType == SupportedTypes.DotNetInt)
+						if (CurrentType == SupportedTypes.Integer)
 						{
 							break;
 						}

@@ -137,13 +137,23 @@ namespace Concept.Utils.Wpf
             _keyboard.KeyModifierChanged += ManageKeyModifier;
         }
 
+        /// <summary>
+        /// Keys built by a TouchKeyboardControl follow its modifier the same way; the control
+        /// resets its modifier itself.
+        /// </summary>
+        public TouchKey(TouchKeyboardControl keyboard):this()
+        {
+            keyboard.KeyModifierChanged += ManageKeyModifier;
+        }
+
 
         /// <summary>
-        /// The sender must be the TouchKeyboard itself, since it is cast to read the modifier.
+        /// The sender must be the TouchKeyboard or TouchKeyboardControl itself, since it is cast
+        /// to read the modifier.
         /// </summary>
         void ManageKeyModifier(object sender, EventArgs e)
         {
-            switch (((TouchKeyboard) sender).KeyModifier)
+            switch (sender is TouchKeyboardControl ? ((TouchKeyboardControl) sender).KeyModifier : ((TouchKeyboard) sender).KeyModifier)
             {
                 case TouchKeyModifier.Altgr:
                     CentralSign = AltgrCaption;

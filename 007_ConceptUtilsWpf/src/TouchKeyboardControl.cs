@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml;
+using Concept.Utils.Win32.InputDevice;
 
 namespace Concept.Utils.Wpf
 {

@@ -249,8 +249,8 @@ namespace Concept.Utils.Wpf
                 this._frameworkElement.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
             }));
             this._frameworkElement.Focus();
-            SystemCommands.SetIsMinimizable(this, this._minimize);
-            SystemCommands.SetIsMaximizable(this, this._maximize);
+            ControlBox.SetHasMinimizeButton(this, this._minimize);
+            ControlBox.SetHasMaximizeButton(this, this._maximize);
         }
 
         private void ApplyContent(FrameworkElement control)

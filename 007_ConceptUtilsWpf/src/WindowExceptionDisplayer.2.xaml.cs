@@ -67,8 +67,8 @@ namespace Concept.Utils.Wpf
             // defined.
             window.SetResourceReference(StyleProperty, "ConceptChildWindowStyle");
             // Empêche la minimisation et rétablissment.
-            SystemCommands.SetIsMinimizable(window, false);
-            SystemCommands.SetIsMaximizable(window, false);
+            ControlBox.SetHasMinimizeButton(window, false);
+            ControlBox.SetHasMaximizeButton(window, false);
 
             return window;
         }
