@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Concept.Utils.Wpf
 {
     /// <summary>
@@ -12,6 +15,14 @@ namespace Concept.Utils.Wpf
         }
 
         public PhysicalUnitSystem System { get; private set; }
+
+        /// <summary>
+        /// One item for each known system, as the selector lists them.
+        /// </summary>
+        public static IEnumerable<PhysicalUnitSystemViewModel> Items
+        {
+            get { return PhysicalUnitSystems.Items.Select(system => new PhysicalUnitSystemViewModel(system)).ToList(); }
+        }
 
         public override string ToString()
         {
