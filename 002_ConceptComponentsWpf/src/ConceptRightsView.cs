@@ -1,6 +1,6 @@
 using System.Windows;
 using Concept.Utils;
-using Concept.Utils.UserPreference;
+using static Concept.Utils.UserPreference;
 using Concept.Utils.Wpf;
 
 namespace Concept.Components.Wpf

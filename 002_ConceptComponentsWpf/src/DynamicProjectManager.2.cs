@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using Concept.Model;
 using Concept.Model.Wpf;
 using Concept.Utils;
-using Concept.Utils.UserPreference;
+using static Concept.Utils.UserPreference;
 using Concept.Utils.Wpf;
 using Microsoft.Win32;
 using Concept.Components;
@@ -686,6 +686,31 @@ namespace Concept.Components.Wpf
         }
 
         /// <summary>
+        /// Casts a component to the manager type.
+        /// </summary>
+        /// <returns>The component as the manager type.</returns>
+        public override ConceptComponent CastComponent(ConceptComponent component)
+        {
+            return (TProjectType)component;
+        }
+
+        /// <summary>
+        /// Makes a component the loaded project.
+        /// </summary>
+        public override void SetLoadedComponent(ConceptComponent component)
+        {
+            LoadedProject = (TProjectType)component;
+        }
+
+        /// <summary>
+        /// Makes a component the selected project.
+        /// </summary>
+        public override void SetSelectedComponent(ConceptComponent component)
+        {
+            SelectedProject = (TProjectType)component;
+        }
+
+        /// <summary>
         /// Gets or sets the text that should be displayed while the design is
         /// being edited
         /// </summary>
@@ -909,15 +934,13 @@ namespace Concept.Components.Wpf
         /// </summary>
         public override void Unload()
         {
-            // Unload uses the protected virtual DoBeforeUnload and DoAfterUnload, not the internal
-            // DoBeforeUnLoad and DoAfterUnLoad overrides. Only the former are reached from here.
-            DoBeforeUnload(EventArgs.Empty);
+            DoBeforeUnLoad();
             // When nothing is loaded, _lastProject becomes null too. A second Unload therefore
             // leaves Load() with nothing to restore.
             _lastProject = _loadedProject;
             _loadedProject = default(TProjectType);
             LastFilename = string.Empty;
-            DoAfterUnload(EventArgs.Empty);
+            DoAfterUnLoad();
             DoPropertyChanged(LoadedProjectPropertyName);
         }
 

@@ -7,5 +7,6 @@ namespace Concept.Components.Wpf
 	{
 		KeepOpen,
 		Dispose,
+		FullKeep,
 	}
 }

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
 using Concept.Utils;
-using Concept.Utils.UserPreference;
+using static Concept.Utils.UserPreference;
 using Concept.Utils.Wpf;
 using Concept.Model;
 

@@ -158,12 +158,12 @@ namespace Concept.Components.Wpf {
                     _loginCommand.Executed += (sender, e) =>
                     {
                         // On success the message is cleared and the password kept. Any result
-                        // other than Ok or BadPassword is reported as a bad username, and on both
+                        // other than Success or BadPassword is reported as a bad username, and on both
                         // failures the password is cleared.
                         LoginResult result = RightRepository.Instance.Login(this.Username, this.Password);
                         switch (result)
                         {
-                            case LoginResult.Ok:
+                            case LoginResult.Success:
                                 this.InformationText = string.Empty;
                                 break;
                             case LoginResult.BadPassword:

@@ -29,11 +29,11 @@ namespace Concept.Components.Wpf {
         /// Gets the header 
         /// </summary>
         public FrameworkElement HeaderContent {
-            // Null when there are no items. PriorityEntry shows the first INotifiable after the
+            // Null when there are no items. HighestPriority shows the first INotifiable after the
             // default sort. Otherwise the last item, the newest one added, is shown.
             get {
                 if (Items.Count > 0) {
-                    if (EntryChoice == EntriesChoices.PriorityEntry) {
+                    if (EntryChoice == EntriesChoices.HighestPriority) {
                         // Sorting a copy leaves the display order of Items unchanged.
                         var tmp = new System.Collections.Generic.List<INotifiable>();
                         tmp.AddRange(Items.OfType<INotifiable>());

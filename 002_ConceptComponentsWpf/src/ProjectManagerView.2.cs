@@ -11,7 +11,7 @@ using Concept.Utils;
 using Concept.Utils.Wpf;
 using Concept.Model;
 using Concept.Model.Wpf;
-using Concept.Utils.UserPreference;
+using static Concept.Utils.UserPreference;
 using System.IO;
 using System.Collections.Specialized;
 using Concept.Components;

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Concept.Model;
 using Concept.Utils;
-using Concept.Utils.UserPreference;
+using static Concept.Utils.UserPreference;
 using Concept.Utils.Wpf;
 using Microsoft.Win32;
 
@@ -413,6 +413,21 @@ namespace Concept.Components.Wpf
       return LoadedProject;
     }
 
+    public override ConceptComponent CastComponent(ConceptComponent component)
+    {
+      return (TProjectType) component;
+    }
+
+    public override void SetLoadedComponent(ConceptComponent component)
+    {
+      LoadedProject = (TProjectType) component;
+    }
+
+    public override void SetSelectedComponent(ConceptComponent component)
+    {
+      SelectedProject = (TProjectType) component;
+    }
+
     private IntlText _LoadedProjectHeaderString;
 
     /// <summary>
@@ -608,7 +623,7 @@ namespace Concept.Components.Wpf
     {
       // Calling Unload with no loaded project reaches Dispose on null unless the selected project
       // is also null, so callers check LoadedProject first.
-      DoBeforeUnload(EventArgs.Empty);
+      DoBeforeUnLoad();
       // dispose old loadedproject only if it's not were it comes from
       if (_loadedProject != _selectedProject)
         _loadedProject.Dispose(true);
@@ -616,7 +631,7 @@ namespace Concept.Components.Wpf
       // Clearing the last filename also writes the empty value to user preferences, so the next
       // start will not reload this project.
       LastFilename = string.Empty;
-      DoAfterUnload(EventArgs.Empty);
+      DoAfterUnLoad();
       // Triggered after the load
       DoPropertyChanged(LoadedProjectPropertyName);
     }

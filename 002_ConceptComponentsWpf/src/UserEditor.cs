@@ -4,7 +4,7 @@ using Concept.Model;
 
 namespace Concept.Components.Wpf
 {
-	[ConceptView(typeof(User))]
+	[ConceptView(typeof(BaseUser))]
 	public class UserEditor : ContentControl
 	{
 		static UserEditor()

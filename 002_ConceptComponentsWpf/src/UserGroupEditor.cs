@@ -4,7 +4,7 @@ namespace Concept.Components.Wpf
 	using System.Windows.Controls;
 	using Concept.Model;
 
-    [ConceptView(typeof(UserGroup))]
+    [ConceptView(typeof(BaseUserGroup))]
 	public class UserGroupEditor : ContentControl
 	{
 		// Static Constructors ************************************************************

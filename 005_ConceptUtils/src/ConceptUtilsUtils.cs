@@ -415,7 +415,7 @@ namespace Concept.Utils
         /// Returns true when the type can hold "no value" (Nullable&lt;T&gt; or string).
         /// underlyingType is T for a nullable and the type itself otherwise.
         /// </summary>
-        public static bool GetUnderlyingTypeFromNullableOrSelf(Type type, out Type underlyingType)
+        public static bool GetUnderlyingTypeFromNullableOrSelf(this Type type, out Type underlyingType)
         {
             if (IsNullableType(type))
             {
@@ -443,7 +443,7 @@ namespace Concept.Utils
         /// <param name="overwrite">if true delete the contained files and directories</param>
         /// <param name="messages">Collection of messages</param>
         /// <returns>true if the operation success, false otherwise</returns>
-        static public bool CreateDirectory(string path, bool overwrite, IMessageCollector messages)
+        static public bool CreateDirectory(string path, bool overwrite, IMessageCollector messages = null)
         {
             bool isSuccess = true;
 

@@ -27,6 +27,8 @@ namespace Concept.Utils
 		Closed,
 		Canceling,
 		Canceled,
-		Removed
+		Removed,
+		LostFocus,
+		ChangeElement
 	}
 }

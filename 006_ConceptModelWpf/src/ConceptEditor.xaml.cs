@@ -12,7 +12,7 @@ namespace Concept.Model.Wpf
 
   using Concept.Utils;
   using Concept.Utils.Wpf;
-  using Concept.Utils.UserPreference;
+  using static Concept.Utils.UserPreference;
 
   #endregion
 
@@ -365,8 +365,8 @@ namespace Concept.Model.Wpf
     {
       // The previous editor is told it lost focus before it is replaced, so it can finish any
       // pending edit.
-      bool unused;
-      (this._frameworkElement as INotifiableEditor)?.Notification(EditorNotification.LostFocus, out unused);
+      bool unused = true;
+      (this._frameworkElement as INotifiableEditor)?.Notification(EditorNotification.LostFocus, ref unused);
 
       if (SelectedElement != null)
       {
@@ -386,7 +386,7 @@ namespace Concept.Model.Wpf
         {
           if (this._frameworkElement is INotifiableEditor)
           {
-            ((INotifiableEditor)this._frameworkElement).Notification(EditorNotification.ChangeElement, out unused);
+            ((INotifiableEditor)this._frameworkElement).Notification(EditorNotification.ChangeElement, ref unused);
           }
 
           EditControl = this._frameworkElement;

@@ -80,7 +80,7 @@ namespace Concept.Model.Wpf
         /// <param name="element"></param>
         /// <param name="creating"></param>
         /// <returns>true if the properties have been edited</returns>
-        public static bool EditProperties(this ConceptElement element, bool creating)
+        public static bool EditProperties(this ConceptElement element, bool creating = false)
         {
             FrameworkElement editor = element.GetView();
             if (editor != null)
@@ -88,7 +88,7 @@ namespace Concept.Model.Wpf
                 // The XML and name are captured before the dialog opens because the editor binds
                 // straight to the element and changes it in place; a cancelled edit of an existing
                 // element is undone from this snapshot.
-                string xml = element.ToXml();
+                string xml = element.ToString();
                 string name = element.Name;
                 bool? returnResult = ModalHelper.Show(editor, Intl.Text("Concept.Model.Wpf.ConceptModelWpfUtils.Properties", "Properties"), false, true);
 

@@ -76,7 +76,7 @@ namespace Concept.Utils.Wpf
         /// <typeparam name="T">The type of the parent</typeparam>
         /// <param name="dependencyOject">The given child</param>
         /// <returns>The first parent of type  T or default(T)</returns>
-        public static T FindFirstAncestor<T>(DependencyObject dependencyOject) where T : DependencyObject
+        public static T FindFirstAncestor<T>(this DependencyObject dependencyOject) where T : DependencyObject
         {
             // The start object is skipped: the first test is on its parent. Null input returns
             // default(T) after one step.

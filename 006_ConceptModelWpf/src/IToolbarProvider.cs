@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Concept.Utils.Wpf;
+
+namespace Concept.Model.Wpf
+{
+    /// <summary>
+    /// An element that gives its own toolbar instead of the default one of its kind.
+    /// </summary>
+    public interface IToolbarProvider
+    {
+        IEnumerable<ApplicationFunction> Toolbar { get; }
+    }
+}
