@@ -1,7 +1,6 @@
 using System;
 using Ocf;
 using Concept.Model;
-using Concept.Rules;
 using Concept.Utils;
 
 namespace Concept.Ocf

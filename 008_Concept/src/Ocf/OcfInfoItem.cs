@@ -164,7 +164,7 @@ namespace Concept.Ocf
         {
             var path = OcfPath;
             string subService = null;
-            StringUtils.Extract(ref subService, ref path, @"\");
+            StringUtils.Extract(out subService, ref path, @"\");
             ConceptContainer portContainer = null;
             foreach (OcfConnector connector in OcfRegistry.Connectors)
             {
@@ -186,7 +186,7 @@ namespace Concept.Ocf
                         var name = OcfConnection.Name;
                         var rootContainer = portContainer;
                         ConceptContainer workingContainer = portContainer;
-                        StringUtils.Extract(ref subService, ref path, @"\");
+                        StringUtils.Extract(out subService, ref path, @"\");
                         // Stops once nothing follows, leaving the last segment in subService as
                         // the property name.
                         while (path != string.Empty)
@@ -200,7 +200,7 @@ namespace Concept.Ocf
                             }
 
                             rootContainer = workingContainer;
-                            StringUtils.Extract(ref subService, ref path, @"\");
+                            StringUtils.Extract(out subService, ref path, @"\");
                         }
 
                         _container = workingContainer;
@@ -230,7 +230,7 @@ namespace Concept.Ocf
             if (OcfConnection != null)
             {
                 var tail = OcfPath;
-                StringUtils.Extract(ref head, ref tail, @"\");
+                StringUtils.Extract(out head, ref tail, @"\");
                 OcfPath = OcfConnection.Name + @"\" + tail;
             }
             else

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using Ocf;
-using Concept.Rules;
 using Concept.Utils;
 using Concept.Model;
 
@@ -242,7 +241,7 @@ namespace Concept.Ocf
             string s = null;
             string s2 = name;
 
-            StringUtils.Extract(ref s, ref s2, "(");
+            StringUtils.Extract(out s, ref s2, "(");
 
             this.DisplayName = new IntlText(s);
 
@@ -250,12 +249,12 @@ namespace Concept.Ocf
             // to twice.
             if (this.Params.Count == 0 && s2 != String.Empty)
             {
-                StringUtils.Extract(ref s, ref s2, ")");
+                StringUtils.Extract(out s, ref s2, ")");
                 s2 = s;
 
                 while (s2 != String.Empty)
                 {
-                    StringUtils.Extract(ref s, ref s2, ",");
+                    StringUtils.Extract(out s, ref s2, ",");
                     // Parameter names must be unique; a repeated name throws.
                     if (Params.Find(s) == null)
                     {
