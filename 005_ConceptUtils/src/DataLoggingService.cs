@@ -111,8 +111,8 @@ namespace Concept.Utils
 
         /// <summary>
         /// The order matters. The flag stops the loop, and Join waits for the current sleep and
-        /// flush. Loggers are then disabled so that the final flush writes what remains and closes
-        /// each file.
+        /// flush. What remains is then written under each logger's mode, and loggers are disabled
+        /// so that the final flush closes each file.
         /// </summary>
         public void Terminate()
         {
@@ -154,6 +154,7 @@ namespace Concept.Utils
         {
             lock (this)
                 {
+                    FlushAllDataLoggers();
                     foreach (var logger in _dataLoggers.Values)
                         ((InternalDataLogger) logger).Mode = DataLoggerMode.Disabled;
 

@@ -332,10 +332,7 @@ namespace Concept.Utils
                 {
                     string code = leftPart.Substring(0, p);
                     string id = leftPart.Substring(p + 1, leftPart.Length - p - 1);
-                    // The argument order looks swapped against Add(languageCode, itemCode, text),
-                    // but it is paired with leftPart: for "EN!Some.Id=..." code is "EN" and id is
-                    // "Some.Id".
-                    Add(id, code, translation);
+                    Add(code, id, translation);
                 }
                 else
                     BadText(callingFileName, text, messageCollector);

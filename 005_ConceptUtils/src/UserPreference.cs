@@ -86,7 +86,10 @@ namespace Concept.Utils
             lock (_userOptions.XmlDocument)
             {
                 lock (_locker)
+                {
+                    ConceptUtilsUtils.CreateDirectory(Path.GetDirectoryName(FilePath), false, null);
                     _userOptions.SaveToFile(FilePath);
+                }
             }
         }
 

@@ -64,13 +64,13 @@ namespace Concept.Utils
         }
 
         /// <summary>
-        /// A null stream leaves the store as it is.
+        /// A null stream leaves the store as it is; the stream stays open for its owner.
         /// </summary>
         public void LoadFromStream(Stream stream)
         {
             if (stream == null)
                 return;
-            using (var reader = new StreamReader(stream, Encoding.UTF8))
+            using (var reader = new StreamReader(stream, Encoding.UTF8, true, 4096, true))
             {
                 LoadFromString(reader.ReadToEnd());
             }
