@@ -35,8 +35,9 @@ namespace Concept.Tests.Ocf
         [Fact]
         public void ServerPrintsBannerAndPort()
         {
+            // The output is read asynchronously: it may come in after the first answer.
+            Assert.True(OcfServerProcess.WaitUntil(() => _server.Output.Contains("Server started on port: 10000"), 5000), _server.Output);
             Assert.Contains("This is a Ocf Server (ConceptHmi) demo.", _server.Output);
-            Assert.Contains("Server started on port: 10000", _server.Output);
         }
 
         [Fact]
