@@ -58,9 +58,7 @@ namespace Concept.Utils.Wpf
                 {
                     return (UIElement)element;
                 }
-                element = (element is Visual || element is System.Windows.Media.Media3D.Visual3D)
-                    ? VisualTreeHelper.GetParent(element)
-                    : LogicalTreeHelper.GetParent(element);
+                element = VisualTreeHelpers.GetVisualParent(element);
             }
             return null;
         }

@@ -29,11 +29,9 @@ namespace Concept.Ocf
         /// </summary>
         public void AskSetValue()
         {
-            var connector = ConceptOcfUtils.FindConnectorFor(Container);
+            var connector = FindConnector();
             if (connector != null)
                 connector.Write(this);
-            else
-                SetError(String.Format("{0} is not connected to an Ocf connector", Path));
         }
 
         /// <summary>

@@ -65,15 +65,13 @@ namespace Concept.Ocf
             if (!IsActive)
                 return;
 
-            var connector = ConceptOcfUtils.FindConnectorFor(Container);
+            var connector = FindConnector();
             if (connector != null)
             {
                 if (forceUpdate)
                     _forceUpdate = true;
                 connector.Read(this, force, hasPriority);
             }
-            else
-                SetError(String.Format("{0} is not connected to an Ocf connector", Path));
         }
 
         /// <summary>
@@ -91,12 +89,9 @@ namespace Concept.Ocf
         /// </summary>
         protected IOcfClient GetValidClient()
         {
-            var connector = ConceptOcfUtils.FindConnectorFor(Container);
+            var connector = FindConnector();
             if (connector == null)
-            {
-                SetError(String.Format("{0} is not connected to an Ocf connector", Path));
                 return null;
-            }
 
             if (!connector.IsValid(false))
             {
@@ -105,6 +100,17 @@ namespace Concept.Ocf
             }
 
             return ConceptOcfUtils.FindOcfClientFor(this);
+        }
+
+        /// <summary>
+        /// Connector of the member's container, or null with the error recorded.
+        /// </summary>
+        protected OcfConnector FindConnector()
+        {
+            var connector = ConceptOcfUtils.FindConnectorFor(Container);
+            if (connector == null)
+                SetError(String.Format("{0} is not connected to an Ocf connector", Path));
+            return connector;
         }
 
         /// <summary>
