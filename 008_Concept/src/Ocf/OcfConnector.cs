@@ -68,7 +68,7 @@ namespace Concept.Ocf
         /// metadata round trip under the instance lock. IsInitialized is set after the first forced
         /// check, whether it succeeded or failed.
         /// </summary>
-        public bool IsValid(bool forceBind)
+        public bool IsValid(bool forceBind = false)
         {
             if (forceBind)
             {

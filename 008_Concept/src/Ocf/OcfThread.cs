@@ -178,7 +178,7 @@ namespace Concept.Ocf
                 {
                     if (OcfUtils.Debug) Console.WriteLine(String.Format("{0} : OcfThread > Proceed in connector {1}", DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture), connector.Container.DisplayName));
 
-                    if (connector.IsValid(false))
+                    if (connector.IsValid())
                     {
                         //MetaData request
                         OcfMetadataAsyncRequest metadataRequest = connector.DequeueMetadataRequest();
@@ -220,7 +220,7 @@ namespace Concept.Ocf
                     }
 
                     // Manage read
-                    if (connector.IsValid(false))
+                    if (connector.IsValid())
                     {
                         //Read Watches
                         OcfConceptMember cpm = connector.DequeueForRead();
@@ -251,7 +251,7 @@ namespace Concept.Ocf
                     }
 
                     // Manage write
-                    if (connector.IsValid(false))
+                    if (connector.IsValid())
                     {
                         BaseOcfConceptProperty prop = connector.DequeueForWrite();
 

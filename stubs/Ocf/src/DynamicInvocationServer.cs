@@ -12,7 +12,7 @@ namespace Ocf
     /// Server side of Ocf: WaitInvocation waits for one request, ExecuteInvocation answers it
     /// against a reflector tree. A transport derives from it (see Ocf.Native.DynamicInvocationServerUdp).
     /// </summary>
-    public abstract class DynamicInvocationServer : IDisposable
+    public abstract class DynamicInvocationServer
     {
         #region Constructors
 
@@ -81,12 +81,6 @@ namespace Ocf
             }
         }
 
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
         #endregion
 
         #region Transport (implemented by derived servers)
@@ -100,10 +94,6 @@ namespace Ocf
         /// Sends the reply of the last request taken.
         /// </summary>
         protected abstract void SendReply(byte[] reply);
-
-        protected virtual void Dispose(bool disposing)
-        {
-        }
 
         #endregion
 
@@ -131,9 +121,6 @@ namespace Ocf
                 {
                     case OcfProtocol.OpMeta:
                         return OcfProtocol.MetaDataReply(id, node.GetMetaData());
-
-                    case OcfProtocol.OpGet:
-                        return OcfProtocol.Reply(id, node.GetValue(member), false);
 
                     case OcfProtocol.OpSet:
                         if (args.Length != 1)

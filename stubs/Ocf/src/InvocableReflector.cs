@@ -13,8 +13,7 @@ namespace Ocf
     /// <summary>
     /// Serves one object (Target) to Ocf clients: its public [Invocable] properties and methods,
     /// inherited ones included, under the given access. A plain reflector has no children; derive
-    /// and override GetChildNames and GetChild to serve a tree, GetMembers to change the members
-    /// offered. Members are always invoked on Target.
+    /// and override GetChildNames and GetChild to serve a tree. Members are always invoked on Target.
     /// </summary>
     public class InvocableReflector
     {
@@ -39,7 +38,7 @@ namespace Ocf
 
         #endregion
 
-        #region Tree and members (override points)
+        #region Tree (override points)
 
         /// <summary>
         /// Names of the children reachable with GetChild; none for a plain reflector.
@@ -57,52 +56,24 @@ namespace Ocf
             return null;
         }
 
-        /// <summary>
-        /// Public instance properties (no indexers) and methods of Target carrying [Invocable],
-        /// declared or inherited. For a property redeclared with new, the most derived one.
-        /// </summary>
-        public virtual IEnumerable<MemberInfo> GetMembers()
-        {
-            var type = Target.GetType();
-            var properties = new Dictionary<string, PropertyInfo>();
-            foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
-            {
-                if (property.GetIndexParameters().Length > 0 || !Attribute.IsDefined(property, typeof(InvocableAttribute), true))
-                    continue;
-
-                PropertyInfo known;
-                if (!properties.TryGetValue(property.Name, out known) || property.DeclaringType.IsSubclassOf(known.DeclaringType))
-                    properties[property.Name] = property;
-            }
-
-            var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                .Where(m => !m.IsSpecialName && !m.IsGenericMethodDefinition && Attribute.IsDefined(m, typeof(InvocableAttribute), true));
-
-            return properties.Values.Cast<MemberInfo>().Concat(methods).ToList();
-        }
-
         #endregion
 
         #region Invocation (used by DynamicInvocationServer)
 
         internal List<MetaDataMember> GetMetaData()
         {
-            var result = GetChildNames().Select(name => new MetaDataMember(name, MemberType.Child, null, null)).ToList();
+            var result = GetChildNames().Select(name => new MetaDataMember(name, MemberType.Child)).ToList();
             foreach (var member in GetMembers())
             {
                 var property = member as PropertyInfo;
                 if (property != null)
                 {
                     var kind = property.GetSetMethod() != null && Allows(InvocationAccess.Write) ? MemberType.Property : MemberType.Reading;
-                    result.Add(new MetaDataMember(property.Name, kind, property.PropertyType.FullName, null));
+                    result.Add(new MetaDataMember(property.Name, kind));
                 }
 
-                var method = member as MethodInfo;
-                if (method != null)
-                {
-                    var parameters = method.GetParameters().Select(p => new MetaDataParameter(p.Name, p.ParameterType.FullName)).ToList();
-                    result.Add(new MetaDataMember(method.Name, MemberType.Method, method.ReturnType.FullName, parameters));
-                }
+                if (member is MethodInfo)
+                    result.Add(new MetaDataMember(member.Name, MemberType.Method));
             }
 
             return result;
@@ -174,6 +145,30 @@ namespace Ocf
             }
 
             throw new OcfException(lastError ?? String.Format("No method '{0}' takes {1} argument(s)", memberName, args.Length));
+        }
+
+        /// <summary>
+        /// Public instance properties (no indexers) and methods of Target carrying [Invocable],
+        /// declared or inherited. For a property redeclared with new, the most derived one.
+        /// </summary>
+        IEnumerable<MemberInfo> GetMembers()
+        {
+            var type = Target.GetType();
+            var properties = new Dictionary<string, PropertyInfo>();
+            foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (property.GetIndexParameters().Length > 0 || !Attribute.IsDefined(property, typeof(InvocableAttribute), true))
+                    continue;
+
+                PropertyInfo known;
+                if (!properties.TryGetValue(property.Name, out known) || property.DeclaringType.IsSubclassOf(known.DeclaringType))
+                    properties[property.Name] = property;
+            }
+
+            var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .Where(m => !m.IsSpecialName && !m.IsGenericMethodDefinition && Attribute.IsDefined(m, typeof(InvocableAttribute), true));
+
+            return properties.Values.Cast<MemberInfo>().Concat(methods).ToList();
         }
 
         bool Allows(InvocationAccess access)

@@ -14,7 +14,6 @@ namespace Ocf
     [Flags]
     public enum InvocationAccess
     {
-        None = 0,
         Read = 1,
         Write = 2
     }

@@ -73,10 +73,5 @@ namespace Ocf
         }
 
         #endregion
-
-        public override string ToString()
-        {
-            return _path.Length == 0 ? Name : Name + " (" + _path + ")";
-        }
     }
 }

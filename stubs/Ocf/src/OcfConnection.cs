@@ -12,13 +12,11 @@ namespace Ocf
     /// Connection to an Ocf server over UDP; IOcfClient is the client of the served root. No traffic
     /// until the first call; each call waits for its reply up to one second.
     /// </summary>
-    public class OcfConnection : IDisposable
+    public class OcfConnection
     {
         #region Fields
 
         static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(1);
-
-        readonly OcfClientUdp _transport;
 
         #endregion
 
@@ -30,8 +28,7 @@ namespace Ocf
         public OcfConnection(string name, string host, int port)
         {
             Name = name;
-            _transport = new OcfClientUdp(host, port, DefaultTimeout);
-            IOcfClient = new OcfClient(_transport, name, string.Empty, null);
+            IOcfClient = new OcfClient(new OcfClientUdp(host, port, DefaultTimeout), name, string.Empty, null);
         }
 
         #endregion
@@ -43,10 +40,5 @@ namespace Ocf
         public IOcfClient IOcfClient { get; private set; }
 
         #endregion
-
-        public void Dispose()
-        {
-            _transport.Dispose();
-        }
     }
 }

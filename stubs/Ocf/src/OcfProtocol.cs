@@ -18,7 +18,7 @@ namespace Ocf
 {
     /// <summary>
     /// Messages of the Ocf datagram protocol, one UTF-8 XML element a datagram:
-    /// request <c>&lt;ocf id="1" op="meta|get|set|eval" path="A\B" member="M"&gt;&lt;a&gt;arg&lt;/a&gt;...&lt;/ocf&gt;</c>,
+    /// request <c>&lt;ocf id="1" op="meta|set|eval" path="A\B" member="M"&gt;&lt;a&gt;arg&lt;/a&gt;...&lt;/ocf&gt;</c>,
     /// reply <c>&lt;ocfr id="1" ok="1"&gt;&lt;v&gt;value&lt;/v&gt;...&lt;/ocfr&gt;</c> or <c>&lt;ocfr id="1" ok="0"&gt;&lt;err&gt;text&lt;/err&gt;&lt;/ocfr&gt;</c>.
     /// A null value or argument is written with nil="1"; a void result has no v.
     /// </summary>
@@ -27,7 +27,6 @@ namespace Ocf
         #region Constants
 
         public const string OpMeta = "meta";
-        public const string OpGet = "get";
         public const string OpSet = "set";
         public const string OpEval = "eval";
 
@@ -134,12 +133,7 @@ namespace Ocf
             var reply = Reply(id);
             foreach (var member in members)
             {
-                var element = new XElement("m", new XAttribute("name", member.Name), new XAttribute("kind", member.MemberType.ToString()));
-                if (member.TypeName != null)
-                    element.Add(new XAttribute("type", member.TypeName));
-                foreach (var parameter in member.Parameters)
-                    element.Add(new XElement("p", new XAttribute("name", parameter.Name ?? string.Empty), new XAttribute("type", parameter.TypeName)));
-                reply.Add(element);
+                reply.Add(new XElement("m", new XAttribute("name", member.Name), new XAttribute("kind", member.MemberType.ToString())));
             }
             return reply;
         }
@@ -150,9 +144,7 @@ namespace Ocf
             {
                 return reply.Elements("m").Select(m => new MetaDataMember(
                     (string)m.Attribute("name"),
-                    (MemberType)Enum.Parse(typeof(MemberType), (string)m.Attribute("kind")),
-                    (string)m.Attribute("type"),
-                    m.Elements("p").Select(p => new MetaDataParameter((string)p.Attribute("name"), (string)p.Attribute("type"))).ToList())).ToList();
+                    (MemberType)Enum.Parse(typeof(MemberType), (string)m.Attribute("kind")))).ToList();
             }
             catch (Exception ex)
             {

@@ -18,7 +18,6 @@ namespace SharpVectors.Converters
     {
         #region Fields
 
-        private readonly WpfDrawingSettings _settings;
         private readonly List<string> _convertedXamlFilePaths = new List<string>();
 
         #endregion
@@ -27,7 +26,6 @@ namespace SharpVectors.Converters
 
         public DirectorySvgConverter(WpfDrawingSettings settings)
         {
-            _settings = settings ?? new WpfDrawingSettings();
         }
 
         #endregion

@@ -32,7 +32,6 @@ namespace SharpVectors.Renderers
         private static readonly string[] PaintProperties = { "fill", "stroke", "stroke-width", "fill-rule", "color" };
 
         private static readonly Regex NumberPattern = new Regex(@"\G[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?");
-        private static readonly Regex RgbPattern = new Regex(@"^rgb\(\s*([\d.]+%?)\s*,\s*([\d.]+%?)\s*,\s*([\d.]+%?)\s*\)$");
 
         /// <summary>
         /// Arguments taken by one segment of each path command.
@@ -320,8 +319,8 @@ namespace SharpVectors.Renderers
         }
 
         /// <summary>
-        /// #RRGGBB (or #AARRGGBB) for #rgb, #rrggbb, rgb(...), a colour name and currentColor;
-        /// null for none and for what is not read (url(...) paints among them).
+        /// #RRGGBB (or #AARRGGBB) for #rgb, #rrggbb, a colour name and currentColor;
+        /// null for none and for what is not read (rgb(...) and url(...) paints among them).
         /// </summary>
         private static string ToColor(string paint, string currentColor)
         {
@@ -336,10 +335,6 @@ namespace SharpVectors.Renderers
                 return hex.Length == 6 && hex.All(Uri.IsHexDigit) ? "#" + hex.ToUpperInvariant() : null;
             }
 
-            var rgb = RgbPattern.Match(paint);
-            if (rgb.Success)
-                return "#" + string.Concat(Enumerable.Range(1, 3).Select(group => ToByte(rgb.Groups[group].Value).ToString("X2")));
-
             if (Regex.IsMatch(paint, "^[A-Za-z]+$"))
             {
                 var color = Color.FromName(Regex.Replace(paint, "grey", "gray", RegexOptions.IgnoreCase));
@@ -347,14 +342,6 @@ namespace SharpVectors.Renderers
                     return "#" + (color.A == 255 ? "" : color.A.ToString("X2")) + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
             }
             return null;
-        }
-
-        private static int ToByte(string component)
-        {
-            var value = component.EndsWith("%")
-                ? double.Parse(component.TrimEnd('%'), CultureInfo.InvariantCulture) * 255 / 100
-                : double.Parse(component, CultureInfo.InvariantCulture);
-            return (int)Math.Round(Math.Max(0, Math.Min(255, value)));
         }
 
         private static string Format(double value)

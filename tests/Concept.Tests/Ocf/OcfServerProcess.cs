@@ -76,13 +76,11 @@ namespace Concept.Tests.Ocf
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
 
-            using (var connection = new OcfConnection("Test", "127.0.0.1", Port))
+            var connection = new OcfConnection("Test", "127.0.0.1", Port);
+            if (!WaitUntil(() => Answers(connection), 20000))
             {
-                if (!WaitUntil(() => Answers(connection), 20000))
-                {
-                    Stop();
-                    throw new InvalidOperationException("The Ocf server did not answer:\n" + Output);
-                }
+                Stop();
+                throw new InvalidOperationException("The Ocf server did not answer:\n" + Output);
             }
         }
 
@@ -158,7 +156,6 @@ namespace Concept.Tests.Ocf
             if (Thread != null)
                 Thread.Stop();
             Root.OcfDisconnect(Connection);
-            Connection.Dispose();
         }
     }
 }

@@ -72,10 +72,6 @@ namespace Ocf.Native
                 // e.g. an ICMP error left by an earlier reply; nothing to answer.
                 return false;
             }
-            catch (ObjectDisposedException)
-            {
-                return false;
-            }
         }
 
         protected override bool TakeRequest(out byte[] request, out int length)
@@ -90,12 +86,6 @@ namespace Ocf.Native
         protected override void SendReply(byte[] reply)
         {
             _socket.SendTo(reply, _replyTo);
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-                _socket.Close();
         }
 
         #endregion

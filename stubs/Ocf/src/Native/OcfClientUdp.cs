@@ -16,7 +16,7 @@ namespace Ocf.Native
     /// Client transport over UDP to one host and port: a request datagram, then the reply with the
     /// same id within the time-out. Thread-safe; every failure is thrown as OcfException.
     /// </summary>
-    internal class OcfClientUdp : IDisposable
+    internal class OcfClientUdp
     {
         #region Fields
 
@@ -26,7 +26,6 @@ namespace Ocf.Native
         readonly object _lock = new object();
         UdpClient _udp;
         int _lastId;
-        bool _disposed;
 
         #endregion
 
@@ -53,9 +52,6 @@ namespace Ocf.Native
         {
             lock (_lock)
             {
-                if (_disposed)
-                    throw new OcfException("The Ocf connection is closed");
-
                 var id = ++_lastId;
                 var request = OcfProtocol.Request(id, op, path, member, args);
                 byte[] data;
@@ -79,15 +75,6 @@ namespace Ocf.Native
                 if (OcfProtocol.IsError(reply))
                     throw new OcfException(OcfProtocol.ErrorText(reply));
                 return reply;
-            }
-        }
-
-        public void Dispose()
-        {
-            lock (_lock)
-            {
-                _disposed = true;
-                Drop();
             }
         }
 
@@ -142,10 +129,6 @@ namespace Ocf.Native
                 if (ex.SocketErrorCode == SocketError.ConnectionRefused || ex.SocketErrorCode == SocketError.ConnectionReset)
                     throw new OcfException(String.Format("No Ocf server on {0}:{1} (connection refused)", _host, _port), ex);
                 throw new OcfException(String.Format("Cannot reach {0}:{1}: {2}", _host, _port, ex.Message), ex);
-            }
-            catch (ObjectDisposedException ex)
-            {
-                throw new OcfException("The Ocf connection is closed", ex);
             }
         }
 
