@@ -31,6 +31,14 @@ namespace Concept.Model.Wpf
 
         #region Parent
         public BaseTreeViewModel Parent { get; private set; }
+
+        /// <summary>
+        /// The tree the node belongs to (its context menu reads the tree's IsReadOnly).
+        /// </summary>
+        public ConceptTreeView2013 ConceptTreeView
+        {
+            get { return _parentConceptTreeView; }
+        }
         #endregion
 
         #region ConceptElement property

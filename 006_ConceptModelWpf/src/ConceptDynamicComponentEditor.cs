@@ -15,6 +15,11 @@ namespace Concept.Model.Wpf
     {
         public const string ComponentPropertyName = "Component";
         /// <summary>
+        /// Labels of the Define and Edit commands in the control's template.
+        /// </summary>
+        public static readonly IntlText DefineText = new IntlText("Concept.Model.Wpf.ConceptDynamicComponentEditor.Define", "Define");
+        public static readonly IntlText EditText = new IntlText("Concept.Model.Wpf.ConceptDynamicComponentEditor.Edit", "Edit");
+        /// <summary>
         /// ConceptDynamicComponent that is edited
         /// </summary>
         public static readonly DependencyProperty ComponentProperty = DependencyProperty.Register(ComponentPropertyName, typeof(ConceptDynamicComponent), typeof(ConceptDynamicComponentEditor), new UIPropertyMetadata(null));
@@ -199,14 +204,14 @@ namespace Concept.Model.Wpf
         void IDropTarget.Drop(DropInfo dropInfo)
         {
             var element = dropInfo.Data as ConceptElement;
-            // A copy builds a new element from the same factory and name and leaves the source
-            // untouched. A move first removes the element from its source, when that is a
-            // ConceptContainer, then adds it here.
-            if (dropInfo.DragInfo.Effects == DragDropEffects.Copy)
+            // Ctrl decides as in DragOver. A copy builds a new element from the same factory and
+            // name and leaves the source untouched. A move first takes the element out of its
+            // source, when that is a ConceptContainer, without disposing it, then adds it here.
+            if (Keyboard.Modifiers == ModifierKeys.Control)
                 Component.AddNew(element.Factory, element.Name);
             else
             {
-                (dropInfo.DragInfo.SourceCollection as ConceptContainer)?.Remove(element);
+                (dropInfo.DragInfo.SourceCollection as ConceptContainer)?.Remove(element, false);
                 Component.Add(element);
             }
         }

@@ -50,7 +50,9 @@ namespace Concept.Model.Wpf
         /// <summary>
         /// A property is shown when it is visible in views and declared for the subject (a
         /// property with no subject declaration is shown for every subject). An editor that cannot
-        /// be built is replaced by an error editor, so the other properties stay editable.
+        /// be built is replaced by an error editor, so the other properties stay editable. Plugin
+        /// classes are synchronized first, as GetView does, so the editors of loaded assemblies
+        /// (list, dynamic component, PNG) are found when this editor is shown first.
         /// </summary>
         private void LoadPropertyEditors()
         {
@@ -58,6 +60,8 @@ namespace Concept.Model.Wpf
             ConceptElement element = Element;
             if (element == null)
                 return;
+
+            PluginClassManager.SynchronizeWithLoadedAssembly();
 
             string subject = Subject ?? string.Empty;
             foreach (PropertyInfo propertyInfo in element.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))

@@ -20,6 +20,11 @@ namespace Concept.Model.Wpf
     /// </summary>
     public class ConceptListDisplayer : ControlNotifyPropertyChanged
     {
+        /// <summary>
+        /// Label of the check box that groups the items by category.
+        /// </summary>
+        public static readonly IntlText CategoriesText = new IntlText("Concept.Model.Wpf.ConceptListDisplayer.Categories", "Categories");
+
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ConceptListDisplayer), new UIPropertyMetadata(null, (s, e) => ((ConceptListDisplayer)s).UpdateItemsView()));
 
         /// <summary>
@@ -155,6 +160,23 @@ namespace Concept.Model.Wpf
             {
                 throw new NotSupportedException();
             }
+        }
+    }
+
+    /// <summary>
+    /// Image of an item of the list templates: SmallImage() of an element or a factory, their
+    /// LargeImage() with the parameter "Large", none for any other item.
+    /// </summary>
+    public class ConceptListItemToImageConverter : BaseConverterMarkupExtension
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            bool large = "Large".Equals(parameter);
+            if (value is ConceptElement)
+                return large ? ((ConceptElement)value).LargeImage() : ((ConceptElement)value).SmallImage();
+            if (value is ConceptFactory)
+                return large ? ((ConceptFactory)value).LargeImage() : ((ConceptFactory)value).SmallImage();
+            return null;
         }
     }
 }

@@ -6,9 +6,9 @@ namespace Concept.Model.Wpf
 {
     /// <summary>
     /// Base of the WPF controls that show the items of a ConceptList and add new ones. The derived
-    /// class decides how an item is created (Add).
+    /// class decides how an item is created (Add). It is the DragHandler of its items (template).
     /// </summary>
-    public abstract class ConceptListEditor : ControlNotifyPropertyChanged
+    public abstract class ConceptListEditor : ControlNotifyPropertyChanged, IDragSource
     {
         public const string ConceptListPropertyName = "ConceptList";
         /// <summary>
@@ -86,5 +86,25 @@ namespace Concept.Model.Wpf
         {
             SelectedItem = item;
         }
+
+        #region IDragSource Members
+
+        /// <summary>
+        /// An item is dragged as its ConceptElement, to be moved or (with Ctrl) copied by the drop
+        /// target, such as a ConceptDynamicComponentEditor.
+        /// </summary>
+        void IDragSource.StartDrag(DragInfo dragInfo)
+        {
+            if (dragInfo.SourceItem is ConceptElement)
+            {
+                dragInfo.Data = dragInfo.SourceItem;
+                dragInfo.Effects = DragDropEffects.Copy | DragDropEffects.Move;
+            }
+        }
+
+        void IDragSource.Dropped(DropInfo dropInfo)
+        {
+        }
+        #endregion
     }
 }

@@ -111,7 +111,14 @@ namespace Concept.Model.Wpf
             // Otherwise RootViewModel and ItemsSource keep their previous values.
             if (RootContainer != null && IsConceptVisible(RootContainer) && HasAnySubjectDisplayed(RootContainer))
             {
+                // The mirror replaced lets go of its models, so it no longer follows their
+                // collection changes.
+                TreeViewModelConceptElement previousRootViewModel = RootViewModel as TreeViewModelConceptElement;
                 RootViewModel = new TreeViewModelConceptElement(this);
+                if (previousRootViewModel != null)
+                {
+                    previousRootViewModel.Release();
+                }
 
                 // With ShowRootContainer, an unseen outer view model holds a single child wrapping
                 // the root, so the root appears as the one top node. Without it, the root's

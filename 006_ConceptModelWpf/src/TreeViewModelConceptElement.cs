@@ -35,15 +35,95 @@ namespace Concept.Model.Wpf
             RefreshChildren();
         }
 
+        /// <summary>
+        /// Each change is applied to Children node by node (an element added, removed or moved),
+        /// so the other nodes, and the TreeView's selection, stay; any other change rebuilds them.
+        /// </summary>
         private void ModelCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            RefreshChildren();
+            switch (e.Action)
+            {
+                case NotifyCollectionChangedAction.Add:
+                    foreach (ConceptElement element in e.NewItems)
+                        AddChild(element);
+                    break;
+                case NotifyCollectionChangedAction.Remove:
+                    foreach (ConceptElement element in e.OldItems)
+                        RemoveChild(element);
+                    break;
+                case NotifyCollectionChangedAction.Move:
+                    foreach (ConceptElement element in e.NewItems)
+                        MoveChild(element);
+                    break;
+                default:
+                    RefreshChildren();
+                    break;
+            }
+        }
+
+        private TreeViewModelConceptElement ChildOf(ConceptElement element)
+        {
+            return Children.OfType<TreeViewModelConceptElement>().FirstOrDefault(node => node.Model == element);
         }
 
         /// <summary>
-        /// Rebuilds Children in the container's order. A child element already shown keeps its
-        /// node, so its expansion and selection survive a move; nodes of removed elements let go
-        /// of their model.
+        /// Index in Children of the element's node: the number of other nodes whose elements come
+        /// before it in the container.
+        /// </summary>
+        private int ChildIndex(ConceptElement element)
+        {
+            ConceptContainer container = (ConceptContainer)Model;
+            int index = container.IndexOf(element);
+            return Children.OfType<TreeViewModelConceptElement>().Count(node => node.Model != element && container.IndexOf(node.ConceptElement) < index);
+        }
+
+        private void AddChild(ConceptElement element)
+        {
+            if (element == null || !_parentConceptTreeView.IsConceptVisible(element) || !_parentConceptTreeView.HasAnySubjectDisplayed(element))
+                return;
+            TreeViewModelConceptElement child = new TreeViewModelConceptElement(_parentConceptTreeView);
+            child.Model = element;
+            Children.Insert(ChildIndex(element), child);
+        }
+
+        private void RemoveChild(ConceptElement element)
+        {
+            TreeViewModelConceptElement child = ChildOf(element);
+            if (child != null)
+            {
+                Children.Remove(child);
+                child.Release();
+            }
+        }
+
+        private void MoveChild(ConceptElement element)
+        {
+            TreeViewModelConceptElement child = ChildOf(element);
+            if (child != null)
+            {
+                int oldIndex = Children.IndexOf(child);
+                int newIndex = ChildIndex(element);
+                if (oldIndex != newIndex)
+                    Children.Move(oldIndex, newIndex);
+            }
+        }
+
+        /// <summary>
+        /// Lets go of the model and of every node below, so none of them follows a container's
+        /// collection changes any more (a mirror the tree has replaced).
+        /// </summary>
+        internal void Release()
+        {
+            Model = null;
+            foreach (TreeViewModelConceptElement child in Children.OfType<TreeViewModelConceptElement>().ToList())
+                child.Release();
+        }
+
+        /// <summary>
+        /// Rebuilds Children in the container's order, when the model is set and on a Reset. A
+        /// child element already shown keeps its node, so its expansion survives; the TreeView
+        /// still takes the Reset as a removal of its items, so a selection below moves to this
+        /// node. Nodes of removed elements let go of their model.
         /// </summary>
         private void RefreshChildren()
         {

@@ -343,6 +343,20 @@ namespace Concept.Tests.Model
             }
         }
 
+        [Fact]
+        public void DefaultElementImagesSitWhereTheirPackUriPoints()
+        {
+            // Concept.Model.Wpf falls back to pack://application:,,,/Concept.Model;component/Images/ConceptElement16x16.png
+            // (and 32x32): WPF reads such a URI from the named assembly's <name>.g.resources, under the lower-cased path.
+            var assembly = typeof(ConceptElement).Assembly;
+            using (var reader = new System.Resources.ResourceReader(assembly.GetManifestResourceStream(assembly.GetName().Name + ".g.resources")))
+            {
+                var keys = reader.Cast<System.Collections.DictionaryEntry>().Select(entry => (string)entry.Key).ToList();
+                Assert.Contains("images/conceptelement16x16.png", keys);
+                Assert.Contains("images/conceptelement32x32.png", keys);
+            }
+        }
+
         #endregion
     }
 }
