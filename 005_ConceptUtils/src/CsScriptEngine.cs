@@ -60,10 +60,11 @@ namespace Concept.Utils
       if (success)
       {
         // Engine values fill only the fields that the script's own Context does not define; script
-        // values always win. This mirrors the field declarations made in Compile.
+        // values always win. This mirrors the field declarations made in Compile; keys added since
+        // that compile have no field and stay reachable through Globals only.
         foreach (var ct in Context as IDictionary<string, object>)
         {
-          if (!(script.Context as IDictionary<string, dynamic>).ContainsKey(ct.Key))
+          if (!(script.Context as IDictionary<string, dynamic>).ContainsKey(ct.Key) && HasField(script, ct.Key))
             script._compiledScriptInstance.GetType().InvokeMember(ct.Key,
                                       BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.SetField,
                                       null,
@@ -72,7 +73,8 @@ namespace Concept.Utils
         }
         foreach (var ct in script.Context as IDictionary<string, dynamic>)
         {
-          script._compiledScriptInstance.GetType().InvokeMember(ct.Key,
+          if (HasField(script, ct.Key))
+            script._compiledScriptInstance.GetType().InvokeMember(ct.Key,
                                       BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.SetField,
                                       null,
                                       script._compiledScriptInstance,
@@ -235,6 +237,11 @@ namespace Concept.Utils
       }
       else
         return true;
+    }
+
+    private static bool HasField(CsScript script, string name)
+    {
+      return script._compiledScriptInstance.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null;
     }
 
     private string CompilerErrorsToDiagnostic(CompilerErrorCollection errors, int linesOffset)

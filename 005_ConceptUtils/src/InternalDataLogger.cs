@@ -27,6 +27,10 @@ namespace Concept.Utils
         /// is opened, so the value is read again.
         /// </summary>
         private bool _checksumDone;
+        /// <summary>
+        /// True once RewriteFile has emptied the file in this session; later openings append.
+        /// </summary>
+        private bool _rewritten;
         private string _filename;
         private DataLoggingService _service;
         /// <summary>
@@ -186,10 +190,15 @@ namespace Concept.Utils
                             // whenever a file is opened, which is how a new daily file is started.
                             _filename = null;
 
-                            // RewriteFile truncates only when the file is opened: at the first
-                            // flush, or after it was closed. Both other modes append.
-                            if (Mode == DataLoggerMode.RewriteFile)
-                                _file = File.CreateText(Filename);
+                            // RewriteFile empties the file once per session, when it is first
+                            // opened, and restarts the checksum there. Otherwise the file is appended.
+                            if (Mode == DataLoggerMode.RewriteFile && !_rewritten)
+                                {
+                                    _file = File.CreateText(Filename);
+                                    _rewritten = true;
+                                    if (Checksum)
+                                        ChecksumLastValue = 0;
+                                }
                             else if (Mode == DataLoggerMode.FilePerDay)
                                 _file = File.AppendText(Filename);
                             else

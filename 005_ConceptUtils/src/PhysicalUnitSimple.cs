@@ -40,8 +40,8 @@ namespace Concept.Utils
         {
             double number;
             // The text is parsed with the current culture, so the decimal separator follows the
-            // machine locale.
-            var ret = double.TryParse(text, out number);
+            // machine locale. A trailing symbol, as EngineeringWithUnit writes it, is dropped first.
+            var ret = double.TryParse(text != null && text.EndsWith(Symbol) ? text.Substring(0, text.Length - Symbol.Length) : text, out number);
             if (ret)
             {
                 // The parsed number is scaled to base units. For example, "2.5" with a factor of

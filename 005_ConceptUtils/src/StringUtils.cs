@@ -279,7 +279,7 @@ namespace Concept.Utils
 
                     c = (byte)((((c & 0x0F) ^ c2) & 0x0F) | (c & 0xF0));
 
-                    result.Append((char)c);
+                    result.Append((char)(c | (text[position] & 0xFF00)));
 
                     c2 += (byte)((position + 13) * (key + 777));
                 }
@@ -310,7 +310,7 @@ namespace Concept.Utils
 
                     c = (byte)((((c & 0x0F) ^ c2) & 0x0F) | (c & 0xF0));
 
-                    result.Append((char)c);
+                    result.Append((char)(c | (text[position] & 0xFF00)));
 
                     c2 += (byte)((position + 13) * (key + 777));
                 }

@@ -92,6 +92,26 @@ namespace Concept.Tests.Components
         }
 
         [Fact]
+        public void GroupMemberNamedBeyondLatin1KeepsTheGroupRightsAfterReload()
+        {
+            var repository = FreshRepository();
+            var lucja = repository.Users.AddNew<ConceptUser>("\u0141ucja");
+            lucja.ChangePassword("l");
+            var editors = repository.Groups.AddNew<ConceptUserGroup>("editors");
+            editors.UsersLink.AddReference(lucja);
+            editors.RightsLink.AddReference(RightNamed(repository, "Edit"));
+            repository.Save();
+
+            repository.Users.Clear();
+            repository.Groups.Clear();
+            repository.Initialize(typeof(TestRights), _file);
+
+            Assert.Equal(LoginResult.Success, repository.Login("\u0141ucja", "l"));
+            Assert.True(repository.HasCurrentUserRight("Edit"));
+            repository.Logout();
+        }
+
+        [Fact]
         public void BadRightsFileIsReportedOnTheErrorChannel()
         {
             var repository = FreshRepository();

@@ -16,8 +16,9 @@ namespace Concept.Tests.Utils
         {
             /// <summary>
             /// The engine holds Offset = 2 and the script Value = 40; a script may leave Globals.Result.
+            /// Each further run sets Value one higher and executes the compiled script again.
             /// </summary>
-            public bool Execute(string name, string source, bool compileOnly, out string diagnostic, out object result)
+            public bool Execute(string name, string source, bool compileOnly, out string diagnostic, out object result, int runs)
             {
                 var engine = new CsScriptEngine();
                 engine.Context.Offset = 2;
@@ -25,20 +26,25 @@ namespace Concept.Tests.Utils
                 script.Context.Value = 40;
 
                 var success = compileOnly ? engine.Compile(script, out diagnostic) : engine.Execute(script, out diagnostic);
+                for (var run = 1; success && run < runs; run++)
+                {
+                    script.Context.Value = 40 + run;
+                    success = engine.Execute(script, out diagnostic);
+                }
 
                 ((IDictionary<string, object>)engine.Globals).TryGetValue("Result", out result);
                 return success && script.SuccessfullyCompiled;
             }
         }
 
-        private static bool Execute(string name, string source, bool compileOnly, out string diagnostic, out object result)
+        private static bool Execute(string name, string source, bool compileOnly, out string diagnostic, out object result, int runs = 1)
         {
             var setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(ScriptHost).Assembly.Location) };
             var domain = AppDomain.CreateDomain("CsScriptTests", null, setup);
             try
             {
                 var host = (ScriptHost)domain.CreateInstanceAndUnwrap(typeof(ScriptHost).Assembly.FullName, typeof(ScriptHost).FullName);
-                return host.Execute(name, source, compileOnly, out diagnostic, out result);
+                return host.Execute(name, source, compileOnly, out diagnostic, out result, runs);
             }
             finally
             {
@@ -55,6 +61,17 @@ namespace Concept.Tests.Utils
             Assert.True(Execute("adder script", "void Main() { Globals.Result = (int)Value + (int)Offset; }", false, out diagnostic, out result), diagnostic);
 
             Assert.Equal(42, result);
+        }
+
+        [Fact]
+        public void CompiledScriptRunsAgainWithTheValuesItLeftInGlobals()
+        {
+            string diagnostic;
+            object result;
+
+            Assert.True(Execute("rerun script", "void Main() { Globals.Result = (int)Value + (int)Offset; }", false, out diagnostic, out result, 2), diagnostic);
+
+            Assert.Equal(43, result);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Concept.Utils;
 using Xunit;
 
@@ -84,6 +85,44 @@ namespace Concept.Tests.Utils
 
                 Session(folder.Path, service => Assert.Throws<NotSupportedException>(() => new DataLogger(service, "Plain").ChecksumCompute()));
             }
+        }
+
+        [Fact]
+        public void RewrittenLogWithChecksumKeepsTheLinesOfItsSessionAndItsSum()
+        {
+            using (var folder = new TempFolder())
+            {
+                var file = folder.File("Rewritten.log");
+                DataLogger logger = null;
+                Session(folder.Path, service =>
+                {
+                    logger = new DataLogger(service, "Rewritten", DataLoggerMode.RewriteFile) { Checksum = true };
+                    logger.WriteLine("first");
+                    // Once the line is in the file, the flushing thread is given time to end its flush:
+                    // ChecksumCompute flushes and closes the file from this thread without waiting for it.
+                    Assert.True(SpinWait.SpinUntil(() => ReadShared(file).Contains("first"), 5000));
+                    Thread.Sleep(50);
+                    logger.ChecksumCompute();
+                    logger.WriteLine("second");
+                });
+                Assert.Equal(new[] { "first", "second" }, File.ReadAllLines(file));
+
+                Session(folder.Path, service =>
+                {
+                    logger = new DataLogger(service, "Rewritten", DataLoggerMode.RewriteFile) { Checksum = true };
+                    logger.WriteLine("next session");
+                });
+                Assert.Equal(new[] { "next session" }, File.ReadAllLines(file));
+                Assert.True(logger.ChecksumCompute());
+            }
+        }
+
+        private static string ReadShared(string file)
+        {
+            if (!File.Exists(file))
+                return string.Empty;
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
 
         [Fact]

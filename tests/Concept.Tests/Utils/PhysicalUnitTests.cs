@@ -61,6 +61,16 @@ namespace Concept.Tests.Utils
         }
 
         [Fact]
+        public void EngineeringTextWithItsSymbolIsReadBack()
+        {
+            var unit = new PhysicalUnitSimple("m", 1, 2);
+            var text = unit.ValueToString(12340, StringFormatSpecifier.EngineeringWithUnit);
+
+            Assert.Equal("12.34E+03 m", text);
+            Assert.Equal(12340, unit.ValueFromString(text), 6);
+        }
+
+        [Fact]
         public void UnknownTextIdOrUnitIsRefused()
         {
             var unit = new PhysicalUnitSimple("bar", 100000, 1);
