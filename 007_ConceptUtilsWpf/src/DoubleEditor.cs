@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace Concept.Utils.Wpf
 {
@@ -31,6 +32,11 @@ namespace Concept.Utils.Wpf
         /// same instance back.
         /// </summary>
         public override ValidationRule BaseValidationRule => new DoubleValidationRule();
+
+        /// <summary>
+        /// Keeps the typed text on the input binding, a new instance for each binding.
+        /// </summary>
+        protected override IValueConverter InputConverter => new DoubleToStringKeeperConverter();
 
         #endregion
     }

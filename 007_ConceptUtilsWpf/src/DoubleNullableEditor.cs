@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace Concept.Utils.Wpf
 {
@@ -36,6 +37,14 @@ namespace Concept.Utils.Wpf
 			// A new rule is created on each read. It accepts null, which lets the editor hold an
 			// empty value, and it parses with the current culture.
 			get { return new DoubleNullableValidationRule(); }
+		}
+
+		/// <summary>
+		/// Keeps the typed text on the input binding, a new instance for each binding.
+		/// </summary>
+		protected override IValueConverter InputConverter
+		{
+			get { return new DoubleNullableToStringKeeperConverter(); }
 		}
 	}
 }

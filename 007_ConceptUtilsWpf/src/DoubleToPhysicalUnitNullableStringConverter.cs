@@ -26,6 +26,11 @@ namespace Concept.Utils.Wpf
         public string StringFormat { get; set; }
 
         /// <summary>
+        /// The text last typed in the input, which Convert keeps (one editor's converter).
+        /// </summary>
+        private string _typedText;
+
+        /// <summary>
         /// Convert a double? value to string using the Unit.
         /// </summary>
         /// <param name="value">The double? value to convert.</param>
@@ -50,6 +55,14 @@ namespace Concept.Utils.Wpf
                 // is returned.
                 return value.ToString();
             }
+            // The text typed last is shown again while it still reads as this value, so the value
+            // read back after each key does not reformat it ("1." or "2.50"), as
+            // NumberToStringKeeperConverter does for the number editors.
+            double typedValue;
+            if (_typedText != null && Unit.ValueFromString(_typedText, out typedValue) && typedValue == (double)value)
+            {
+                return _typedText;
+            }
             if (String.IsNullOrWhiteSpace(StringFormat))
             {
                 // A blank or white-space StringFormat falls back to engineering notation with the
@@ -70,6 +83,7 @@ namespace Concept.Utils.Wpf
         public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             CheckConvertBackValueAndTargetType(value, targetType);
+            _typedText = value as string;
             if (value == null)
             {
                 return null;

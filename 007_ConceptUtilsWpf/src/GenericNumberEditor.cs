@@ -217,6 +217,9 @@ namespace Concept.Utils.Wpf
 		/// </summary>
 		private void OnStringFormatPropertyChanged(DependencyPropertyChangedEventArgs e)
 		{
+			// The physical unit editors first give it to their converter, so the rebound text
+			// below shows the new format.
+			OnStringFormatPropertyChanged();
 			// Apply here the StringFormat if they are bindings associated
 			ApplyStringFormat();
 		}

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -9,7 +8,7 @@ namespace Concept.Utils.Wpf
     /// <summary>
     /// Validated editor whose template edits the value in a TextBox and shows it, when read-only,
     /// in a TextBlock. Both parts bind their text to Value; this class puts the validation rules,
-    /// the error template, the update trigger and StringFormat on those bindings.
+    /// the error template and the update trigger on the TextBox binding.
     /// </summary>
     [TemplatePart(Name = PartTextBoxInputName, Type = typeof(TextBox))]
     [TemplatePart(Name = PartTextBlockReadOnlyName, Type = typeof(TextBlock))]
@@ -44,41 +43,24 @@ namespace Concept.Utils.Wpf
         protected TextBlock ReadOnlyTextBlock { get; private set; }
 
         /// <summary>
-        /// <see cref="Binding.StringFormat"/> given to the text bindings of both parts
+        /// Converter given to the TextBox binding when the template sets none; null here. The
+        /// number editors return a new NumberToStringKeeperConverter, so the text typed stays as
+        /// typed while the value is read back after each key ("1." or "2.50"); a new instance on
+        /// every read, since one instance must serve one binding.
         /// </summary>
-        [Category("Concept")]
-        public string StringFormat
+        protected virtual IValueConverter InputConverter
         {
-            get
-            {
-                return (string)GetValue(StringFormatProperty);
-            }
-            set
-            {
-                SetValue(StringFormatProperty, value);
-            }
+            get { return null; }
         }
 
         #endregion Properties
-
-        #region Dependency Properties
-
-        /// <summary> Identifies the StringFormat dependency property </summary>
-        public static readonly DependencyProperty StringFormatProperty =
-            DependencyProperty.Register("StringFormat",
-                typeof(string),
-                typeof(GenericTextValidatedEditor<T>),
-                new FrameworkPropertyMetadata(null, (s, e) => ((GenericTextValidatedEditor<T>)s).OnStringFormatPropertyChanged())
-            );
-
-        #endregion Dependency Properties
 
         #region Methods
 
         /// <summary>
         /// Fetches the parts, then applies the error template, the update trigger (this replaces
-        /// the TextBox binding by a clone), the rules (on whichever binding is in place) and the
-        /// StringFormat.
+        /// the TextBox binding by a clone, which gets InputConverter) and the rules (on whichever
+        /// binding is in place).
         /// </summary>
         public override void OnApplyTemplate()
         {
@@ -91,10 +73,6 @@ namespace Concept.Utils.Wpf
             if (!DisableValidationRule)
             {
                 ApplyValidationRules(AutoValidateOnShow && !IsValueReadOnly);
-            }
-            if (!string.IsNullOrEmpty(StringFormat))
-            {
-                OnStringFormatPropertyChanged();
             }
         }
 
@@ -123,30 +101,11 @@ namespace Concept.Utils.Wpf
         }
 
         /// <summary>
-        /// Puts StringFormat on the text bindings of both parts. A binding in use cannot be
-        /// changed, so a clone with the new format replaces it.
+        /// Called when the number editors' StringFormat (GenericNumberEditor) changes, before the
+        /// format goes on the bindings; the physical unit editors give it to their converter.
         /// </summary>
         protected virtual void OnStringFormatPropertyChanged()
         {
-            // Number editors hide this property behind their own StringFormat; while this one is
-            // unset it leaves their bindings (and the format they put there) alone.
-            if (DependencyPropertyHelper.GetValueSource(this, StringFormatProperty).BaseValueSource == BaseValueSource.Default)
-            {
-                return;
-            }
-            ApplyStringFormat(InputTextBox, TextBox.TextProperty);
-            ApplyStringFormat(ReadOnlyTextBlock, TextBlock.TextProperty);
-        }
-
-        private void ApplyStringFormat(FrameworkElement part, DependencyProperty textProperty)
-        {
-            Binding binding = part != null ? BindingOperations.GetBinding(part, textProperty) : null;
-            if (binding != null)
-            {
-                Binding newBinding = ConceptUtilsWpfUtils.CloneBinding(binding);
-                newBinding.StringFormat = StringFormat;
-                part.SetBinding(textProperty, newBinding);
-            }
         }
 
         protected override void ApplyValidationErrorTemplate()
@@ -220,6 +179,7 @@ namespace Concept.Utils.Wpf
             {
                 Binding bindingClone = ConceptUtilsWpfUtils.CloneBinding((Binding)bindingBase);
                 bindingClone.UpdateSourceTrigger = ValueUpdateSourceTrigger;
+                bindingClone.Converter = bindingClone.Converter ?? InputConverter;
                 InputTextBox.SetBinding(TextBox.TextProperty, bindingClone);
             }
         }

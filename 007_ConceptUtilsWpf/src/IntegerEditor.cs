@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace Concept.Utils.Wpf
 {
@@ -33,6 +34,14 @@ namespace Concept.Utils.Wpf
                 // A new rule instance is created on every read.
                 return new IntegerValidationRule();
             }
+        }
+
+        /// <summary>
+        /// Keeps the typed text on the input binding, a new instance for each binding.
+        /// </summary>
+        protected override IValueConverter InputConverter
+        {
+            get { return new IntegerToStringKeeperConverter(); }
         }
 
         #endregion

@@ -17,9 +17,10 @@ namespace Concept.Utils.Wpf
 		/// <returns></returns>
 		public override ValidationResult Validate(object value, CultureInfo cultureInfo)
 		{
-			// A null value means an empty box and is valid, which is what makes the editor
-			// nullable.
-			if (value == null)
+			// A null value, or the text the editor shows for null
+			// (ConceptUtilsUtils.CurrentNullableValue), means an empty box and is valid, which is
+			// what makes the editor nullable.
+			if (value == null || Equals(value, ConceptUtilsUtils.CurrentNullableValue))
 			{
 				return new ValidationResult(true, null);
 			}

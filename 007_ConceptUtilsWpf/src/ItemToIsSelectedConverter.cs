@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Windows;
 using System.Windows.Data;
 
 namespace Concept.Utils.Wpf
@@ -19,6 +20,9 @@ namespace Concept.Utils.Wpf
 			CheckTargetType(targetType);
 
 			if (values.Count() != 2) throw new NotSupportedException("The ValueConverter ItemToIsSelectedConverter has to have 2 values");
+			// A binding whose source is not reached (yet), e.g. a tree item out of its tree, gives
+			// UnsetValue: not selected.
+			if (values.Contains(DependencyProperty.UnsetValue)) return false;
 
 			NavigationControl navigationControl = null;
 			object containedValue = null;

@@ -250,6 +250,18 @@ namespace Concept.Utils.Wpf
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(NavigationControlTree), new FrameworkPropertyMetadata(typeof(NavigationControlTree)));
         }
 
+        public NavigationControlTree()
+        {
+            // A page chosen in the template's tree becomes the selected item, which the
+            // MultiContentDisplayer shows; a category, or an item of a tree inside a page, is not
+            // one of the Items and selects nothing.
+            AddHandler(TreeView.SelectedItemChangedEvent, new RoutedPropertyChangedEventHandler<object>((s, e) =>
+            {
+                if (Items.Contains(e.NewValue))
+                    SelectedItem = e.NewValue;
+            }));
+        }
+
         public ObservableCollection<CategoryContainer> CategoryContainers
         {
             get { return (ObservableCollection<CategoryContainer>)GetValue(CategoryContainersProperty); }

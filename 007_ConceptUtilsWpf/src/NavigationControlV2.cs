@@ -138,6 +138,15 @@ namespace Concept.Utils.Wpf
             TouchDeltaToStartTransition = DefaultTouchDeltaToStartTransition;
 
             _touchBasePoints = new Dictionary<int, TouchPoint>();
+
+            // TreeViewItemsStyle: a page chosen in the tree becomes the selected item, which
+            // OnSelectionChanged shows; a category, or an item of a tree inside a page, is not one
+            // of the Items and selects nothing.
+            AddHandler(TreeView.SelectedItemChangedEvent, new RoutedPropertyChangedEventHandler<object>((s, e) =>
+            {
+                if (Items.Contains(e.NewValue))
+                    SelectedItem = e.NewValue;
+            }));
         }
 
         private void SelectedLanguageChanged(object sender, EventArgs e)

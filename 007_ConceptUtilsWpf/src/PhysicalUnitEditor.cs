@@ -517,6 +517,9 @@ namespace Concept.Utils.Wpf
 
 		#endregion
 
+		/// <summary>The text last typed in the input, which Convert keeps (one editor's converter)</summary>
+		String _typedText;
+
 		#region Methods
 
 		/// <summary>Converts a value.</summary>
@@ -536,6 +539,13 @@ namespace Concept.Utils.Wpf
 			if (Unit == null)
 				return value.ToString();
 
+			// The text typed last is shown again while it still reads as this value, so the
+			// value read back after each key does not reformat it ("1." or "2.50"), as
+			// NumberToStringKeeperConverter does for the number editors.
+			Double typedValue;
+			if (_typedText != null && Unit.ValueFromString(_typedText, out typedValue) && typedValue == (Double)value)
+				return _typedText;
+
 			// A non-blank StringFormat takes precedence over StringFormatSpecifier.
 			if (String.IsNullOrWhiteSpace(StringFormat))
 				return Unit.ValueToString((Double)value, StringFormatSpecifier);
@@ -554,6 +564,7 @@ namespace Concept.Utils.Wpf
 		public override Object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo culture)
 		{
 			CheckConvertBackValueAndTargetType(value, targetType);
+			_typedText = value as String;
 
 			if (Unit == null)
 				return Double.Parse((String)value, CultureInfo.InvariantCulture);

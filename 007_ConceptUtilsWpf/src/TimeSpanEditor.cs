@@ -95,7 +95,8 @@ namespace Concept.Utils.Wpf
             if (keyEventArgs.Key == Key.Return)
             {
                 // When pressing Enter, Update the source of binding directly, because the UpdateSourceTrigger is set to LostFocus.
-                BindingExpression expression = BindingOperations.GetBindingExpression(InputTextBox, TextBox.TextProperty);
+                // The limited modes bind through a MultiBinding, hence the base expression.
+                BindingExpressionBase expression = BindingOperations.GetBindingExpressionBase(InputTextBox, TextBox.TextProperty);
                 if (expression != null)
                 {
                     expression.UpdateSource();

@@ -22,6 +22,7 @@ namespace Concept.Utils.Wpf
         string _upperSign;
 
         readonly TouchKeyboard _keyboard;
+        readonly TouchKeyboardControl _keyboardControl;
 
         #endregion
 
@@ -124,6 +125,9 @@ namespace Concept.Utils.Wpf
                                                if (_keyboard != null && ( _keyboard.KeyModifier == TouchKeyModifier.Shift
                                                                           || _keyboard.KeyModifier ==TouchKeyModifier.Altgr))
                                                    _keyboard.KeyModifier = TouchKeyModifier.None;
+                                               if (_keyboardControl != null && (_keyboardControl.KeyModifier == TouchKeyModifier.Shift
+                                                                          || _keyboardControl.KeyModifier == TouchKeyModifier.Altgr))
+                                                   _keyboardControl.KeyModifier = TouchKeyModifier.None;
                                            };
         }
 
@@ -138,12 +142,13 @@ namespace Concept.Utils.Wpf
         }
 
         /// <summary>
-        /// Keys built by a TouchKeyboardControl follow its modifier the same way; the control
-        /// resets its modifier itself.
+        /// Keys built by a TouchKeyboardControl follow its modifier the same way, and reset its
+        /// Shift or Altgr after one key.
         /// </summary>
         public TouchKey(TouchKeyboardControl keyboard):this()
         {
-            keyboard.KeyModifierChanged += ManageKeyModifier;
+            _keyboardControl = keyboard;
+            _keyboardControl.KeyModifierChanged += ManageKeyModifier;
         }
 
 
