@@ -95,8 +95,9 @@ namespace Concept.Components.Wpf
 
                     _commandSign.CanExecuteChecking += delegate(object sender, CancelEventArgs<object> e)
                     {
-                        // Sets Cancel whenever no Signature is bound.
-                        e.Cancel = this.Signature == null;
+                        // Sets Cancel whenever no Signature is bound or its private key file
+                        // does not exist, as Sign(null) reads the key from that file.
+                        e.Cancel = this.Signature == null || !File.Exists(this.Signature.PrivateKeyFile);
                     };
                 }
 
