@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using Concept.Model;
 
 namespace Concept.Components.Wpf
@@ -15,18 +16,25 @@ namespace Concept.Components.Wpf
             get { return ((AllowedFeaturesLinks)DataContext).FindContainerOfType<SignedLicenseFile>(); }
         }
 
-        /// <summary>
-        /// Rebuilds one view model per feature available in the licence creation data, each
-        /// toggling its own link in the edited AllowedFeaturesLinks.
-        /// </summary>
         private void UpdateFeatureViewModels()
         {
-            FeatureViewModels.Clear();
-            if (LicenseFile != null && LicenseFile.LicenseCreationData != null)
+            FillFeatureViewModels(FeatureViewModels, (AllowedFeaturesLinks)DataContext);
+        }
+
+        /// <summary>
+        /// Rebuilds one view model per feature available in the licence creation data of the
+        /// licence file holding links, each toggling its own link in links. Shared with
+        /// AllowedFeatureLinksEditorUserControl.
+        /// </summary>
+        internal static void FillFeatureViewModels(ObservableCollection<FeatureViewModel> featureViewModels, AllowedFeaturesLinks links)
+        {
+            featureViewModels.Clear();
+            SignedLicenseFile licenseFile = links.FindContainerOfType<SignedLicenseFile>();
+            if (licenseFile != null && licenseFile.LicenseCreationData != null)
             {
-                foreach (Feature feature in LicenseFile.LicenseCreationData.AvailableFeatures)
+                foreach (Feature feature in licenseFile.LicenseCreationData.AvailableFeatures)
                 {
-                    FeatureViewModels.Add(new FeatureViewModel(feature, (AllowedFeaturesLinks)DataContext));
+                    featureViewModels.Add(new FeatureViewModel(feature, links));
                 }
             }
         }

@@ -15,20 +15,9 @@ namespace Concept.Components.Wpf
             get { return ((AllowedFeaturesLinks)DataContext).FindContainerOfType<SignedLicenseFile>(); }
         }
 
-        /// <summary>
-        /// Rebuilds one view model per feature available in the licence creation data, each
-        /// toggling its own link in the edited AllowedFeaturesLinks.
-        /// </summary>
         private void UpdateFeatureViewModels()
         {
-            FeatureViewModels.Clear();
-            if (LicenseFile != null && LicenseFile.LicenseCreationData != null)
-            {
-                foreach (Feature feature in LicenseFile.LicenseCreationData.AvailableFeatures)
-                {
-                    FeatureViewModels.Add(new FeatureViewModel(feature, (AllowedFeaturesLinks)DataContext));
-                }
-            }
+            AllowedFeatureLinksEditor.FillFeatureViewModels(FeatureViewModels, (AllowedFeaturesLinks)DataContext);
         }
     }
 }
