@@ -385,8 +385,8 @@ namespace Concept.Components.Wpf
             }
             else
             {
-                // Content that is not a UIElement, such as plain text, yields null.
-                intialContent = button.Content as UIElement;
+                // Content that is not a UIElement, such as plain text, is shown by a ContentPresenter.
+                intialContent = button.Content as UIElement ?? new ContentPresenter { Content = button.Content };
             }
             button.Content = null;
             return intialContent;
@@ -428,7 +428,8 @@ namespace Concept.Components.Wpf
             }
             else
             {
-                iconContent = item.Icon as UIElement;
+                // A missing icon becomes an empty ContentPresenter, so the lock grid keeps a first child.
+                iconContent = item.Icon as UIElement ?? new ContentPresenter { Content = item.Icon };
             }
             item.Icon = null;
             return iconContent;

@@ -616,11 +616,12 @@ namespace Concept.Model.Wpf
         {
             // With (count, forceReadOnly, show), the result is collapsed when hidden, read-only or
             // empty. For example (3, true, true) collapses. Every other case falls through to the
-            // count test: (3, false, true) shows, and a non-int first value shows.
-            if (values.Count() == 3 && values[0] is Int32 && values[1] is bool && values[2] is bool)
+            // count test: (3, false, true) shows, and a non-int first value shows. An unset (null)
+            // read-only value counts as false.
+            if (values.Count() == 3 && values[0] is Int32 && (values[1] == null || values[1] is bool) && values[2] is bool)
             {
                 Int32 count = (Int32)values[0];
-                bool forceReadOnly = (bool)values[1];
+                bool forceReadOnly = values[1] as bool? ?? false;
                 bool show = (bool)values[2];
                 if (!show || forceReadOnly || count == 0)
                 {
