@@ -76,7 +76,8 @@ namespace Concept.Components
             // payload that handler creates is then overwritten by the cloned one.
             var item = Factory.CreateObject() as IoMappingItem;
             item.IoFactoryLink.LinkPath = IoFactoryLink.LinkPath;
-            item.IoMappingComponent.Component = ((ConceptElement)IoMappingComponent.Component).Clone() as IoMapping;
+            if (IoMappingComponent.Component != null)
+                item.IoMappingComponent.Component = ((ConceptElement)IoMappingComponent.Component).Clone() as IoMapping;
             return item;
         }
 

@@ -54,6 +54,17 @@ namespace Concept.Tests.Components
         }
 
         [Fact]
+        public void ItemWithoutFactoryIsClonedWithoutPayload()
+        {
+            var configuration = new IoConfiguration { Name = "Io" };
+            var item = (IoMappingItem)configuration.IoMappingItems.AddNewElement("Loose");
+
+            var clone = (IoMappingItem)item.Clone();
+
+            Assert.Null(clone.IoMappingComponent.Component);
+        }
+
+        [Fact]
         public void OldFactoryNamesMapToSimulationAndItemsWithoutFactoryAreDropped()
         {
             var configuration = new IoConfiguration { Name = "Io" };
