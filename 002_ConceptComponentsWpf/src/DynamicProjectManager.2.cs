@@ -858,11 +858,17 @@ namespace Concept.Components.Wpf
                     if (_loadedProject != value)
                     {
                         // Replacing a loaded project goes through Unload first. That raises
-                        // BeforeUnload and AfterUnload, moves the old project into _lastProject
-                        // and clears LastFilename, all before the new value is stored. Unload also
-                        // raises its own LoadedProject notification, so a replace notifies twice.
+                        // BeforeUnload and AfterUnload and moves the old project into
+                        // _lastProject, before the new value is stored. The LastFilename that
+                        // Unload clears is kept for a new project. Unload also raises its own
+                        // LoadedProject notification, so a replace notifies twice.
                         if (_loadedProject != null)
+                        {
+                            string lastFilename = LastFilename;
                             Unload();
+                            if (value != null)
+                                LastFilename = lastFilename;
+                        }
                         _loadedProject = value;
                         // AfterLoad fires only when a non-null project was stored. Setting null
                         // acts as a plain unload.
@@ -1364,6 +1370,7 @@ namespace Concept.Components.Wpf
                         FileInfo name = new FileInfo(LastFilename);
                         if (File.Exists(name.FullName))
                         {
+                            CheckFolderExistOrCreate(Folder);
                             name.CopyTo(Folder + "\\" + name.Name, true);
                             LastFilename = Folder + "\\" + name.Name;
 
@@ -1417,17 +1424,19 @@ namespace Concept.Components.Wpf
         {
             // Unlike CreateComponentFromFile, "as" turns a missing file, a failed read or a wrong
             // component type into null. Each of these leads to the "not found" message below.
-            LoadedProject = ConceptComponent.CreateObjectFromFile(
+            TProjectType project = ConceptComponent.CreateObjectFromFile(
                 fileName,
                 factories,
                 messageCollector) as TProjectType;
-            if (LoadedProject != null)
+            LoadedProject = project;
+            if (project != null)
             {
                 // The project name always comes from the file name, e.g. "Line1.cfg" gives
                 // "Line1", whatever name is stored inside the file. This keeps
                 // SelectedCompletePath and LoadedProjectCompletePath pointing back at the same
                 // file.
-                LoadedProject.Name = Path.GetFileNameWithoutExtension(fileName);
+                if (LoadedProject == project)
+                    LoadedProject.Name = Path.GetFileNameWithoutExtension(fileName);
             }
             else
             {
