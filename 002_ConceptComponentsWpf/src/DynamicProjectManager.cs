@@ -564,7 +564,10 @@ namespace Concept.Components.Wpf
                     bool loadAllowed = true;
                     if (_loadedProject != null)
                     {
+                        string lastFilename = LastFilename;
                         loadAllowed = Unload();
+                        if (loadAllowed && value != null)
+                            LastFilename = lastFilename;
                     }
                     if (loadAllowed)
                     {
@@ -651,8 +654,8 @@ namespace Concept.Components.Wpf
                         _loadedProject.Dispose(true);
                     }
                     // Load() restores this reference, so after an unload Load() brings back the
-                    // project that was just unloaded.
-                    _lastProject = _loadedProject;
+                    // project that was just unloaded when it was kept and not disposed.
+                    _lastProject = _loadedProject != _selectedProject ? null : _loadedProject;
                     _loadedProject = null;
                     // Clearing the last file name also clears it in the user preferences, so the
                     // next session does not reopen the unloaded file.
@@ -1011,6 +1014,7 @@ namespace Concept.Components.Wpf
                             // Copying overwrites a file of the same name in Folder without asking.
                             // The last file name is then moved to the copy, so the next LoadLast
                             // opens it directly.
+                            CheckFolderExistOrCreate(Folder);
                             fi.CopyTo((Folder + @"\" + fi.Name), true);
                             LastFilename = Folder + @"\" + fi.Name;
                             var messages = new MessageCollection();
@@ -1050,14 +1054,15 @@ namespace Concept.Components.Wpf
         {
             // This goes through the LoadedProject setter, so BeforeLoad, the unload of the current
             // project and AfterLoad all run here.
-            LoadedProject = (TProjectType)ConceptElement.CreateObjectFromFile(fileName, factories, messageCollector, null);
-            InitRepositoriesOnNewComponent(LoadedProject);
-            if (LoadedProject != null)
+            var newProject = (TProjectType)ConceptElement.CreateObjectFromFile(fileName, factories, messageCollector, null);
+            LoadedProject = newProject;
+            InitRepositoriesOnNewComponent(newProject);
+            if (newProject != null)
             {
                 // The project takes the file's name without its extension so that the complete
                 // path properties point back to the file. For example, "C:\Data\Line1.cfg" gives
                 // the name "Line1".
-                LoadedProject.Name = Path.GetFileNameWithoutExtension(fileName);
+                newProject.Name = Path.GetFileNameWithoutExtension(fileName);
             }
             else
             {
