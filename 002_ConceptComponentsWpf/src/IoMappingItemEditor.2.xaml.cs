@@ -17,22 +17,31 @@ namespace Concept.Components.Wpf
             InitializeComponent();
             DataContextChanged += new DependencyPropertyChangedEventHandler(IoMappingItemEditor_DataContextChanged);
         }
+        PropertyChangedEventHandler componentChanged;
+
         /// <summary>
-        /// A new handler is attached to the component on every DataContext change and never
-        /// detached, so earlier items keep calling UpdateClientZone after the context moves on.
+        /// A new handler is attached to the component on every DataContext change and the
+        /// previous item's handler is detached, so earlier items stop calling UpdateClientZone.
         /// </summary>
         void IoMappingItemEditor_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var oldItem = e.OldValue as IoMappingItem;
+            if (oldItem != null && componentChanged != null)
+                oldItem.IoMappingComponent.PropertyChanged -= componentChanged;
+            componentChanged = null;
             if (IoMappingItem != null)
             {
                 // The view is rebuilt only when the "Component" property changes; other property
                 // changes leave the client zone as it is.
-                IoMappingItem.IoMappingComponent.PropertyChanged += (s, ea) => { if (ea.PropertyName == "Component") UpdateClientZone(); };
+                componentChanged = (s, ea) => { if (ea.PropertyName == "Component") UpdateClientZone(); };
+                IoMappingItem.IoMappingComponent.PropertyChanged += componentChanged;
 
-                // With no component yet, the zone keeps whatever it already holds until the
-                // "Component" notification arrives.
+                // With no component yet, the zone is cleared until the "Component" notification
+                // arrives.
                 if (IoMappingItem.IoMappingComponent.Component != null)
                     UpdateClientZone();
+                else
+                    ClientZone.Children.Clear();
             }
         }
         /// <summary>
