@@ -26,15 +26,18 @@ namespace Concept.Components.Wpf
         {
             if(IoMappingItem!=null)
             {
+                IoMappingItem item = IoMappingItem;
                 IoMappingItem.IoMappingComponent.PropertyChanged+= (s, ea) =>
                 {
-                    if (ea.PropertyName == "Component")
+                    if (ea.PropertyName == "Component" && IoMappingItem == item)
                         UpdateClientZone();
                 };
                 // Shows the view at once when the component is already set, since the handler only
                 // reacts to later changes.
                 if(IoMappingItem.IoMappingComponent.Component != null)
                     UpdateClientZone();
+                else
+                    ClientZone.Children.Clear();
             }
         }
 
