@@ -185,11 +185,17 @@ namespace Concept.Components.Wpf
         /// </summary>
         internal virtual bool DoBeforeUnLoad(ConceptComponent component)
         {
-            // With several subscribers, the delegate call returns only the last handler's result,
-            // so an earlier handler voting against the unload is overruled.
-            if (BeforeUnload != null)
+            // With several subscribers, each handler is asked in turn and any one voting against
+            // the unload cancels it.
+            var handler = BeforeUnload;
+            if (handler != null)
             {
-                return BeforeUnload(this, new Utils.EventArgs<ConceptComponent>(component));
+                var args = new Utils.EventArgs<ConceptComponent>(component);
+                foreach (BooleanHandler subscriber in handler.GetInvocationList())
+                {
+                    if (!subscriber(this, args))
+                        return false;
+                }
             }
 
             // With no subscriber the unload is always allowed.
