@@ -156,8 +156,9 @@ namespace Concept.Components.Wpf
             }
             if (e.PropertyName == "AddNewProject")
             {
-                AddProject();
-                ConceptElement.SaveObjectToFile(SelectedItem.Component, ProjectManager.Folder + "\\" + SelectedItem.Name + "." + ProjectManager.FileExtension);
+                ProjectDisplayItemBase newItem = AddProject();
+                ConceptElement.SaveObjectToFile(newItem.Component, ProjectManager.Folder + "\\" + newItem.Name + "." + ProjectManager.FileExtension);
+                ExistingProjects.Add(newItem);
             }
             if (e.PropertyName == "CloneProject")
                 CloneProject();
@@ -521,6 +522,7 @@ namespace Concept.Components.Wpf
             if (File.Exists(name) && _lastName != SelectedItem.Component.Name)
             {
                 ConceptMessage.Show("Duplicate filename, the file " + ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension + " already exists, please choose a unique name.", "Duplicate filename", MessageBoxButton.OK, MessageBoxImage.Warning);
+                SelectedItem.Component.Name = _lastName;
                 SelectedItem.Name = _lastName;
                 SelectedItem.FullPath = ProjectManager.Folder + "\\" + _lastName+ "." + ProjectManager.FileExtension;
                 ConceptElement.SaveObjectToFile(SelectedItem.Component, SelectedItem.FullPath);
@@ -551,9 +553,11 @@ namespace Concept.Components.Wpf
             if (File.Exists(name) && _lastName != SelectedItem.Component.Name)
             {
                 ConceptMessage.Show("Duplicate filename, the file " + ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension + " already exists, please choose a unique name.\nThe old name has been restore but the modifications are saved", "Duplicate filename", MessageBoxButton.OK, MessageBoxImage.Warning);
+                SelectedItem.Component.Name = _lastName;
                 SelectedItem.Name = _lastName;
                 SelectedItem.FullPath = ProjectManager.Folder + "\\" + _lastName + "." + ProjectManager.FileExtension;
                 ConceptElement.SaveObjectToFile(SelectedItem.Component, SelectedItem.FullPath);
+                ExistingProjects.Add(SelectedItem);
             }
             else
             {
@@ -595,7 +599,7 @@ namespace Concept.Components.Wpf
                     {
                         if (ProjectManager.DoBeforeAdd())
                         {
-                            ProjectDisplayItemBase selectedBefore = SelectedItem;
+                            _lastSelected = SelectedItem;
                             SelectedItem = AddProject();
                             // If the manager created no component, nothing is edited.
                             if (SelectedItem.Component != null)
@@ -612,14 +616,22 @@ namespace Concept.Components.Wpf
                                     if (notifiableContentControl != null)
                                         EditAfterAddProject(notifiableContentControl, itemToEdit);
                                     else
+                                    {
                                         EditProject(itemToEdit);
+                                        ExistingProjects.Add(itemToEdit);
+                                        ProjectManager.DoAfterEdit(false);
+                                    }
                                 }
                                 else
+                                {
                                     EditProject(itemToEdit);
+                                    ExistingProjects.Add(itemToEdit);
+                                    ProjectManager.DoAfterEdit(false);
+                                }
                             }
                             else
                             {
-                                SelectedItem = _lastSelectedItem;
+                                SelectedItem = _lastSelected;
                             }
                         }
                     };
@@ -783,7 +795,10 @@ namespace Concept.Components.Wpf
                             if (notifiableContentControl != null)
                                 EditProject(notifiableContentControl, SelectedItem);
                             else
+                            {
                                 EditProject(SelectedItem);
+                                ProjectManager.DoAfterEdit(false);
+                            }
                         }
                         else
                             EditProject(SelectedItem);
