@@ -154,7 +154,7 @@ namespace Concept.Components.Wpf
 					// Any other unloaded component is detached from its item so the next selection
 					// reloads it from file. The selected one keeps its instance. This always lets
 					// the unload go on.
-					if (((EventArgs<ConceptComponent>)args).Value != SelectedItem.Component)
+					if (SelectedItem == null || ((EventArgs<ConceptComponent>)args).Value != SelectedItem.Component)
 					{
 						foreach (ProjectDisplayItemBase item in ExistingProjects)
 						{
@@ -238,8 +238,9 @@ namespace Concept.Components.Wpf
 			}
 			if (e.PropertyName == "AddNewProject")
 			{
-				AddProject();
-				ConceptElement.SaveObjectToFile(SelectedItem.Component, ProjectManager.Folder + "\\" + SelectedItem.Name + "." + ProjectManager.FileExtension);
+				ProjectDisplayItemBase newItem = AddProject();
+				ConceptElement.SaveObjectToFile(newItem.Component, ProjectManager.Folder + "\\" + newItem.Name + "." + ProjectManager.FileExtension);
+				ExistingProjects.Add(newItem);
 			
 
 			}
@@ -691,9 +692,9 @@ namespace Concept.Components.Wpf
 		}
 
 		/// <summary>
-		/// If the new name matches an existing file and differs from _lastName, only the list item
-		/// goes back to the old name. The edits are saved under the old file, and Component.Name is
-		/// not reset here. For example, renaming A to B while B exists keeps A; renaming A to C
+		/// If the new name matches an existing file and differs from _lastName, the list item and
+		/// Component.Name go back to the old name. The edits are saved under the old file.
+		/// For example, renaming A to B while B exists keeps A; renaming A to C
 		/// deletes A and writes C. Windows file names ignore case, so a case-only rename takes the
 		/// duplicate branch.
 		/// </summary>
@@ -703,6 +704,7 @@ namespace Concept.Components.Wpf
 			{
 				ConceptMessage.Show ("Duplicate filename, the file " +  ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension + " already exists, please choose"
 											 + " a unique name.", "Duplicate filename", MessageBoxButton.OK, MessageBoxImage.Warning );
+				SelectedItem.Component.Name = _lastName;
 				SelectedItem.Name = _lastName;
 				SelectedItem.FullPath = ProjectManager.Folder + "\\" + _lastName + "." + ProjectManager.FileExtension;
 				ConceptElement.SaveObjectToFile(SelectedItem.Component, SelectedItem.FullPath);
@@ -764,6 +766,7 @@ namespace Concept.Components.Wpf
 			{
 				ConceptMessage.Show("Duplicate filename, the file " + ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension + " already exists, please choose"
 											 + " a unique name.\nThe old name has been restore but the modifications are saved", "Duplicate filename", MessageBoxButton.OK, MessageBoxImage.Warning);
+				SelectedItem.Component.Name = _lastName;
 				SelectedItem.Name = _lastName;
 				SelectedItem.FullPath = ProjectManager.Folder + "\\" + _lastName + "." + ProjectManager.FileExtension;
 				ConceptElement.SaveObjectToFile(SelectedItem.Component, SelectedItem.FullPath);
@@ -815,17 +818,24 @@ namespace Concept.Components.Wpf
 																		   else
 																		   {
 																			   EditProject(item);
+																			   ExistingProjects.Add(item);
+																			   ProjectManager.DoAfterEdit(item.Component, false);
+																			   ProjectManager.SetComponentInEdition(null);
 																		   }
 																	   }
 																	   else
 																	   {
 																		   EditProject(item);
+																		   ExistingProjects.Add(item);
+																		   ProjectManager.DoAfterEdit(item.Component, false);
+																		   ProjectManager.SetComponentInEdition(null);
 																	   }
 																   }
 
 																   // This is set after the editor opens; the NCC
 																   // callbacks that run later act on SelectedItem, so
 																   // it must be the new item by then.
+																   _lastSelected = SelectedItem;
 																   SelectedItem = item;
 															   }
 														   }
@@ -990,6 +1000,8 @@ namespace Concept.Components.Wpf
 																	else
                                                                     {
                                                                         EditProject(SelectedItem);
+                                                                        ProjectManager.DoAfterEdit(SelectedItem.Component, false);
+                                                                        ProjectManager.SetComponentInEdition(null);
 																	}
 																}
 															}
