@@ -147,8 +147,9 @@ namespace Concept.Components.Wpf
 
 			if (e.PropertyName == "AddNewProject")
 			{
-				AddProject();
-				ConceptComponent.SaveObjectToFile(SelectedItem.Component, ProjectManager.Folder + "\\" + SelectedItem.Name + "."+ProjectManager.FileExtension);
+				var newProject = AddProject();
+				ConceptComponent.SaveObjectToFile(newProject.Component, ProjectManager.Folder + "\\" + newProject.Name + "."+ProjectManager.FileExtension);
+				ExistingProjects.Add(newProject);
 			}
 
 			if (e.PropertyName == "CloneProject")
@@ -494,6 +495,7 @@ namespace Concept.Components.Wpf
 				ConceptMessage.Show("Duplicate filename, the file " + ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension + " already exists, please choose a unique name.", 
 					"Duplicate filename", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 				// restore prev. ...name
+				SelectedItem.Component.Name = _lastName;
 				SelectedItem.Name = _lastName;
 				SelectedItem.FullPath = ProjectManager.Folder + "\\" + _lastName + "." + ProjectManager.FileExtension;
 				ConceptComponent.SaveObjectToFile(SelectedItem.Component, SelectedItem.FullPath);
@@ -526,9 +528,11 @@ namespace Concept.Components.Wpf
 				ConceptMessage.Show("Duplicate filename, the file " + ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension + " already exists, please choose a unique name.\nThe old name has been restore but the modifications are saved",
                     "Duplicate filename", MessageBoxButton.OK, MessageBoxImage.Exclamation);		
 				// restore prev. ...name
+				SelectedItem.Component.Name = _lastName;
 				SelectedItem.Name = _lastName;
 				SelectedItem.FullPath = ProjectManager.Folder + "\\" + _lastName + "." + ProjectManager.FileExtension;
 				ConceptComponent.SaveObjectToFile(SelectedItem.Component, SelectedItem.FullPath);
+				ExistingProjects.Add(SelectedItem);
 			}
 			else
 			{
@@ -570,6 +574,7 @@ namespace Concept.Components.Wpf
 					_commandAddProject = new WpfCommand();
 					_commandAddProject.Executed += delegate (object sender, EventArgs<object> e)
 					{
+						_lastSelected = SelectedItem;
 						SelectedItem = AddProject();
 						var created = SelectedItem;
 						//If we want a popup, the button should be use inside a content control or will be the edition will not be displayed
@@ -582,11 +587,15 @@ namespace Concept.Components.Wpf
 							if (popup != null)
 								EditAfterAddProject(popup, created);
 							else
+							{
 								EditProject(created);
+								ExistingProjects.Add(created);
+							}
 						}
 						else
 						{
 							EditProject(created);
+							ExistingProjects.Add(created);
 						}
 					};
 					_commandAddProject.CanExecuteChecking += delegate (object sender, CancelEventArgs<object> e)
@@ -755,7 +764,10 @@ namespace Concept.Components.Wpf
 							if (popup != null)
 								EditProject(popup, SelectedItem);
 							else
+							{
 								EditProject(SelectedItem);
+								ProjectManager.DoAfterEdit();
+							}
 						}
 						else
 							EditProject(SelectedItem);
