@@ -115,8 +115,9 @@ namespace Concept.Components.Wpf
 					break;
 
 				case "AddNewProject":
-					AddProject();
-					ConceptElement.SaveObjectToFile(SelectedItem.Component, ProjectManager.Folder + "\\" + SelectedItem.Name + "." + ProjectManager.FileExtension);
+					ProjectDisplayItemBase newProject = AddProject();
+					ConceptElement.SaveObjectToFile(newProject.Component, ProjectManager.Folder + "\\" + newProject.Name + "." + ProjectManager.FileExtension);
+					ExistingProjects.Add(newProject);
 					break;
 
 				case "CloneProject":
@@ -515,6 +516,7 @@ namespace Concept.Components.Wpf
 			if (File.Exists(ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension) && _lastName != SelectedItem.Component.Name)
 			{
 				ConceptMessage.Show("Duplicate filename, the file " + ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension + " already exists, please choose a unique name.", "Duplicate filename", MessageBoxButton.OK, MessageBoxImage.Warning);
+				SelectedItem.Component.Name = _lastName;
 				SelectedItem.Name = _lastName;
 				SelectedItem.FullPath = ProjectManager.Folder + "\\" + _lastName + "." + ProjectManager.FileExtension;
 				ConceptElement.SaveObjectToFile(SelectedItem.Component, SelectedItem.FullPath);
@@ -540,7 +542,7 @@ namespace Concept.Components.Wpf
 
 		/// <summary>
 		/// This is the OK handler for a project that is not yet in ExistingProjects. The new item
-		/// is listed only when no other file already has its name.
+		/// is listed either way, under its old name when another file already has the new one.
 		/// </summary>
 		void NotifiableContentControl_OkAddCallBack(object sender, EventArgs e)
 		{
@@ -550,9 +552,11 @@ namespace Concept.Components.Wpf
 			if (File.Exists(ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension) && _lastName != SelectedItem.Component.Name)
 			{
 				ConceptMessage.Show("Duplicate filename, the file " + ProjectManager.Folder + "\\" + SelectedItem.Component.Name + "." + ProjectManager.FileExtension + " already exists, please choose a unique name.\nThe old name has been restore but the modifications are saved", "Duplicate filename", MessageBoxButton.OK, MessageBoxImage.Warning);
+				SelectedItem.Component.Name = _lastName;
 				SelectedItem.Name = _lastName;
 				SelectedItem.FullPath = ProjectManager.Folder + "\\" + _lastName + "." + ProjectManager.FileExtension;
 				ConceptElement.SaveObjectToFile(SelectedItem.Component, SelectedItem.FullPath);
+				ExistingProjects.Add(SelectedItem);
 			}
 			else
 			{
@@ -589,6 +593,7 @@ namespace Concept.Components.Wpf
 
 					_commandAddProject.Executed += delegate (object sender, EventArgs<object> e)
 					{
+						_lastSelected = SelectedItem;
 						SelectedItem = AddProject();
 						ProjectDisplayItemBase item = SelectedItem;
 						// When the command comes from a button inside a NotifiableContentControl,
@@ -603,11 +608,13 @@ namespace Concept.Components.Wpf
 							else
 							{
 								EditProject(item);
+								ExistingProjects.Add(item);
 							}
 						}
 						else
 						{
 							EditProject(item);
+							ExistingProjects.Add(item);
 						}
 
 					};
@@ -777,6 +784,8 @@ namespace Concept.Components.Wpf
 							else
 							{
 								EditProject(SelectedItem);
+								ProjectManager.DoAfterEdit(SelectedItem.Component, false);
+								ProjectManager.SetComponentInEdition(null);
 							}
 						}
 						else
