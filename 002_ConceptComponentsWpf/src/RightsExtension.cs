@@ -122,11 +122,26 @@ namespace Concept.Components.Wpf
 			RightRepository rr = RightRepository.Instance;
 			// Re-evaluates whenever CurrentUser changes, so a change of user updates the element
 			// without reloading the view.
-			rr.PropertyChanged +=new PropertyChangedEventHandler((sender, e)=>
+			PropertyChangedEventHandler handler = new PropertyChangedEventHandler((sender, e)=>
 				{
 					if (e.PropertyName == "CurrentUser")
 						_targetProperty.SetValue(_target, Result, null);
 				});
+			FrameworkElement element = _target as FrameworkElement;
+			if (element != null)
+			{
+				element.Loaded += (sender, e) =>
+					{
+						rr.PropertyChanged -= handler;
+						rr.PropertyChanged += handler;
+						_targetProperty.SetValue(_target, Result, null);
+					};
+				element.Unloaded += (sender, e) => rr.PropertyChanged -= handler;
+				if (element.IsLoaded)
+					rr.PropertyChanged += handler;
+			}
+			else
+				rr.PropertyChanged += handler;
 
 			return Result;
 		}
