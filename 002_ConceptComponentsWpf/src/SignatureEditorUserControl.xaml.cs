@@ -86,9 +86,9 @@ namespace Concept.Components.Wpf
                                     CheckResult.Text = "Check failed";
                             }
                         };
-                    // Checking is cancelled when no file exists at PublicKeyFilePath; File.Exists
-                    // also returns false for a null or empty path.
-                    this._commandCheckSignature.CanExecuteChecking += (sender, e) => e.Cancel = !File.Exists(PublicKeyFilePath);
+                    // Checking is cancelled when the data context is not a Signature or no file exists
+                    // at PublicKeyFilePath; File.Exists also returns false for a null or empty path.
+                    this._commandCheckSignature.CanExecuteChecking += (sender, e) => e.Cancel = this.Signature == null || !File.Exists(PublicKeyFilePath);
                 }
                 return this._commandCheckSignature;
             }
