@@ -565,7 +565,12 @@ namespace Concept.Components.Wpf
           {
             // Unloading project before anything else if still not (normaly there should not have any project before loading a new one
             if (_loadedProject != null)
+            {
+              string lastFilename = LastFilename;
               Unload();
+              if (value != null)
+                LastFilename = lastFilename;
+            }
             _loadedProject = value;
             // AfterLoad is raised only for a non-null value, with the new project carried in the
             // event arguments; clearing to null only notifies LoadedProject.
@@ -989,9 +994,13 @@ namespace Concept.Components.Wpf
       // any message leaves the current loaded project unchanged.
       if (loadProjectWithError)
       {
-        LoadedProject = (TProjectType) ConceptElement.CreateObjectFromFile(fileName, factories, messageCollector);
-        if (LoadedProject != null)
-          LoadedProject.Name = System.IO.Path.GetFileNameWithoutExtension(fileName);
+        var loadedObj = (TProjectType) ConceptElement.CreateObjectFromFile(fileName, factories, messageCollector);
+        LoadedProject = loadedObj;
+        if (loadedObj != null)
+        {
+          if (LoadedProject == loadedObj)
+            LoadedProject.Name = System.IO.Path.GetFileNameWithoutExtension(fileName);
+        }
         else
         {
           ConceptMessage.ShowInformation(Intl.Format("Concept.Components.Wpf.ProjectManager.FileNotFound", "The file {0} has not been found it will not be loaded.", fileName));
@@ -1004,8 +1013,11 @@ namespace Concept.Components.Wpf
         if (messageCollector.Count == 0)
         {
           LoadedProject = newobj;
-          if (LoadedProject != null)
-            LoadedProject.Name = System.IO.Path.GetFileNameWithoutExtension(fileName);
+          if (newobj != null)
+          {
+            if (LoadedProject == newobj)
+              LoadedProject.Name = System.IO.Path.GetFileNameWithoutExtension(fileName);
+          }
           else
           {
             ConceptMessage.ShowInformation(Intl.Format("Concept.Components.Wpf.ProjectManager.FileNotFound", "The file {0} has not been found it will not be loaded.", fileName));
