@@ -526,7 +526,12 @@ namespace Concept.Components.Wpf
                 {
                     bool unload = true;
                     if (_loadedProject != null)
+                    {
+                        string lastFilename = LastFilename;
                         unload = Unload();
+                        if (unload && value != null)
+                            LastFilename = lastFilename;
+                    }
                     if (unload)
                     {
                         _loadedProject = value;
@@ -1115,7 +1120,7 @@ namespace Concept.Components.Wpf
                 {
                     InitRepositoriesOnNewComponent(prj);
                     LoadedProject = prj;
-                    if (LoadedProject != null)
+                    if (LoadedProject == prj)
                     {
                         // The project takes its name from the file: C:\P\Line1.hmi gives Line1,
                         // replacing any name stored inside the file.
@@ -1139,7 +1144,7 @@ namespace Concept.Components.Wpf
                     {
                         InitRepositoriesOnNewComponent(prj);
                         LoadedProject = prj;
-                        if (LoadedProject != null)
+                        if (LoadedProject == prj)
                         {
                             LoadedProject.Name = System.IO.Path.GetFileNameWithoutExtension(fileName);
                         }
