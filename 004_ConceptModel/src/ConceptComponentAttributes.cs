@@ -752,7 +752,10 @@ namespace Concept.Model
         public ConceptEditorAttribute(Type type, params Type[] types)
             : base(type)
         {
+            _types = types ?? new Type[0];
         }
+
+        private readonly Type[] _types;
         #endregion
 
         #region public properties
@@ -764,11 +767,14 @@ namespace Concept.Model
         /// </summary>
         public IEnumerable<Type> Types
         {
-            // This yields only the single type given first, so the Types sequence always contains
-            // exactly one element.
+            // This yields the type given first, followed by the extra editor types.
             get
             {
                 yield return Type;
+                foreach (Type extra in _types)
+                {
+                    yield return extra;
+                }
                 yield break;
             }
         }
