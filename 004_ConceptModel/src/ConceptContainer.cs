@@ -145,10 +145,9 @@ namespace Concept.Model
                     {
                         if (info.Type == typeof(IntlText))
                         {
-                            // The DisplayName text of each IntlText property is kept per type and
-                            // raised as a property change for every container when the language
-                            // changes.
-                            result.Add(info.DisplayName.ToString());
+                            // The name of each IntlText property is kept per type and raised as a
+                            // property change for every container when the language changes.
+                            result.Add(info.Name);
                         }
                     }
                     _typeIntlTexts[type] = result;
@@ -1199,13 +1198,7 @@ namespace Concept.Model
 
         void ICollection.CopyTo(Array array, int index)
         {
-            foreach(object o in array)
-            {
-                if(o is ConceptElement)
-                {
-                    Insert(index, o as ConceptElement);
-                }
-            }
+            ((ICollection)_list).CopyTo(array, index);
         }
 
         int ICollection.Count
