@@ -43,7 +43,7 @@ namespace Concept.Model
                   // Clearing before adding keeps the count at one; a rejected item leaves the old
                   // component in place because CanAdd runs first.
                   Clear();
-                  base.Add(item as ConceptContainer);
+                  base.Add(item);
                   DoPropertyChanged(ComponentPropertyName);
                }
                else
