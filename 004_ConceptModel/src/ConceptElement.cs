@@ -318,7 +318,7 @@ namespace Concept.Model
                     {
                         foreach (ConceptContainer container in source.Repositories)
                         {
-                            if (Repositories != null && !Repositories.Contains(container))
+                            if (Repositories == null || !Repositories.Contains(container))
                             {
                                 AddRepository(container);
                             }
