@@ -396,8 +396,8 @@ namespace Concept.Model
       {
         object defaultValue = ((ConceptDefaultValueAttribute)attributes[0]).DefaultValue;
         Type type;
-        bool flag = ConceptUtilsUtils.GetUnderlyingTypeFromNullableOrSelf(property.PropertyType, out type);
-        if ((flag && defaultValue == null) || defaultValue.GetType() == type || defaultValue.GetType().IsSubclassOf(type))
+        ConceptUtilsUtils.GetUnderlyingTypeFromNullableOrSelf(property.PropertyType, out type);
+        if (defaultValue == null || defaultValue.GetType() == type || defaultValue.GetType().IsSubclassOf(type))
         {
           return defaultValue;
         }
@@ -618,7 +618,8 @@ namespace Concept.Model
       }
       catch (Exception e)
       {
-        messageCollector.Add("An exception occured when creating an object with the factory : " + factoryName + ". Message : " + e.Message);
+        if (messageCollector != null)
+          messageCollector.Add("An exception occured when creating an object with the factory : " + factoryName + ". Message : " + e.Message);
       }
       if (item != null)
       {
@@ -647,7 +648,8 @@ namespace Concept.Model
           }
           catch (Exception exception)
           {
-            messageCollector.Add(exception.Message);
+            if (messageCollector != null)
+              messageCollector.Add(exception.Message);
             if (container != null)
             {
               container.Remove(item);
@@ -748,7 +750,7 @@ namespace Concept.Model
     public static void SaveObjectToFile(ConceptElement element, string filename, IEnumerable<string> subjects = null)
     {
       string directoryName = Path.GetDirectoryName(filename);
-      if (!Directory.Exists(directoryName))
+      if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
       {
         Directory.CreateDirectory(directoryName);
       }
