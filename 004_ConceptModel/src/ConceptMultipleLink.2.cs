@@ -23,9 +23,8 @@ namespace Concept.Model
          get { return base.References.OfType<T>(); }
          set
          {
-            // The cast throws InvalidCastException unless the supplied sequence object is itself
-            // an IEnumerable<ConceptElement>.
-            base.References = (IEnumerable<ConceptElement>)value;
+            // Each supplied element is cast individually to ConceptElement.
+            base.References = value == null ? null : value.Cast<ConceptElement>();
          }
       }
 
