@@ -131,12 +131,12 @@ namespace Concept.Model
     }
 
     /// <summary>
-    /// Elements are copied from arrayIndex onward, into array positions that start at 0.
+    /// Elements are copied from index 0 onward, into array positions that start at arrayIndex.
     /// </summary>
     public void CopyTo( T[] array, int arrayIndex )
     {
-      for( int i = arrayIndex; i < Count; i++ )
-        array[i - arrayIndex] = Items[i];
+      for( int i = 0; i < Count; i++ )
+        array[i + arrayIndex] = Items[i];
     }
 
     public bool IsReadOnly

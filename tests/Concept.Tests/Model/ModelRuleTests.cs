@@ -55,6 +55,23 @@ namespace Concept.Tests.Model
             Assert.True(plant.Motors.CanAccept(new ConceptFactory(typeof(Pump))));
         }
 
+        [Fact]
+        public void ListsCopyTheirItemsFromTheArrayIndexOnAndKeepThem()
+        {
+            var plant = new Plant();
+            var a = (Motor)plant.Spares.AddNewElement("A");
+            var b = (Motor)plant.Spares.AddNewElement("B");
+            var spares = new Motor[3];
+            plant.Spares.CopyTo(spares, 1);
+            var motor = plant.Motors.AddNew<Motor>("M1");
+            var motors = new object[2];
+            ((System.Collections.ICollection)plant.Motors).CopyTo(motors, 1);
+
+            Assert.Equal(new[] { null, a, b }, spares);
+            Assert.Equal(new object[] { null, motor }, motors);
+            Assert.Equal(1, plant.Motors.Count);
+        }
+
         #endregion
 
         #region Load
