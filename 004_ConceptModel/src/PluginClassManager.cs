@@ -347,7 +347,7 @@ namespace Concept.Model {
 				return editControlType.Item3;
 
 			// search subclasses
-			editControlType = _editControls.FirstOrDefault(pair => type.IsA(pair.Item1));
+			editControlType = _editControls.FirstOrDefault(pair => type.IsA(pair.Item1) && pair.Item2 == subject);
 			if (editControlType != null)
 				return editControlType.Item3;
 
