@@ -169,6 +169,7 @@ namespace Concept.Utils
         //compile script
         StringBuilder sourceHeader = new StringBuilder();
         InitializeCompiler();
+        _compilerParameters.OutputAssembly = null;
         script._compiledWithCompiler = _compiler;
         string nameSpace = "__CsScript__";
         string className = "";
