@@ -92,7 +92,13 @@ namespace Concept.Utils
         public override bool ValueFromString(string text, out double value)
         {
             double result;
-            bool valid = Double.TryParse(text, out result);
+            string number = text;
+            if (number != null && !string.IsNullOrEmpty(Symbol) && number.TrimEnd().EndsWith(Symbol, StringComparison.Ordinal))
+            {
+                number = number.TrimEnd();
+                number = number.Substring(0, number.Length - Symbol.Length);
+            }
+            bool valid = Double.TryParse(number, out result);
 
             if (valid)
             {
@@ -143,7 +149,12 @@ namespace Concept.Utils
             // Converts back and appends Decimals to the specifier: 2500 with factor 1000, Number
             // and 2 decimals gives "{0:N2}" of 2.5, i.e. "2.50". Percent multiplies by 100, so 0.5
             // with factor 1 shows as "50.00 %".
-            return String.Format("{0:" + characterFormatSpecifier + Decimals.ToString(CultureInfo.InvariantCulture) + "}", value / ValueOfUnit);
+            object scaled = value / ValueOfUnit;
+            if (stringFormatSpecifier == StringFormatSpecifier.Decimal || stringFormatSpecifier == StringFormatSpecifier.Hexadecimal)
+            {
+                scaled = (long)Math.Round(value / ValueOfUnit);
+            }
+            return String.Format("{0:" + characterFormatSpecifier + Decimals.ToString(CultureInfo.InvariantCulture) + "}", scaled);
         }
 
         public override string ValueToString(double value, string stringFormat)
