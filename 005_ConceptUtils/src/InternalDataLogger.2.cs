@@ -147,9 +147,12 @@ namespace Concept.Utils
                     // new FilePerDay file.
                     _filename = null; // force recalculation
 
+                    bool truncated = false;
                     if (Mode == DataLoggerMode.RewriteFile)
                     {
-                        _file = File.CreateText(Filename);
+                        truncated = !_rewriteDone;
+                        _file = truncated ? File.CreateText(Filename) : File.AppendText(Filename);
+                        _rewriteDone = true;
                     }
                     else if (Mode == DataLoggerMode.FilePerDay)
                     {
@@ -162,7 +165,11 @@ namespace Concept.Utils
 
                     if (Checksum)
                     {
-                        _checksumDone = false;
+                        _checksumDone = truncated;
+                        if (truncated)
+                        {
+                            ChecksumLastValue = 0;
+                        }
                     }
                 }
                 _file.Write(bufferedText);
@@ -426,6 +433,7 @@ namespace Concept.Utils
         private const string TimeStampedEntry = "TimeStamped";
         private int _checksumLastValue;
         private bool _checksumDone;
+        private bool _rewriteDone;
         private string _filename;
         private DataLoggingService _service;
         private int _dayFileCreation;
