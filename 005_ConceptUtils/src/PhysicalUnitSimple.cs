@@ -111,7 +111,9 @@ namespace Concept.Utils
             // The format string is the specifier plus the decimal count, for example "{0:N2}" for
             // Number with 2 decimals. A value of 2500 with a factor of 1000 gives "2.50" in the
             // current culture.
-            return String.Format("{0:" + formatSpecifier + Decimals.ToString(CultureInfo.InvariantCulture) + "}", value / ValueOfUnit);
+            double scaled = value / ValueOfUnit;
+            object argument = (formatSpecifier == "D" || formatSpecifier == "X") ? (object)(long)Math.Round(scaled) : scaled;
+            return String.Format("{0:" + formatSpecifier + Decimals.ToString(CultureInfo.InvariantCulture) + "}", argument);
         }
 
         public override string ValueToString(double value, string stringFormat)

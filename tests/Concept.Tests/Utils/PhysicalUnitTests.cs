@@ -48,6 +48,8 @@ namespace Concept.Tests.Utils
 
                 Assert.Equal("ft", unit.Symbol);
                 Assert.Equal("10.0", unit.ValueToString(3.048, StringFormatSpecifier.FixedPoint));
+                Assert.Equal("10", unit.ValueToString(3.048, StringFormatSpecifier.Decimal));
+                Assert.Equal("A", unit.ValueToString(3.048, StringFormatSpecifier.Hexadecimal));
                 Assert.Equal(0.6096, unit.ValueFromString("2"), 10);
                 Assert.Equal("1.50", dimension.Unit[metric].ValueToString(1.5));
                 Assert.Equal("[5] ft", unit.ValueToString(1.524, "[{0}] ft"));
