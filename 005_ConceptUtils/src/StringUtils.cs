@@ -166,12 +166,14 @@ namespace Concept.Utils
 
         public static int ValInt(string text)
         {
-            return IsInt(text) ? int.Parse(text, CultureInfo.InvariantCulture) : 0;
+            int value;
+            return IsInt(text) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
 
         public static double ValFloat(string text)
         {
-            return (IsFloat(text)) ? double.Parse(text, CultureInfo.InvariantCulture) : 0;
+            double value;
+            return (IsFloat(text) && double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value)) ? value : 0;
         }
 
         public static bool SameText(string left, string right)
@@ -210,7 +212,7 @@ namespace Concept.Utils
 
             foreach (char inputChar in text)
             {
-                if (Ascii(inputChar) < Ascii(' ') || inputChar == '&')
+                if (inputChar < ' ' || inputChar == '&')
                 {
                     result.Append("&#");
                     result.Append(Str(Ascii(inputChar)));
