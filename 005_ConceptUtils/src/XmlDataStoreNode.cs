@@ -137,15 +137,19 @@ namespace Concept.Utils
                     var node = FindNode(newPath, true);
 
                     var textNode = node.XmlNode.ChildNodes.OfType<XmlText>().FirstOrDefault();
-                    // An empty value marks the element empty. Setting XmlElement.IsEmpty to true
-                    // removes all of its child nodes, not only the text.
+                    // An empty value removes only the text node; child elements of the element
+                    // stay in place.
                     if (textNode == null && !string.IsNullOrEmpty(value))
                         node.XmlNode.AppendChild(XmlDocument.CreateTextNode(value));
                     else if (textNode != null && string.IsNullOrEmpty(value))
                         {
                             var element = textNode.ParentNode as XmlElement;
                             if (element != null)
-                                element.IsEmpty = true;
+                            {
+                                element.RemoveChild(textNode);
+                                if (!element.HasChildNodes)
+                                    element.IsEmpty = true;
+                            }
                         }
                     else if (textNode != null)
                         textNode.Value = value;
@@ -173,7 +177,10 @@ namespace Concept.Utils
         internal void CreateRootNode(string rootName)
         {
             if (XmlDocument.DocumentElement != null)
-                XmlDocument.DocumentElement.RemoveAll();
+                {
+                    XmlDocument.RemoveChild(XmlDocument.DocumentElement);
+                    _childrenDataStoreNodes.Clear();
+                }
 
             // Normalized and then encoded so that spaces and other characters give a valid element
             // name.

@@ -90,6 +90,19 @@ namespace Concept.Tests.Utils
         }
 
         [Fact]
+        public void EmptyValueClearsTheTextAndKeepsTheChildren()
+        {
+            IDataStoreNode store = new XmlDataStore();
+            store.WriteString("A", "text");
+            store.WriteString("A.B", "kept");
+
+            store.WriteString("A", "");
+
+            Assert.Equal("", store.ReadString("A"));
+            Assert.Equal("kept", store.ReadString("A.B"));
+        }
+
+        [Fact]
         public void NamesThatAreNotXmlNamesAreStoredAndReadBack()
         {
             IDataStoreNode store = new XmlDataStore();
