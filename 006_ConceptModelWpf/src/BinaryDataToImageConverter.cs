@@ -17,7 +17,7 @@ namespace Concept.Model.Wpf
       if (value is BinaryData)
       {
         BinaryData bd = value as BinaryData;
-        using (MemoryStream stream = new MemoryStream(bd.ToArray(), 0, bd.Count - 1))
+        using (MemoryStream stream = new MemoryStream(bd.ToArray(), 0, bd.Count))
         {
           // OnLoad decodes the whole image up front, so the returned frame stays usable after the
           // using block disposes the stream.
