@@ -246,7 +246,9 @@ namespace Concept.Model.Wpf
       {
         // Widths that leave 50 or fewer pixels for the editor are ignored and not stored, e.g. a
         // 1000 wide grid accepts only values below 950.
-        if (value < this.GridEditor.ActualWidth - 50)
+        if (ConceptTreeView != null
+          && ConceptTreeView.RootContainer != null
+          && value < this.GridEditor.ActualWidth - 50)
         {
           UserOptions.WriteDouble("TreeColumn_" + ConceptTreeView.RootContainer.Path, value);
           DoPropertyChanged(ConceptEditor.TreeColumnWidthPropertyName);
@@ -396,14 +398,16 @@ namespace Concept.Model.Wpf
 
     private void IntilializeBackgroundWorker()
     {
-      // Handlers are attached only while the worker is idle, so reloading while it runs does not
-      // subscribe them twice.
+      // Handlers are removed before being attached, so reloading does not subscribe them twice.
+      // The worker is started only while idle; otherwise its completion handler restarts it.
+      _worker.DoWork -= WorkerDoWork;
+      _worker.DoWork += WorkerDoWork;
+      _worker.RunWorkerCompleted -= WorkerOnRunWorkerCompleted;
+      _worker.RunWorkerCompleted += WorkerOnRunWorkerCompleted;
       if (!_worker.IsBusy)
       {
         _worker.WorkerSupportsCancellation = true;
-        _worker.DoWork += WorkerDoWork;
         _worker.RunWorkerAsync(new ConceptElementValidationEventArgs(SelectedElement, CurrentSubject));
-        _worker.RunWorkerCompleted += WorkerOnRunWorkerCompleted;
         this._isalive = true;
       }
     }
