@@ -692,7 +692,7 @@
           editor.SetBinding( GenericValueEditor<object>.ValueProperty, (BindingBase)binding );
           editorFrameworkElement = (FrameworkElement)editor;
         }
-        else if ( propertyType.IsAssignableFrom( typeof( IList ) ) || IsGenericList(propertyType))
+        else if ( ( typeof( IList ).IsAssignableFrom( propertyType ) && !propertyType.IsA( typeof( ConceptContainer ) ) ) || IsGenericList(propertyType))
         {
           editorFrameworkElement = null;
         }
