@@ -39,6 +39,10 @@ namespace Concept.Utils.Wpf
 
             // The margin goes on the docking edge, e.g. Bottom with "8" gives Thickness(0,0,0,8).
             // Right and any other value fall to the default and get a right margin.
+            if (value == null)
+            {
+                return new Thickness();
+            }
             switch ((Dock)value)
             {
                 case Dock.Bottom:
