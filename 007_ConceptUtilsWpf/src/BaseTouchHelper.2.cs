@@ -218,6 +218,10 @@ namespace Concept.Utils.Wpf
             // Resets the speed timing reference; without it, the first speed sample would be
             // divided by the time since the previous gesture.
             _lastTouchPointTime = DateTime.Now;
+            _moveSpeedBuffer = new LimitedStack<Vector>(SpeedBuffersLength);
+            // MouseTouchHelper calls this after the switch to Moving; its live vector is kept then.
+            if (TouchMoveState == TouchMoveStates.None)
+                TouchMoveVector = new Vector();
             _lastElementWithFocus = Keyboard.FocusedElement as UIElement;
         }
 
@@ -277,12 +281,12 @@ namespace Concept.Utils.Wpf
 
                 DateTime now = DateTime.Now;
                 // Speed is in pixels per millisecond. For example, 10 px more since the last
-                // sample over 20 ms gives 0.5. Two samples with the same timestamp divide by zero
-                // and give an infinite or NaN entry.
+                // sample over 20 ms gives 0.5. Two samples with the same timestamp give no entry.
                 double timeIntervalMs = now.Subtract(_lastTouchPointTime).TotalMilliseconds;
-                _moveSpeedBuffer.Push(new Vector(
-                    (TouchMoveVector.X - lastTouchMoveVector.X) / timeIntervalMs,
-                    (TouchMoveVector.Y - lastTouchMoveVector.Y) / timeIntervalMs));
+                if (timeIntervalMs > 0)
+                    _moveSpeedBuffer.Push(new Vector(
+                        (TouchMoveVector.X - lastTouchMoveVector.X) / timeIntervalMs,
+                        (TouchMoveVector.Y - lastTouchMoveVector.Y) / timeIntervalMs));
                 _lastTouchPointTime = now;
 
                 // A move counts only on an axis that TouchMovesDetection allows, and only when it
@@ -349,7 +353,8 @@ namespace Concept.Utils.Wpf
                 TouchMoveState = TouchMoveStates.None;
                 ClearAdorners();
                 // Frees the group so another helper in the same group can start moving.
-                ReleaseTouchGroup();
+                if (isStillMoving)
+                    ReleaseTouchGroup();
             }
             return isStillMoving;
         }
