@@ -164,6 +164,10 @@ namespace Concept.Utils.Wpf
         protected void StartTouch()
         {
             _lastTouchPointTime = DateTime.Now;
+            _moveSpeedBuffer = new LimitedStack<Vector>(SpeedBuffersLength);
+            // MouseTouchHelper calls this after the switch to Moving; its live vector is kept then.
+            if (TouchMoveState == TouchMoveStates.None)
+                TouchMoveVector = new Vector();
 
             _lastElementWithFocus = Keyboard.FocusedElement as UIElement;
         }
@@ -222,8 +226,9 @@ namespace Concept.Utils.Wpf
                 DateTime now = DateTime.Now;
                 // Example: the move vector goes from (10,0) to (30,0) with 20 ms between calls,
                 // giving a speed sample of (1,0) per millisecond.
-                Int32 timeDelta = now.Subtract(_lastTouchPointTime).Milliseconds;
-                _moveSpeedBuffer.Push(new Vector((TouchMoveVector.X - lastTouchMoveVector.X) / timeDelta, (TouchMoveVector.Y - lastTouchMoveVector.Y) / timeDelta));
+                double timeDelta = now.Subtract(_lastTouchPointTime).TotalMilliseconds;
+                if (timeDelta > 0)
+                    _moveSpeedBuffer.Push(new Vector((TouchMoveVector.X - lastTouchMoveVector.X) / timeDelta, (TouchMoveVector.Y - lastTouchMoveVector.Y) / timeDelta));
                 _lastTouchPointTime = now;
 
                 // The threshold is strict: with MinimalTouchMove at 5, a move of exactly 5 does
@@ -284,7 +289,8 @@ namespace Concept.Utils.Wpf
                 TouchMoveState = TouchMoveStates.None;
 
                 ClearAdorners();
-                ReleaseTouchGroup();
+                if (effectiveTouch)
+                    ReleaseTouchGroup();
             }
             return effectiveTouch;
         }
