@@ -189,8 +189,11 @@ namespace Concept.Utils.Wpf
             if (objectToAnimate is Freezable)
             {
                 string objectName = DefaultObjectName + objectToAnimate.GetHashCode();
-                TransitionsContainer.RegisterName(objectName, objectToAnimate);
-                _names.Add(objectName);
+                if (!_names.Contains(objectName))
+                {
+                    TransitionsContainer.RegisterName(objectName, objectToAnimate);
+                    _names.Add(objectName);
+                }
 
                 Storyboard.SetTargetName(animation, objectName);
                 Storyboard.SetTargetProperty(animation, new PropertyPath(propertyToAnimate));
@@ -240,8 +243,10 @@ namespace Concept.Utils.Wpf
         /// </summary>
         public void Start(UIElement elementToHide, UIElement elementToShow, bool isBackward = false)
         {
+            bool wasRunning = IsStarted;
             Initialize(elementToHide, elementToShow, isBackward);
-            Start();
+            if (!wasRunning)
+                Start();
         }
 
         public void Start(bool reverse = false)
@@ -282,7 +287,7 @@ namespace Concept.Utils.Wpf
             ClearAnimations();
             if (_HideStoryboard.GetCurrentProgress(TransitionsContainer).HasValue)
             {
-                var percent = _HideStoryboard.GetCurrentProgress(TransitionsContainer).Value;
+                var percent = Math.Min(1, _percentage + _HideStoryboard.GetCurrentProgress(TransitionsContainer).Value);
                 ClearTransitionParameters();
                 IsCompleted = !InitializeAnimations(_elementToHide, _elementToShow, _isBackward);
                 Percentage = percent;
