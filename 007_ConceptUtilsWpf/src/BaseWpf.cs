@@ -195,7 +195,9 @@ namespace Concept.Utils.Wpf
         {
             CheckConvertBackValueAndTargetType(value, targetType);
 
-            // Only a UIElement whose Visibility is Visible yields false. Any other value,
+            if (value is Visibility)
+                return ((Visibility) value == Visibility.Visible) == ValueWhenEnable;
+            // Otherwise only a UIElement whose Visibility is Visible yields false. Any other value,
             // including null, yields true.
             if (value is UIElement && ((UIElement) value).Visibility == Visibility.Visible)
                 return false;
@@ -540,7 +542,7 @@ namespace Concept.Utils.Wpf
 
         public override Object Convert(Object[] values, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((values != null) && (values.Length == 2))
+            if ((values != null) && (values.Length == 2) && (values[0] is TimeSpan) && (values[1] is TimeSpanInputMode))
             {
                 CheckTargetType(targetType);
 
@@ -626,9 +628,13 @@ namespace Concept.Utils.Wpf
             if (!String.IsNullOrWhiteSpace(path) && System.IO.File.Exists(path))
             {
                 var bitmapImage = new BitmapImage();
-                bitmapImage.BeginInit();
-                bitmapImage.StreamSource = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                bitmapImage.EndInit();
+                using (var stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                {
+                    bitmapImage.BeginInit();
+                    bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmapImage.StreamSource = stream;
+                    bitmapImage.EndInit();
+                }
                 return bitmapImage;
             }
             return null;
