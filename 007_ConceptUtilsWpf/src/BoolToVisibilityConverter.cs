@@ -65,9 +65,11 @@ namespace Concept.Utils.Wpf
 		/// <returns></returns>
 		public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			// ConvertBack expects the UIElement itself, not a Visibility value.
+			// ConvertBack accepts a Visibility value or the UIElement itself.
 			CheckConvertBackValueAndTargetType(value, targetType);
-			// Returns false only for a Visible UIElement. Null, non-UIElement values and hidden or
+			if (value is Visibility)
+				return ((Visibility)value == Visibility.Visible) == ValueWhenEnable;
+			// Otherwise returns false only for a Visible UIElement. Null, other values and hidden or
 			// collapsed elements all give true.
 			UIElement element = value as UIElement;
 			if (element != null && element.Visibility == Visibility.Visible)
