@@ -47,7 +47,7 @@ namespace Concept.Utils.Wpf
         {
             get
             {
-                return _timer.Interval.Milliseconds;
+                return (int)Math.Round(1000 / _timer.Interval.TotalMilliseconds);
             }
             set
             {
@@ -79,6 +79,7 @@ namespace Concept.Utils.Wpf
 
         bool _updatingSlider;
         List<Line> _gridLines;
+        private bool _resumeOnLoad;
         Brush DefaultGridBrush = Brushes.Gray;
         bool[] SerieColorsUsed = new bool[MaxSeries];
 
@@ -112,6 +113,9 @@ namespace Concept.Utils.Wpf
 
             _timer.Tick += new EventHandler(timer_Tick);
             _timer.Start();
+            Unloaded += (s, e) => { _resumeOnLoad = _timer.IsEnabled; _timer.Stop(); };
+            Loaded += (s, e) => { if (_resumeOnLoad) { _resumeOnLoad = false; _timer.Start(); } };
+
 
             InitializeOutOfBound();
 
@@ -270,6 +274,10 @@ namespace Concept.Utils.Wpf
                 SerieRemoved(this, new ChartLineSerieRemoveEventArgs(serie.Path));
 
             serie.ColorChanged -= new EventHandler(serie_ColorChanged);
+            serie.UnderBoundChanged -= new EventHandler(serie_UnderBoundChanged);
+            serie.OverBoundChanged -= new EventHandler(serie_OverBoundChanged);
+            ManageOutOfBound(false, _serieOverBounds, serie);
+            ManageOutOfBound(false, _serieUnderBounds, serie);
         }
 
         #endregion
@@ -392,7 +400,7 @@ namespace Concept.Utils.Wpf
                 return;
 
             if (TextBoxCustomFactor != null)
-                TextBoxCustomFactor.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomFactorY.ToString();
+                TextBoxCustomFactor.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomFactorY.ToString(CultureInfo.InvariantCulture);
         }
 
         private void UpdateTextBoxCustomOffset()
@@ -401,7 +409,7 @@ namespace Concept.Utils.Wpf
                 return;
 
             if (TextBoxCustomOffset != null)
-                TextBoxCustomOffset.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomOffsetY.ToString();
+                TextBoxCustomOffset.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomOffsetY.ToString(CultureInfo.InvariantCulture);
         }
 
         private void UpdateSliderRangeX()
@@ -460,6 +468,8 @@ namespace Concept.Utils.Wpf
         {
             foreach (Line line in _gridLines)
                 chart.Children.Remove(line);
+            _gridLines.Clear();
+
 
             // The drawable height covers 20 tenths of the grid (GridRows * 20 units), and zero
             // sits at the middle when OffsetY is 0. For example, at 400 px: factorY = 2 and
@@ -831,7 +841,7 @@ namespace Concept.Utils.Wpf
             else
             {
                 ConceptMessage.ShowError(String.Format("The factor must be a double. \"{0}\" is not valid.", TextBoxCustomFactor.Text));
-                TextBoxCustomFactor.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomFactorY.ToString();
+                TextBoxCustomFactor.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomFactorY.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -843,7 +853,7 @@ namespace Concept.Utils.Wpf
             else
             {
                 ConceptMessage.ShowError(String.Format("The custom offset must be a double. \"{0}\" is not valid.", TextBoxCustomOffset.Text));
-                TextBoxCustomOffset.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomOffsetY.ToString();
+                TextBoxCustomOffset.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomOffsetY.ToString(CultureInfo.InvariantCulture);
             }
         }
 
