@@ -31,6 +31,7 @@ namespace Concept.Utils.Wpf
 		private bool _updatingSlider;
         private int _colorIndex;
         private System.Windows.Threading.DispatcherTimer _timer;
+        private bool _resumeOnLoad;
 
         /// <summary>
         /// One step per tick of the Y range slider, 1 to 15; slider value n selects ScaleY[n - 1].
@@ -137,7 +138,7 @@ namespace Concept.Utils.Wpf
         {
             get 
             { 
-                return _timer.Interval.Milliseconds; 
+                return (int)Math.Round(1000 / _timer.Interval.TotalMilliseconds); 
             }
             set 
             {
@@ -238,6 +239,8 @@ namespace Concept.Utils.Wpf
             // Plotting starts at once, matching the XAML where Pause is enabled and Play and
             // Export are not.
             _timer.Start();
+            Unloaded += (s, e) => { _resumeOnLoad = _timer.IsEnabled; _timer.Stop(); };
+            Loaded += (s, e) => { if (_resumeOnLoad) { _resumeOnLoad = false; _timer.Start(); } };
 
             InitializeOutOfBound();
 
@@ -393,6 +396,10 @@ namespace Concept.Utils.Wpf
                 SerieRemoved(this,new ChartLineSerieRemoveEventArgs(serie.Path));
             
             serie.ColorChanged -= new EventHandler(serie_ColorChanged);
+            serie.UnderBoundChanged -= new EventHandler(serie_UnderBoundChanged);
+            serie.OverBoundChanged -= new EventHandler(serie_OverBoundChanged);
+            ManageOutOfBound(false, _serieOverBounds, serie);
+            ManageOutOfBound(false, _serieUnderBounds, serie);
         }
 
         public IEnumerable<ChartLineSerie> Series
@@ -550,6 +557,7 @@ namespace Concept.Utils.Wpf
             // Old grid lines come off the chart first so repeated layout passes do not stack them.
             foreach (Line line in _gridLines)
                 chart.Children.Remove(line);
+            _gridLines.Clear();
 
             double ratioY = ChartHeight / 200;
             double offsetYG = ChartHeight - (100 + OffsetY) * ratioY;
@@ -780,7 +788,7 @@ namespace Concept.Utils.Wpf
             else
             {
                 ConceptMessage.ShowError(String.Format("The factor must be a double. \"{0}\" is not valid.",TextBoxCustomFactor.Text));
-                TextBoxCustomFactor.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomFactorY.ToString();
+                TextBoxCustomFactor.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomFactorY.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -794,20 +802,20 @@ namespace Concept.Utils.Wpf
             else
             {
                 ConceptMessage.ShowError(String.Format("The custom offset must be a double. \"{0}\" is not valid.", TextBoxCustomOffset.Text));
-                TextBoxCustomOffset.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomOffsetY.ToString();
+                TextBoxCustomOffset.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomOffsetY.ToString(CultureInfo.InvariantCulture);
             }
         }
 
         private void UpdateTextBoxCustomFactor()
         {
             if (serieName.SelectedIndex != -1 && TextBoxCustomFactor!=null)
-                TextBoxCustomFactor.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomFactorY.ToString(); 
+                TextBoxCustomFactor.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomFactorY.ToString(CultureInfo.InvariantCulture); 
         }
 
         private void UpdateTextBoxCustomOffset()
         {
             if (serieName.SelectedIndex != -1 && TextBoxCustomOffset != null)
-                TextBoxCustomOffset.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomOffsetY.ToString();
+                TextBoxCustomOffset.Text = (serieName.SelectedItem as ChartLineSerieName).Serie.CustomOffsetY.ToString(CultureInfo.InvariantCulture);
         }
 
         #endregion
