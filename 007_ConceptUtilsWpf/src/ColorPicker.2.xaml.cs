@@ -8,6 +8,8 @@ namespace Concept.Utils.Wpf
     {
         public static DependencyProperty BrushProperty;
 
+        private bool _syncingFromBrush;
+
         public ColorPicker()
         {
             InitializeComponent();
@@ -87,6 +89,8 @@ namespace Concept.Utils.Wpf
 
         private void UpdateView()
         {
+            if (_syncingFromBrush)
+                return;
             Color color = colorPicker.Brush.Color;
             color.R = Red;
             color.G = Green;
@@ -102,10 +106,18 @@ namespace Concept.Utils.Wpf
             var newBrush = (SolidColorBrush)e.NewValue;
             var picker = (ColorPicker)sender;
 
-            picker.Red = newBrush.Color.R;
-            picker.Green = newBrush.Color.G;
-            picker.Blue = newBrush.Color.B;
-            picker.Alpha = newBrush.Color.A;
+            picker._syncingFromBrush = true;
+            try
+            {
+                picker.Red = newBrush.Color.R;
+                picker.Green = newBrush.Color.G;
+                picker.Blue = newBrush.Color.B;
+                picker.Alpha = newBrush.Color.A;
+            }
+            finally
+            {
+                picker._syncingFromBrush = false;
+            }
         }
 
         private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
