@@ -218,7 +218,7 @@ namespace Concept.Utils.Wpf
                     else
                     {
                         MultiBinding multiBinding = BindingOperations.GetMultiBinding(dependencyObject, entry.Property);
-                        isValid = AreValidationRulesValid(dependencyObject, entry, multiBinding.ValidationRules);
+                        isValid = multiBinding == null || AreValidationRulesValid(dependencyObject, entry, multiBinding.ValidationRules);
                     }
 
                     //Shortcut to prevent validating every binding endlessly
