@@ -35,7 +35,7 @@ namespace Concept.Utils.Wpf
 		{
 			// The class has no ValueConversion attribute and calls no check, so any source and
 			// target type passes through.
-			string debugMessage = string.Format("DebuggingConverter Convert() method entered with value {0} and targetType {1}", value.ToString(), targetType.ToString());
+			string debugMessage = string.Format("DebuggingConverter Convert() method entered with value {0} and targetType {1}", value, targetType.ToString());
 			// Written on every update of the binding. It is the place to set a breakpoint and
 			// inspect value and targetType.
 			ConceptUtilsUtils.WriteDiagnostic(debugMessage);
@@ -54,7 +54,7 @@ namespace Concept.Utils.Wpf
 		/// <returns></returns>
 		public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			string debugMessage = string.Format("DebuggingConverter ConvertBack() method entered with value {0} and targetType {1}", value.ToString(), targetType.ToString());
+			string debugMessage = string.Format("DebuggingConverter ConvertBack() method entered with value {0} and targetType {1}", value, targetType.ToString());
 			ConceptUtilsUtils.WriteDiagnostic(debugMessage);
 			// Also a pass-through, so a two-way binding behaves as if no converter were set.
 			return value;
