@@ -53,7 +53,7 @@ namespace Concept.Utils.Wpf
             {
                 // Without a Unit, no unit symbol or scaling is applied, and the plain number text
                 // is returned.
-                return value.ToString();
+                return ((double)value).ToString(CultureInfo.InvariantCulture);
             }
             // The text typed last is shown again while it still reads as this value, so the value
             // read back after each key does not reformat it ("1." or "2.50"), as
