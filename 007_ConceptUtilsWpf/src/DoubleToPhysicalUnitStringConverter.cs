@@ -39,8 +39,9 @@ namespace Concept.Utils.Wpf
             CheckConvertValueAndTargetType(value, targetType);
             if (Unit == null)
             {
-                // Without a unit the value is shown with its own ToString.
-                return value.ToString();
+                // Without a unit the value is shown invariantly, as ConvertBack and
+                // PhysicalUnitValidationRule read it.
+                return ((double) value).ToString(CultureInfo.InvariantCulture);
             }
             // A non-blank StringFormat takes precedence; StringFormatSpecifier is used only when
             // StringFormat is null, empty or whitespace.
