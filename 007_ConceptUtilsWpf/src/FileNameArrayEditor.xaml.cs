@@ -199,6 +199,11 @@ namespace Concept.Utils.Wpf
 
 			// IndexOf finds the first equal entry, so with duplicates that first one is removed.
 			var index = FileNames.IndexOf(SelectedItem);
+			if (index < 0)
+			{
+				return;
+			}
+
 			FileNames.RemoveAt(index);
 			// Example: removing index 2 of 3 items selects the new last item at index 1. Removing
 			// the only item gives index -1, which the Count check below skips.
