@@ -175,6 +175,8 @@ namespace Concept.Utils.Wpf
         public bool? ShowDialog(FrameworkElement element, string title)
         {
             Show(element, title);
+            if (_buttonWrappedContentControl.Content == null)
+                return null;
             ShowModal();
             return _showDialogResult;
         }
