@@ -129,7 +129,7 @@ namespace Concept.Utils.Wpf
             DefaultStyleKeyProperty.OverrideMetadata(typeof(Gauge), new FrameworkPropertyMetadata(typeof(Gauge)));
 
             // The change callback keeps Angle in step with Value. The coerce callback rounds Value
-            // to NbDecimalDigits.
+            // to NbDecimalDigits and clamps it to Minimum..Maximum.
             ValueProperty.OverrideMetadata(typeof(Gauge), new FrameworkPropertyMetadata(
                                                                 // updates new value
                                                                 (s, e) => (s as Gauge).OnValueChanged((double)e.OldValue, (double)e.NewValue),
@@ -282,7 +282,7 @@ namespace Concept.Utils.Wpf
         protected virtual object OnCoerceValue(object baseValue)
         {
             // Math.Round uses banker's rounding, so 2.25 with one digit becomes 2.2, not 2.3.
-            return Math.Round((double)baseValue, NbDecimalDigits);
+            return Math.Max(Minimum, Math.Min(Maximum, Math.Round((double)baseValue, NbDecimalDigits)));
         }
         /// <summary>
         /// Relabel first, then re-run coercion so the current Value is rounded to the new digit
