@@ -102,9 +102,10 @@ namespace Concept.Utils.Wpf
 
         protected void UpdateKeyGroups()
         {
-            // Appends one entry per key group and serie without clearing first; for example, 2
+            // Clears, then appends one entry per key group and serie; for example, 2
             // groups and 1 serie add 2 entries. KeyGroups must not be null here. ProcessData runs
             // once, after all entries have been added.
+            this.GroupValues.Clear();
             foreach (var keyGroup in this.KeyGroups)
             {
                 foreach (var serie in this.GetSeries())

@@ -58,8 +58,8 @@ namespace Concept.Utils.Wpf
 
         private void ManageKeyValueChange()
         {
-            // Cleared first because UpdateKeyGroups only appends. When KeyValues is null the list
-            // stays empty and ProcessData is not called.
+            // Cleared first so that a null KeyValues leaves the list empty, and then ProcessData
+            // is not called.
             this.GroupValues.Clear();
 
             if (this.KeyValues != null)
