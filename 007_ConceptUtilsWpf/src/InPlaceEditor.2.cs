@@ -185,8 +185,8 @@ namespace Concept.Utils.Wpf
 
             // Repeated clicks on the control enter edition whatever EditionMode is. Only the first
             // click starts the timer. A later click enters edition only while Time is below
-            // DefaultMaxTimeBetweenClickToEditMs (1000 ms). The timer is reset only on success, on
-            // mouse leave, or when the edit box loses focus.
+            // DefaultMaxTimeBetweenClickToEditMs (1000 ms). A later click restarts the timer. The
+            // timer is otherwise reset on success, on mouse leave, or when the edit box loses focus.
             if (IsEditable && !Editors.GetIsReadOnly(this))
             {
                 if (!_clickTimer.Started)
@@ -200,6 +200,11 @@ namespace Concept.Utils.Wpf
                         IsInEditionMode = true;
 
                         ResetTimer();
+                    }
+                    else
+                    {
+                        ResetTimer();
+                        _clickTimer.Start();
                     }
                 }
             }
@@ -289,7 +294,7 @@ namespace Concept.Utils.Wpf
         private void EditImage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // The edit image starts edition on a single click, but only in OneClick mode.
-            if (IsEditable && this.EditionMode == EditionMode.OneClick)
+            if (IsEditable && !Editors.GetIsReadOnly(this) && this.EditionMode == EditionMode.OneClick)
                 IsInEditionMode = true;
         }
 
@@ -353,9 +358,9 @@ namespace Concept.Utils.Wpf
         private void OnValidationRuleChanged(DependencyPropertyChangedEventArgs e)
         {
             // True re-validates the current text against the new rule right away. The parameter is
-            // applied afterwards because a newly assigned rule has not received it yet.
-            ApplyValidationRules(true);
+            // applied first because a newly assigned rule has not received it yet.
             ApplyValidationRuleParameter();
+            ApplyValidationRules(true);
         }
 
         private void OnValidationRuleParameterChanged(DependencyPropertyChangedEventArgs e)
