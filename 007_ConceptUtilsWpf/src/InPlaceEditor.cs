@@ -92,12 +92,16 @@ namespace Concept.Utils.Wpf
 				}
 				else
 				{
-					// The timer is not restarted on a late second click, so elapsed time always
-					// counts from the first click since the last reset.
+					// A late second click restarts the timer, so it counts as a new first click.
 					if (_clickTimer.Time < DefaultMaxTimeBetweenClickToEditMs)
 					{
 						this.IsInEditionMode = true;
 						ResetTimer();
+					}
+					else
+					{
+						ResetTimer();
+						_clickTimer.Start();
 					}
 				}
 			}
@@ -160,7 +164,7 @@ namespace Concept.Utils.Wpf
 		private void _editImage_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
 			// Only the edit icon honours EditionMode.OneClick.
-			if (this.IsEditable && this.EditionMode == EditionMode.OneClick)
+			if (this.IsEditable && !Editors.GetIsReadOnly(this) && this.EditionMode == EditionMode.OneClick)
 			{
 				this.IsInEditionMode = true;
 			}
@@ -212,9 +216,9 @@ namespace Concept.Utils.Wpf
 
 		private void OnValidationRuleChanged(DependencyPropertyChangedEventArgs e)
 		{
-			ApplyValidationRules(true);
-			// The new rule instance has not yet received the current parameter.
+			// The new rule instance receives the current parameter before it validates.
 			ApplyValidationRuleParameter();
+			ApplyValidationRules(true);
 		}
 
 		private void OnValidationRuleParameterChanged(DependencyPropertyChangedEventArgs e)
