@@ -292,8 +292,8 @@ namespace Concept.Utils.Wpf {
 
         /// <summary>
         /// Unloaded detaches Selected but leaves the property set and this Unloaded handler
-        /// attached, so an item that is unloaded and loaded again, as recycled containers are, no
-        /// longer scrolls into view on selection.
+        /// attached; Selected is attached again when the item is loaded again, as recycled
+        /// containers are.
         /// </summary>
         private static void IsSelectedElement_Unloaded(Object sender, RoutedEventArgs e) {
             var item = sender as ListBoxItem;
@@ -305,6 +305,29 @@ namespace Concept.Utils.Wpf {
 
             if (treeItem != null) {
                 treeItem.Selected -= IsSelectedElement_Selected;
+            }
+
+            ((FrameworkElement) sender).Loaded -= IsSelectedElement_Loaded;
+            ((FrameworkElement) sender).Loaded += IsSelectedElement_Loaded;
+        }
+
+        private static void IsSelectedElement_Loaded(Object sender, RoutedEventArgs e) {
+            ((FrameworkElement) sender).Loaded -= IsSelectedElement_Loaded;
+            if (!GetIsBroughtIntoViewWhenSelected((FrameworkElement) sender)) {
+                return;
+            }
+
+            var item = sender as ListBoxItem;
+            var treeItem = sender as TreeViewItem;
+
+            if (item != null) {
+                item.Selected -= IsSelectedElement_Selected;
+                item.Selected += IsSelectedElement_Selected;
+            }
+
+            if (treeItem != null) {
+                treeItem.Selected -= IsSelectedElement_Selected;
+                treeItem.Selected += IsSelectedElement_Selected;
             }
         }
 
@@ -372,13 +395,13 @@ namespace Concept.Utils.Wpf {
         }
 
         /// <summary>
-        /// After unloading, the button is not rewired on a later load, because the Loaded handler
-        /// was already removed and the property change callback only runs on a false-to-true
-        /// change.
+        /// After unloading, the Loaded handler is attached again so the button is rewired on a
+        /// later load.
         /// </summary>
         private static void SelectListBoxItemButton_Unloaded(Object sender, RoutedEventArgs e) {
             ((ButtonBase) sender).Click -= SelectListBoxItemButton_Click;
             ((ButtonBase) sender).Unloaded -= SelectListBoxItemButton_Unloaded;
+            ((ButtonBase) sender).Loaded += SelectListBoxItemButton_Loaded;
         }
 
         // When a button gets clicked, walk up the tree and try to find the first ListBoxItem, to mark as being selected.
