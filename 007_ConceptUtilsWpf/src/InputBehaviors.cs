@@ -335,6 +335,27 @@ namespace Concept.Utils.Wpf
             {
                 tvi.Selected -= IsSelectedElement_Selected;
             }
+            ((FrameworkElement)sender).Loaded -= IsSelectedElement_Loaded;
+            ((FrameworkElement)sender).Loaded += IsSelectedElement_Loaded;
+        }
+
+        private static void IsSelectedElement_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((FrameworkElement)sender).Loaded -= IsSelectedElement_Loaded;
+            if (!GetIsBroughtIntoViewWhenSelected((FrameworkElement)sender))
+            {
+                return;
+            }
+            if (sender is ListBoxItem lbi)
+            {
+                lbi.Selected -= IsSelectedElement_Selected;
+                lbi.Selected += IsSelectedElement_Selected;
+            }
+            if (sender is TreeViewItem tvi)
+            {
+                tvi.Selected -= IsSelectedElement_Selected;
+                tvi.Selected += IsSelectedElement_Selected;
+            }
         }
 
         /// <summary>
@@ -405,6 +426,7 @@ namespace Concept.Utils.Wpf
         {
             ((ButtonBase)sender).Click -= SelectListBoxItemButton_Click;
             ((ButtonBase)sender).Unloaded -= SelectListBoxItemButton_Unloaded;
+            ((ButtonBase)sender).Loaded += SelectListBoxItemButton_Loaded;
         }
 
         /// <summary>
