@@ -41,7 +41,7 @@ namespace Concept.Utils.Wpf
 		{
 			// Expects exactly [TimeSpan, TimeSpanInputMode] in this order. Any other array gives
 			// UnsetValue.
-			if (values != null && values.Length == 2)
+			if (values != null && values.Length == 2 && values[0] is TimeSpan && values[1] is TimeSpanInputMode)
 			{
 				CheckTargetType(targetType);
 
