@@ -41,10 +41,10 @@ namespace Concept.Utils.Wpf
         public static readonly DependencyProperty CustomTransitionProperty = DependencyProperty.Register("CustomTransition", typeof(BaseTransition), typeof(MultiContentDisplayer),
             new UIPropertyMetadata((sender, e) => ((MultiContentDisplayer)sender).OnCustomTransitionPropertyChanged(e)));
         /// <summary>
-        /// Seconds. No default is given, so it starts at 0 until set.
+        /// Seconds. Starts at DefaultTransitionDuration until set.
         /// </summary>
         public static readonly DependencyProperty TransitionDurationProperty = DependencyProperty.Register("TransitionDuration", typeof(double), typeof(MultiContentDisplayer),
-            new UIPropertyMetadata((sender, e) => ((MultiContentDisplayer)sender).TransitionDurationPropertyChanged(e)));
+            new UIPropertyMetadata(DefaultTransitionDuration, (sender, e) => ((MultiContentDisplayer)sender).TransitionDurationPropertyChanged(e)));
 
         BaseTransition _transition;
 
@@ -354,9 +354,9 @@ namespace Concept.Utils.Wpf
 
             if (IsMultiTouchEnable)
             {
-                // Reads the state from the mouse helper, not the multi-touch one, so DetectingMove
-                // here reflects the mouse helper.
-                TouchMoveStates previousTouchState = _mouseTouchHelper.TouchMoveState;
+                // Reads the state from the multi-touch helper, so DetectingMove here reflects the
+                // finger drag.
+                TouchMoveStates previousTouchState = _multiTouchHelper.TouchMoveState;
 
                 if (_multiTouchHelper.MoveTouchPoint(e))
                 {
@@ -592,6 +592,7 @@ namespace Concept.Utils.Wpf
             {
                 // Steps past disabled or non-visible UIElement items in the search direction.
                 // Plain data items always count as available.
+                int checkedCount = 0;
                 do
                 {
                     _nextTouchDisplayedItem = Items.GetItemAt(index);
@@ -608,7 +609,7 @@ namespace Concept.Utils.Wpf
                             index = 0;
                     }
                 }
-                while (_nextTouchDisplayedItem is UIElement && (!((UIElement)_nextTouchDisplayedItem).IsEnabled || ((UIElement)_nextTouchDisplayedItem).Visibility != Visibility.Visible) && index >= 0 && index <= Items.Count - 1);
+                while (_nextTouchDisplayedItem is UIElement && (!((UIElement)_nextTouchDisplayedItem).IsEnabled || ((UIElement)_nextTouchDisplayedItem).Visibility != Visibility.Visible) && index >= 0 && index <= Items.Count - 1 && ++checkedCount < Items.Count);
 
                 // Stops at the list end on a non-cyclic transition. If the last item checked is
                 // still unavailable, there is no target.
