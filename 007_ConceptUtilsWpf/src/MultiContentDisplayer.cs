@@ -108,7 +108,7 @@ namespace Concept.Utils.Wpf
         /// <summary>
         /// TransitionDuration dependency property
         /// </summary>
-        public static readonly DependencyProperty TransitionDurationProperty = DependencyProperty.Register("TransitionDuration", typeof(double), typeof(MultiContentDisplayer), new UIPropertyMetadata((sender, e) => (sender as MultiContentDisplayer).TransitionDurationPropertyChanged(e)));
+        public static readonly DependencyProperty TransitionDurationProperty = DependencyProperty.Register("TransitionDuration", typeof(double), typeof(MultiContentDisplayer), new UIPropertyMetadata(DefaultTransitionDuration, (sender, e) => (sender as MultiContentDisplayer).TransitionDurationPropertyChanged(e)));
 
         /// <summary>
         /// Duration of transition between two items (in second)
@@ -236,8 +236,8 @@ namespace Concept.Utils.Wpf
             }
             if (newTransition != null)
             {
-                // TransitionDuration has no default in its metadata, so this is 0 seconds unless
-                // it is set.
+                // TransitionDuration uses DefaultTransitionDuration from its metadata unless it
+                // is set.
                 newTransition.Duration = TimeSpan.FromSeconds(TransitionDuration);
 
                 // Adapt mouse and touch helper
@@ -763,6 +763,7 @@ namespace Concept.Utils.Wpf
 
             if (index >= 0 && index <= this.Items.Count - 1)
             {
+                int remaining = this.Items.Count;
                 do
                 {
                     _nextTouchDisplayedItem = this.Items.GetItemAt(index);
@@ -796,7 +797,7 @@ namespace Concept.Utils.Wpf
                     }
                     break;
                 }
-                while (index >= 0 && index <= this.Items.Count - 1);
+                while (--remaining > 0 && index >= 0 && index <= this.Items.Count - 1);
 
                 // The walk can end on an item that is still unusable, so the result is cleared
                 // instead of returned.
