@@ -93,6 +93,7 @@ namespace Concept.Utils.Wpf
                 TouchRotationState = TouchRotationStates.DetectingRotation;
                 InitialTouchPoint = CalculateResultantPoint(_touchDevicePoints.Values);
                 InitialTouchAngle = CalculateResultantAngle(_touchDevicePoints.Values);
+                TouchAngleDelta = 0;
             }
             // An extra finger during detection cancels the gesture; once Moving, more fingers only
             // shift the resultant point.
@@ -139,9 +140,11 @@ namespace Concept.Utils.Wpf
                         // Multitouch rotation detection
                         double lastAngleDelta = TouchAngleDelta;
                         CurrentTouchAngle = CalculateResultantAngle(_touchDevicePoints.Values);
-                        // Atan2 wraps at ±180 degrees, so crossing that line makes the delta jump
-                        // by about 360.
-                        TouchAngleDelta = CurrentTouchAngle - InitialTouchAngle;
+                        // Atan2 wraps at ±180 degrees, so the step since the last delta is brought
+                        // into -180..180 before it is accumulated.
+                        double angleStep = CurrentTouchAngle - InitialTouchAngle - lastAngleDelta;
+                        angleStep -= 360.0 * Math.Round(angleStep / 360.0);
+                        TouchAngleDelta = lastAngleDelta + angleStep;
 
                         DateTime now = DateTime.Now;
                         double timeIntervalMs = now.Subtract(_lastTouchPointTime).TotalMilliseconds;
