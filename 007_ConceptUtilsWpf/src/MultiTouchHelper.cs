@@ -63,6 +63,7 @@ namespace Concept.Utils.Wpf
                 TouchRotationState = TouchRotationStates.DetectingRotation;
                 InitialTouchPoint = CalculateResultantPoint(_touchDevicePoints.Values);
                 InitialTouchAngle = CalculateResultantAngle(_touchDevicePoints.Values);
+                TouchAngleDelta = 0;
             }
             // Any finger count other than the required one cancels detection before a drag has
             // begun.
@@ -105,14 +106,14 @@ namespace Concept.Utils.Wpf
                         //Calculate the rotation speed
                         double lastTouchAngleDelta = TouchAngleDelta;
                         CurrentTouchAngle = CalculateResultantAngle(_touchDevicePoints.Values);
-                        // Measured from the angle at the start and not wrapped. Example: going
-                        // from 170° to -170° gives a delta of -340.
-                        TouchAngleDelta = CurrentTouchAngle - InitialTouchAngle;
+                        // Measured from the angle at the start and wrapped to -180..180. Example:
+                        // going from 170° to -170° gives a delta of 20.
+                        TouchAngleDelta = WrapDegrees(CurrentTouchAngle - InitialTouchAngle);
 
                         DateTime now = DateTime.Now;
                         // The rotation speed samples are in degrees per millisecond.
-                        var timeDelta = now.Subtract(_lastTouchPointTime).Milliseconds;
-                        _rotationSpeedBuffer.Push(((TouchAngleDelta - lastTouchAngleDelta) / timeDelta));
+                        var timeDelta = now.Subtract(_lastTouchPointTime).TotalMilliseconds;
+                        _rotationSpeedBuffer.Push((WrapDegrees(TouchAngleDelta - lastTouchAngleDelta) / timeDelta));
                         _lastTouchPointTime = now;
 
                         // Rotation is tracked separately from the move and does not claim the
@@ -160,6 +161,15 @@ namespace Concept.Utils.Wpf
             base.ManageNewSpeedBufferLength();
             if (_rotationSpeedBuffer == null || _rotationSpeedBuffer.MaximumSize != SpeedBuffersLength)
                 _rotationSpeedBuffer = new LimitedStack<double>(SpeedBuffersLength);
+        }
+
+        private static double WrapDegrees(double degrees)
+        {
+            if (degrees > 180)
+                return degrees - 360;
+            if (degrees < -180)
+                return degrees + 360;
+            return degrees;
         }
 
         private double CalculateAngleSpeedBufferAverage(IEnumerable<double> angleSpeeds)
