@@ -240,8 +240,8 @@ namespace Concept.Utils.Wpf
     public class NavigationControlTree : NavigationControl
     {
         /// <summary>
-        /// The default collection is created once in the metadata. Every NavigationControlTree that
-        /// does not assign its own CategoryContainers adds to that same instance.
+        /// The default collection is created once in the metadata, so each NavigationControlTree
+        /// assigns its own collection when it is constructed.
         /// </summary>
         public static readonly DependencyProperty CategoryContainersProperty = DependencyProperty.Register("CategoryContainers", typeof(ObservableCollection<CategoryContainer>), typeof(NavigationControlTree), new UIPropertyMetadata(new ObservableCollection<CategoryContainer>()));
 
@@ -250,8 +250,18 @@ namespace Concept.Utils.Wpf
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(NavigationControlTree), new FrameworkPropertyMetadata(typeof(NavigationControlTree)));
         }
 
+        void NavigationControlTree_ItemsChanged(object sender, ItemsChangedEventArgs e)
+        {
+            // Rebuild the categories so removed items and changed categories are reflected.
+            CategoryContainers.Clear();
+            ManageNewItems();
+        }
+
         public NavigationControlTree()
         {
+            SetValue(CategoryContainersProperty, new ObservableCollection<CategoryContainer>());
+            ItemContainerGenerator.ItemsChanged += NavigationControlTree_ItemsChanged;
+
             // A page chosen in the template's tree becomes the selected item, which the
             // MultiContentDisplayer shows; a category, or an item of a tree inside a page, is not
             // one of the Items and selects nothing.
