@@ -139,6 +139,8 @@ namespace Concept.Utils.Wpf
 
             _touchBasePoints = new Dictionary<int, TouchPoint>();
 
+            SetCurrentValue(CategoryContainersProperty, new ObservableCollection<CategoryContainer>());
+
             // TreeViewItemsStyle: a page chosen in the tree becomes the selected item, which
             // OnSelectionChanged shows; a category, or an item of a tree inside a page, is not one
             // of the Items and selects nothing.
@@ -758,6 +760,8 @@ namespace Concept.Utils.Wpf
 
         private void OnItemsSourceChanged(DependencyPropertyChangedEventArgs e)
         {
+            if (_elementsPanel != null)
+                FillElementsPanel();
             ManageAllIControlInfoProviderItems();
             ManageAllDefaultMenuTitleValues();
             RegenerateAllCategoryContainers();
@@ -796,7 +800,8 @@ namespace Concept.Utils.Wpf
             // ItemsSource.
             CategoryContainers.Clear();
 
-            GenerateCategoryContainers(Items);
+            if (ItemsSource == null)
+                GenerateCategoryContainers(Items);
             GenerateCategoryContainers(ItemsSource);
         }
 
