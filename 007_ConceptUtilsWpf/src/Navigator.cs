@@ -238,8 +238,8 @@ namespace Concept.Utils.Wpf
     public class NavigationControlTree : NavigationControl
     {
         /// <summary>
-        /// The default collection is created once in the metadata and shared by every instance that
-        /// never assigns its own, so categories from one tree appear in all of them.
+        /// The default collection is created once in the metadata; each instance assigns its own
+        /// collection in its constructor, so categories stay with their tree.
         /// </summary>
         public static readonly DependencyProperty CategoryContainersProperty =
             DependencyProperty.Register("CategoryContainers", typeof(ObservableCollection<CategoryContainer>), typeof(NavigationControlTree), 
@@ -251,6 +251,11 @@ namespace Concept.Utils.Wpf
             // NavigationControl.
             DefaultStyleKeyProperty.OverrideMetadata(typeof(NavigationControlTree),
                 new FrameworkPropertyMetadata(typeof(NavigationControlTree)));
+        }
+
+        public NavigationControlTree()
+        {
+            SetValue(CategoryContainersProperty, new ObservableCollection<CategoryContainer>());
         }
 
         public ObservableCollection<CategoryContainer> CategoryContainers
