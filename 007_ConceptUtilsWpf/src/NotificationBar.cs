@@ -148,8 +148,9 @@ namespace Concept.Utils.Wpf
             _lastPosition = getNewPosition(e.GetPosition(_window));
 
             // Halts any running open or close animation so the drag takes over VisibleArea.
+            var currentVisibleArea = VisibleArea;
             _storyboard.Stop();
-            VisibleArea = VisibleArea;
+            VisibleArea = currentVisibleArea;
             // Each press starts a new gesture, with a fresh threshold count and no old speed
             // samples.
             _totalMove = 0;
@@ -471,8 +472,15 @@ namespace Concept.Utils.Wpf
 
         private void updateMovePartMarginsOpen()
         {
-            _movePart.Height = _size;
-            _movePart.Margin = new Thickness(0, 0, 0, -(_size - 30));
+            if (ExpandDirection == ExpandDirection.Up || ExpandDirection == ExpandDirection.Down)
+            {
+                _movePart.Height = _size;
+            }
+            else
+            {
+                _movePart.Width = _size;
+            }
+            updateMovePartMargins();
         }
 
         /// <summary>
@@ -740,7 +748,7 @@ namespace Concept.Utils.Wpf
                 for (int i = index + 1; i < _moveAndTimes.Count; i++)
                 {
                     var mt = _moveAndTimes[i];
-                    var millisec = mt.time.Subtract(_moveAndTimes[i - 1].time).Milliseconds;
+                    var millisec = (int)mt.time.Subtract(_moveAndTimes[i - 1].time).TotalMilliseconds;
                     total += _moveAndTimes[i].move * millisec;
                     pixel += millisec;
                 }
