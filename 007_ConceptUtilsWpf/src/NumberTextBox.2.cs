@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -180,12 +181,12 @@ namespace Concept.Utils.Wpf
                         if (deltaStep != 0)
                         {
                             int numberOfDigitsForDragIncrement=0;
-                            if( DragIncrement.ToString().Contains("."))
+                            if( DragIncrement.ToString(CultureInfo.InvariantCulture).Contains("."))
                             {
-                                // Counts decimals in DragIncrement's current-culture string after
+                                // Counts decimals in DragIncrement's invariant-culture string after
                                 // a '.', e.g. 0.25 gives 2. The result is rounded to that many
                                 // decimals so no binary noise is shown.
-                                numberOfDigitsForDragIncrement = DragIncrement.ToString().Substring( DragIncrement.ToString().IndexOf("." )).Length -1;
+                                numberOfDigitsForDragIncrement = DragIncrement.ToString(CultureInfo.InvariantCulture).Substring( DragIncrement.ToString(CultureInfo.InvariantCulture).IndexOf("." )).Length -1;
                                 deltaStep = Math.Round(deltaStep, numberOfDigitsForDragIncrement);
                             }
 
@@ -344,7 +345,7 @@ namespace Concept.Utils.Wpf
                 {
                     Text = Text.Split("-".ToArray())[1];
 
-                    CaretIndex = caretIndex - 1;
+                    CaretIndex = Math.Max(0, caretIndex - 1);
                 }
 
                 if (!wasNegative && !toPositiveSign)
