@@ -156,9 +156,9 @@ namespace Concept.Utils.Wpf
 							// The decimal places come from the increment's text, e.g. 0.25 gives
 							// 2. The result is rounded to that many places so floating error does
 							// not show up in the text.
-							if (DragIncrement.ToString().Contains("."))
+							if (DragIncrement.ToString(System.Globalization.CultureInfo.InvariantCulture).Contains("."))
 							{
-								decimalCount = DragIncrement.ToString().Substring(DragIncrement.ToString().IndexOf(".")).Length -
+								decimalCount = DragIncrement.ToString(System.Globalization.CultureInfo.InvariantCulture).Substring(DragIncrement.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".")).Length -
 											   1;
 
 								cumulatedOffsetCount = Math.Round(cumulatedOffsetCount, decimalCount);
