@@ -33,9 +33,13 @@ namespace Concept.Utils.Wpf
 				var bmp = new BitmapImage();
 				// StreamSource must be set between BeginInit and EndInit; the image is created at
 				// EndInit.
-				bmp.BeginInit();
-				bmp.StreamSource = new FileStream(stringPath, FileMode.Open, FileAccess.Read);
-				bmp.EndInit();
+				using (var stream = new FileStream(stringPath, FileMode.Open, FileAccess.Read))
+				{
+					bmp.BeginInit();
+					bmp.CacheOption = BitmapCacheOption.OnLoad;
+					bmp.StreamSource = stream;
+					bmp.EndInit();
+				}
 				return bmp;
 			}
 			return null;
