@@ -322,17 +322,19 @@ namespace Concept.Utils.Wpf
                     physicalSystem = PhysicalUnitSystems.Selected;
 
                     //Handle physical system changed only if there is no custom physical system
+                    PhysicalUnitSystems.SelectedChanged.Event -= PhysicalUnitSystems_SelectedChanged;
                     PhysicalUnitSystems.SelectedChanged.Event += PhysicalUnitSystems_SelectedChanged;
                 }
 
-                // Gets this dimension's unit in the chosen system; the global handler below checks
-                // for null, but this path passes the result on unchecked.
+                // Gets this dimension's unit in the chosen system; a missing unit keeps the old
+                // unit, as in the global handler below.
                 PhysicalUnit physicalUnit = _physicalUnitDimension.Unit[physicalSystem];
 
                 // An empty title falls back to the bound property's name.
                 if (string.IsNullOrEmpty(Title)) Title = propertyInfo.Name;
 
-                UpdatePhysicalSystem(physicalUnit);
+                if (physicalUnit != null) UpdatePhysicalSystem(physicalUnit);
+                else ConceptUtilsUtils.WriteDiagnostic($"{nameof(PhysicalUnitEditor)} - Physical dimension does not exist in the system '{physicalSystem}'.");
             }
             else
             {
