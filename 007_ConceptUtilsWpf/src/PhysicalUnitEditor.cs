@@ -107,6 +107,21 @@ namespace Concept.Utils.Wpf
 				(s, v) => (s as PhysicalUnitEditor)?.CoerceValue(v)));
 		}
 
+		/// <summary>Initialise a new instance of the <see cref="PhysicalUnitEditor"/> class.</summary>
+		public PhysicalUnitEditor()
+		{
+			Loaded += (s, e) =>
+			{
+				if (_followsSelectedSystem)
+				{
+					PhysicalUnitSystems.SelectedChanged.Event -= PhysicalUnitSystems_SelectedChanged;
+					PhysicalUnitSystems.SelectedChanged.Event += PhysicalUnitSystems_SelectedChanged;
+					PhysicalUnitSystems_SelectedChanged(this, EventArgs.Empty);
+				}
+			};
+			Unloaded += (s, e) => PhysicalUnitSystems.SelectedChanged.Event -= PhysicalUnitSystems_SelectedChanged;
+		}
+
 		#endregion
 
 		#region Methods
@@ -296,10 +311,14 @@ namespace Concept.Utils.Wpf
 						// untouched.
 						return;
 					}
+					_followsSelectedSystem = false;
+					PhysicalUnitSystems.SelectedChanged.Event -= PhysicalUnitSystems_SelectedChanged;
 				}
 				else
 				{
 					selectedPhysicalUnitSystem = PhysicalUnitSystems.Selected;
+					_followsSelectedSystem = true;
+					PhysicalUnitSystems.SelectedChanged.Event -= PhysicalUnitSystems_SelectedChanged;
 					PhysicalUnitSystems.SelectedChanged.Event += PhysicalUnitSystems_SelectedChanged;
 				}
 
@@ -312,10 +331,15 @@ namespace Concept.Utils.Wpf
 					SetCurrentValue(TitleProperty, propertyInfo.Name);
 				}
 
-				UpdatePhysicalSystem(unit);
+				if (unit != null)
+					UpdatePhysicalSystem(unit);
+				else
+					ConceptUtilsUtils.WriteDiagnostic(String.Format("PhysicalUnitEditor - Physical dimension does not exist in the system '{0}'.", selectedPhysicalUnitSystem));
 			}
 			else
 			{
+				_followsSelectedSystem = false;
+				PhysicalUnitSystems.SelectedChanged.Event -= PhysicalUnitSystems_SelectedChanged;
 				// Without a dimension, the converter and rule fall back to plain invariant-culture
 				// numbers.
 				Converter.Unit = null;
@@ -430,6 +454,8 @@ namespace Concept.Utils.Wpf
 
 		Binding _tempValueBinding = null;
 
+		bool _followsSelectedSystem = false;
+
 		TextBlock _valueTextBlock = null;
 
 		#endregion
@@ -537,7 +563,7 @@ namespace Concept.Utils.Wpf
 			// With no unit the number goes out through ToString and comes back through invariant
 			// parsing.
 			if (Unit == null)
-				return value.ToString();
+				return ((Double)value).ToString(CultureInfo.InvariantCulture);
 
 			// The text typed last is shown again while it still reads as this value, so the
 			// value read back after each key does not reformat it ("1." or "2.50"), as
