@@ -397,6 +397,7 @@ namespace Concept.Utils.Wpf
 					// following its changes.
 					currentSystem = PhysicalUnitSystems.Selected;
 					// Add the event for further option that the selected physical system changes.
+					PhysicalUnitSystems.SelectedChanged.Event -= PhysicalUnitSystems_SelectedChanged;
 					PhysicalUnitSystems.SelectedChanged.Event += PhysicalUnitSystems_SelectedChanged;
 				}
 
@@ -409,7 +410,14 @@ namespace Concept.Utils.Wpf
 					Title = propertyInfo.Name;
 				}
 
-				UpdatePhysicalSystem(unit);
+				if (unit != null)
+				{
+					UpdatePhysicalSystem(unit);
+				}
+				else
+				{
+					ConceptUtilsUtils.WriteDiagnostic(string.Format("PhysicalUnitEditor - Physical dimension does not exist in the system '{0}'.", currentSystem));
+				}
 			}
 			else
 			{
