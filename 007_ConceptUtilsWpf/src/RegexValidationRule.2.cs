@@ -96,7 +96,7 @@ namespace Concept.Utils.Wpf
                     if(_allowEmptyValue && string.IsNullOrEmpty(valueStr)) {
                         return result;
                     }
-                    if(!Regex.IsMatch(valueStr, item.Pattern, _regexOptions)) {
+                    if(!Regex.IsMatch(valueStr ?? string.Empty, item.Pattern, _regexOptions)) {
                         // The message shows the raw bound value and the failing pattern's own
                         // Error text, so each pattern can explain its own rule.
                         result = new ValidationResult(false, Intl.Format("Concept.Utils.Wpf.RegexValidationRule.NoMatch", "\"{0}\" is an invalid value! {1}", value, item.Error));
