@@ -161,9 +161,9 @@ namespace Concept.Utils.Wpf
             var selectFileEditor = dependencyObject as SelectFileEditor;
             if (selectFileEditor != null)
             {
-                // Reading BaseValidationRule creates the rule if it does not exist yet. A null new
-                // value leaves the rule's directory as it was.
-                var selectFileEditorValidationRule = selectFileEditor.BaseValidationRule as SelectFileEditorValidationRule;
+                // A rule that does not exist yet is not created here; it picks up current values when
+                // first read. A null new value leaves the rule's directory as it was.
+                var selectFileEditorValidationRule = selectFileEditor._baseValidationRule as SelectFileEditorValidationRule;
                 if (selectFileEditorValidationRule != null
                     && dependencyPropertyChangedEventArgs.NewValue != null)
                 {
@@ -196,7 +196,15 @@ namespace Concept.Utils.Wpf
         {
             string stringValue = (string)value;
             // Taken before relative paths are resolved; resolving does not change the extension.
-            string extension = Path.GetExtension(stringValue);
+            string extension;
+            try
+            {
+                extension = Path.GetExtension(stringValue);
+            }
+            catch (ArgumentException)
+            {
+                return new ValidationResult(false, new IntlText("Concept.Utils.Wpf.SelectFileEditorValidationRule.ErrorFileNotFound", "The specified file doesn't exist!"));
+            }
             bool hasError = false;
             IntlText errorMessage = null;
 
@@ -271,12 +279,12 @@ namespace Concept.Utils.Wpf
 
         /// <summary>
         /// Pulls each "*.ext" pattern out of a dialog filter, keeping first-seen order and dropping
-        /// duplicates. Only letters or '*' after the dot are captured. Example:
+        /// duplicates. Only letters, digits or '*' after the dot are captured. Example:
         /// "Text|*.txt;*.TXT|All|*.*" gives [".txt", ".TXT", ".*"].
         /// </summary>
         private string[] GetExtensionFromFilter(string filter)
         {
-            var regex = new System.Text.RegularExpressions.Regex(@"\*(?<Extension>\.([a-zA-Z]|\*)+)");
+            var regex = new System.Text.RegularExpressions.Regex(@"\*(?<Extension>\.([a-zA-Z0-9]|\*)+)");
             var matches = regex.Matches(filter);
             var currentExtensions = new System.Collections.Generic.List<string>();
             foreach (System.Text.RegularExpressions.Match match in matches)
@@ -299,9 +307,8 @@ namespace Concept.Utils.Wpf
             var uri = new Uri(Path.Combine(referencePath, relativePath), UriKind.RelativeOrAbsolute);
             try
             {
-                // Uri.AbsolutePath percent-escapes characters such as spaces, so the path is
-                // unescaped before GetFullPath collapses any "..".
-                return Path.GetFullPath(Uri.UnescapeDataString(uri.AbsolutePath));
+                // LocalPath keeps the server part of a share path and is already unescaped.
+                return Path.GetFullPath(uri.LocalPath);
             }
             catch (Exception)
             {
