@@ -110,15 +110,15 @@ namespace Concept.Utils.Wpf
 
 		/// <summary>
 		/// The default InitialDirectory is the folder of the running executable, read once when the
-		/// type is initialised. Reading BaseValidationRule here creates the rule if needed. A null
-		/// new directory is not passed on, so the rule keeps the previous one.
+		/// type is initialised. A rule not yet created is left alone, as it reads the directory when
+		/// built. A null new directory is not passed on, so the rule keeps the previous one.
 		/// </summary>
 		static void InitialDirectoryChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
 		{
 			SelectFileEditor selectFileEditor = dependencyObject as SelectFileEditor;
 			if (selectFileEditor != null)
 			{
-				SelectFileEditorValidationRule rule = selectFileEditor.BaseValidationRule as SelectFileEditorValidationRule;
+				SelectFileEditorValidationRule rule = selectFileEditor._baseValidationRule as SelectFileEditorValidationRule;
 				if ((rule != null) && (dependencyPropertyChangedEventArgs.NewValue != null))
 				{
 					rule.InitialDirectory = dependencyPropertyChangedEventArgs.NewValue.ToString();
