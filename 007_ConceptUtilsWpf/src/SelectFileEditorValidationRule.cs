@@ -48,7 +48,15 @@ namespace Concept.Utils.Wpf
 			String filepath = (String)value;
 			// Taken from the raw input, dot included: "data\\a.csv" gives ".csv". All extension
 			// comparisons below are case-sensitive, so ".CSV" does not match ".csv".
-			String extension = Path.GetExtension(filepath);
+			String extension;
+			try
+			{
+				extension = Path.GetExtension(filepath);
+			}
+			catch (ArgumentException)
+			{
+				return new ValidationResult(false, new IntlText("Concept.Utils.Wpf.SelectFileEditorValidationRule.ErrorFileNotFound", "The specified file doesn't exist!"));
+			}
 
 			Boolean isInvalid = false;
 			IntlText invalidReason = null;
@@ -120,9 +128,9 @@ namespace Concept.Utils.Wpf
 
 		String[] GetExtensionFromFilter(String filter)
 		{
-			// Captures "." followed by letters or "*". "Text|*.txt;*.TXT|All|*.*" yields ".txt",
+			// Captures "." followed by letters, digits or "*". "Text|*.txt;*.TXT|All|*.*" yields ".txt",
 			// ".TXT", ".*". Duplicates are dropped by exact, case-sensitive match.
-			Regex regex = new Regex("\\*(?<Extension>\\.([a-zA-Z]|\\*)+)");
+			Regex regex = new Regex("\\*(?<Extension>\\.([a-zA-Z0-9]|\\*)+)");
 			MatchCollection matchCollection = regex.Matches(filter);
 			List<String> extensions = new List<String>();
 
@@ -140,16 +148,16 @@ namespace Concept.Utils.Wpf
 			if (String.IsNullOrEmpty(referencePath)) throw new ArgumentNullException("referencePath");
 			if (String.IsNullOrEmpty(relativePath)) throw new ArgumentNullException("relativePath");
 
-			// The Uri collapses ".." segments, and AbsolutePath is percent-escaped, hence the
-			// unescape before GetFullPath.
+			// The Uri collapses ".." segments, and LocalPath keeps the server part of a share
+			// path and is already unescaped.
 			var rootUri = new Uri(Path.Combine(referencePath, relativePath), UriKind.RelativeOrAbsolute);
 			try
 			{
-				return Path.GetFullPath(Uri.UnescapeDataString(rootUri.AbsolutePath));
+				return Path.GetFullPath(rootUri.LocalPath);
 			}
 			catch (Exception)
 			{
-				// If the combined path does not form an absolute Uri, AbsolutePath throws, and the
+				// If the combined path does not form an absolute Uri, LocalPath throws, and the
 				// input is returned as given.
 				return relativePath;
 			}
