@@ -82,7 +82,11 @@ namespace Concept.Utils.Wpf
                 typeof(string), 
                 typeof(TouchKeyboard),
 
-                new PropertyMetadata(DefaultKeyboardLayout)
+                new PropertyMetadata(
+                    DefaultKeyboardLayout,
+
+                    (sender, e) => { ((TouchKeyboard) sender).LoadLayout((string) e.NewValue); }
+                )
             );
 
 
