@@ -110,7 +110,7 @@ namespace Concept.Utils.Wpf
 			// DependencyProperties.
 			InputModeProperty = DependencyProperty.RegisterAttached("InputMode", typeof(TouchKeyboardInputMode),
 				typeof(TouchKeyboardControl), new UIPropertyMetadata(TouchKeyboardInputMode.None, InputModePropertyChanged));
-			LayoutProperty = DependencyProperty.Register("Layout", typeof(string), typeof(TouchKeyboardControl), new PropertyMetadata(DefaultKeyboardLayout));
+			LayoutProperty = DependencyProperty.Register("Layout", typeof(string), typeof(TouchKeyboardControl), new PropertyMetadata(DefaultKeyboardLayout, (sender, e) => ((TouchKeyboardControl)sender).LoadLayout((string)e.NewValue)));
 			DisplayNumericLayoutProperty = DependencyProperty.Register("DisplayNumericLayout", typeof(bool), typeof(TouchKeyboardControl), new PropertyMetadata(false));
 			IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(TouchKeyboardControl), new PropertyMetadata(true));
 			IsAlwaysVisibleProperty = DependencyProperty.Register("IsAlwaysVisible", typeof(bool), typeof(TouchKeyboardControl), new UIPropertyMetadata(false, (sender, e) => ((TouchKeyboardControl)sender).OnIsAlwaysVisibleChanged(e)));
@@ -171,9 +171,9 @@ namespace Concept.Utils.Wpf
 			get { return _keyModifier; }
 			set
 			{
-				// Setting the value it already holds yields MaskAll rather than keeping it, so a
-				// second press of the same modifier gives MaskAll.
-				_keyModifier = (_keyModifier != value ? value : TouchKeyModifier.MaskAll);
+				// Setting the value it already holds yields None rather than keeping it, so a
+				// second press of the same modifier releases it.
+				_keyModifier = (_keyModifier != value ? value : TouchKeyModifier.None);
 				// The change notification and event fire on every set, even when the resulting
 				// value is unchanged.
 				DoPropertyChanged(KeyModifierPropertyName);
@@ -266,6 +266,11 @@ namespace Concept.Utils.Wpf
 		{
 			// Add myself to the list of keyboards.
 			_keyboards.Add(this);
+			Loaded += delegate
+			{
+				Window window = Window.GetWindow(this);
+				if (window != null) window.Closed += delegate { _keyboards.Remove(this); };
+			};
 
 			// Setup initial visibility.
 			Visibility = (IsKeyboardVisible && IsActive ? Visibility.Visible : Visibility.Collapsed);
