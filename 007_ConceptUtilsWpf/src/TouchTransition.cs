@@ -114,7 +114,7 @@ namespace Concept.Utils.Wpf
                     Int32Animation oldAnimation = _touchShowAnimation[i] as Int32Animation;
 
                     UpdateAnimation( newAnimation, oldAnimation, isReverse );
-                    UpdateHideAnimation( newAnimation, isReverse );
+                    UpdateShowAnimation( newAnimation, isReverse );
                 }
             }
 
