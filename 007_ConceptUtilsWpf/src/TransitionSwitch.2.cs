@@ -63,7 +63,7 @@ namespace Concept.Utils.Wpf
             if (elementToShow != null)
                 elementToShow.Visibility = Visibility.Visible;
 
-            if (elementToHide != null)
+            if (elementToHide != null && elementToShow != null)
             {
                 _elementToShow = elementToShow;
                 _elementToHide = elementToHide;
