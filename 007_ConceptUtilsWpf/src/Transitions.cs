@@ -221,8 +221,11 @@ namespace Concept.Utils.Wpf
             if (objectToAnimate is Freezable)
             {
                 var name = DefaultObjectName + objectToAnimate.GetHashCode();
-                TransitionsContainer.RegisterName(name, objectToAnimate);
-                _names.Add(name);
+                if (!_names.Contains(name))
+                {
+                    TransitionsContainer.RegisterName(name, objectToAnimate);
+                    _names.Add(name);
+                }
                 Storyboard.SetTargetName(animation, name);
                 Storyboard.SetTargetProperty(animation, new PropertyPath(propertyToAnimate));
             }
@@ -269,8 +272,10 @@ namespace Concept.Utils.Wpf
 
         public void Start(UIElement elementToHide, UIElement elementToShow, bool isBackward = false)
         {
+            bool wasRunning = IsStarted;
             Initialize(elementToHide, elementToShow, isBackward);
-            Start(false);
+            if (!wasRunning)
+                Start(false);
         }
 
         public void Start(bool reverse = false)
@@ -313,7 +318,7 @@ namespace Concept.Utils.Wpf
 
             if (_HideStoryboard.GetCurrentProgress(TransitionsContainer).HasValue)
             {
-                var per = _HideStoryboard.GetCurrentProgress(TransitionsContainer).Value;
+                var per = Math.Min(1, _percentage + _HideStoryboard.GetCurrentProgress(TransitionsContainer).Value);
 
                 ClearTransitionParameters();
 
