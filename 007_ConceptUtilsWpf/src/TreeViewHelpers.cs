@@ -88,6 +88,7 @@ namespace Concept.Utils.Wpf
             foreach (object item in treeView.Items)
             {
                 var treeViewItem = treeView.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+                if (treeViewItem == null) continue;
                 treeViewItem.IsExpanded = ExpandSubItemsSelectedTreeViewItemPathOnly(treeViewItem);
                 if (treeViewItem.IsExpanded) break;
             }
@@ -138,7 +139,7 @@ namespace Concept.Utils.Wpf
         {
             // Only a generator that has not started is driven here. Containers that are already
             // generated are left as they are.
-            if (treeViewItem.ItemContainerGenerator.Status != GeneratorStatus.NotStarted) return;
+            if (treeViewItem == null || treeViewItem.ItemContainerGenerator.Status != GeneratorStatus.NotStarted) return;
 
             IItemContainerGenerator containerGenerator = treeViewItem.ItemContainerGenerator;
             var generatorPosition = containerGenerator.GeneratorPositionFromIndex(0);
