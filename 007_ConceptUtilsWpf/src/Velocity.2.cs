@@ -47,24 +47,30 @@ namespace Concept.Utils.Wpf
             {
                 if (_isInitialized && _values.Count > 0)
                 {
-                    int count = _values.Count;
-                    // Reading the average drains the stack. Times come only from the Millisecond
-                    // component of each timestamp.
+                    int count = _values.Count - 1;
+                    // Reading the average drains the stack. Times are full timestamps in
+                    // milliseconds.
                     KeyValuePair<DateTime, double> pop = _values.Pop();
 
-                    long time = pop.Key.Millisecond;
+                    double time = pop.Key.Ticks / (double)TimeSpan.TicksPerMillisecond;
                     double value = pop.Value;
 
-                    double velocity = value / time;
+                    double velocity = 0;
 
                     while (_values.Count > 0)
                     {
                         KeyValuePair<DateTime, double> otherValue = _values.Pop();
-                        velocity += (value - otherValue.Value) / (time - otherValue.Key.Millisecond);
+                        double elapsed = time - otherValue.Key.Ticks / (double)TimeSpan.TicksPerMillisecond;
+                        if (elapsed == 0)
+                        {
+                            count--;
+                            continue;
+                        }
+                        velocity += (value - otherValue.Value) / elapsed;
                     }
 
-                    // The count includes the newest sample.
-                    _averageValue = velocity/count;
+                    // Averaged over the older samples taken before the newest one.
+                    _averageValue = count > 0 ? velocity / count : 0;
 
                     _isInitialized = false;
                 }
