@@ -66,21 +66,26 @@ namespace Concept.Utils.Wpf
 				if (_isInitialized && _values.Count > 0)
 				{
 					// Compute the average velocity.
-					var averagingCount = (double)_values.Count;
+					var averagingCount = 0.0;
 					// Reading pops every sample, so the stack is empty afterwards.
 					var item = _values.Pop();
-					var currentMillisecond = item.Key.Millisecond;
+					var currentMillisecond = item.Key.Ticks / (double)TimeSpan.TicksPerMillisecond;
 					var currentValue = item.Value;
-					var averageVelocity = currentValue / currentMillisecond;
+					var averageVelocity = 0.0;
 					while (_values.Count > 0)
 					{
 						var kvp = _values.Pop();
-						averageVelocity += (currentValue - kvp.Value) / (currentMillisecond - kvp.Key.Millisecond);
+						var elapsed = currentMillisecond - kvp.Key.Ticks / (double)TimeSpan.TicksPerMillisecond;
+						if (elapsed > 0)
+						{
+							averageVelocity += (currentValue - kvp.Value) / elapsed;
+							averagingCount++;
+						}
 					}
 
-					// The sum is divided by the count taken before popping, so 3 samples give a
-					// sum of 3 terms divided by 3.
-					_averageValue = averageVelocity / averagingCount;
+					// The sum is divided by the number of older samples taken at an earlier time
+					// than the latest one.
+					_averageValue = averagingCount > 0 ? averageVelocity / averagingCount : 0;
 					_isInitialized = false;
 				}
 				return _averageValue;
