@@ -116,6 +116,11 @@ namespace Concept.Utils.Wpf
     private double _previousAngleAfterMouseClick;
 
     /// <summary>
+    /// The within-turn angle measured from the click vector on the previous move, never clamped.
+    /// </summary>
+    private double _previousRawAngleAfterMouseClick;
+
+    /// <summary>
     /// Flag indicating whether moving the user control is possible or not.
     /// </summary>
     private bool _enableMove;
@@ -396,8 +401,14 @@ namespace Concept.Utils.Wpf
 
         // This is the value step between adjacent ticks. For example, Increment 10 with 9 little
         // lines gives 1, and a range of 0..100 then gives 101 elements, both ends included.
+        // Only whole steps that fit in the range are drawn (range 100, step 30: 0, 30, 60, 90);
+        // the panel spaces its children evenly up to MaxAngle, so MaxAngle is moved to the last
+        // tick.
         double littleIncrement = Increment / (NumberOfLittleLines + 1);
-        int numberOfElements = (int)Math.Ceiling((this.Maximum - this.Minimum) / littleIncrement) + 1;
+        int numberOfSteps = (int)Math.Floor((this.Maximum - this.Minimum) / littleIncrement + Epsilon);
+        int numberOfElements = numberOfSteps + 1;
+        if (this.Maximum - this.Minimum > Epsilon)
+          _valuePanel.MaxAngle = MinimumAngle + numberOfSteps * littleIncrement / (this.Maximum - this.Minimum) * (MaximumAngle - MinimumAngle);
 
         // Loop around every angle of the wheel
         for (int i = 0; i < numberOfElements; i++)
@@ -405,7 +416,7 @@ namespace Concept.Utils.Wpf
           double angleValue = this.Minimum + i * littleIncrement;
 
           // A tick gets a label when its distance from Minimum is a multiple of Increment, within
-          // Epsilon. The last tick is always labelled so the end of the range shows its number.
+          // Epsilon. The last tick is always labelled.
           if (Math.Abs((angleValue - this.Minimum) % Increment) < Epsilon || i == numberOfElements - 1)
           {
             // Adding Main graduation
@@ -548,11 +559,13 @@ namespace Concept.Utils.Wpf
             double angleBetweenVector = Vector.AngleBetween(vectorCurrentPosition, _mouseClickedVector);
 
             // The angle animation continues around twice
-            if (angleBetweenVector - _previousAngleAfterMouseClick > 300)
+            if (angleBetweenVector - _previousRawAngleAfterMouseClick > 300)
               _revolutionsNumberAfterMouseClick--;
 
-            if (angleBetweenVector - _previousAngleAfterMouseClick < -300)
+            if (angleBetweenVector - _previousRawAngleAfterMouseClick < -300)
               _revolutionsNumberAfterMouseClick++;
+
+            _previousRawAngleAfterMouseClick = angleBetweenVector;
 
             double adjustedRotateAngle = _offsetAngle + _revolutionsNumberAfterMouseClick * 360 + angleBetweenVector;
 
@@ -560,7 +573,7 @@ namespace Concept.Utils.Wpf
             if (adjustedRotateAngle < MinimumAngle)
             {
               // Chooses the within-turn angle so that the total lands exactly on the limit. The
-              // clamped value is then stored, so the next seam check compares against it.
+              // seam check compares against the unclamped angle kept separately.
               angleBetweenVector = MinimumAngle - _offsetAngle - _revolutionsNumberAfterMouseClick * 360;
             }
             else
@@ -649,6 +662,7 @@ namespace Concept.Utils.Wpf
       _offsetAngle = resettedAngle;
       _revolutionsNumberAfterMouseClick = 0;
       _previousAngleAfterMouseClick = 0;
+      _previousRawAngleAfterMouseClick = 0;
     }
 
     private void AddToOffsetAngle(double angleToAdd)
@@ -656,6 +670,7 @@ namespace Concept.Utils.Wpf
       _offsetAngle += angleToAdd;
       _revolutionsNumberAfterMouseClick = 0;
       _previousAngleAfterMouseClick = 0;
+      _previousRawAngleAfterMouseClick = 0;
     }
 
     private bool _isInternalUpdate;
