@@ -30,6 +30,7 @@ namespace Concept.Utils.Wpf
         private bool _maximize;
         private double _preferedHeight;
         private double _preferedWidth;
+        private bool _shownBlocking;
 
         #endregion
 
@@ -197,6 +198,7 @@ namespace Concept.Utils.Wpf
         {
             this.BaseExecute(control);
             // Execute
+            this._shownBlocking = true;
             return base.ShowDialog();
         }
 
@@ -292,9 +294,17 @@ namespace Concept.Utils.Wpf
             // raised last, after the content is gone.
             if (ModalHelper.Notify(_frameworkElement, EditorNotification.Closing))
             {
-                // OK and Close both end with DialogResult true; only the ModalDialogResult passed
-                // to ModalClosed tells them apart.
-                DialogResult = true;
+                // OK and Close both end with DialogResult true when shown blocking (a window shown
+                // with ShowModal is just closed); only the ModalDialogResult passed to ModalClosed
+                // tells them apart.
+                if (this._shownBlocking)
+                {
+                    DialogResult = true;
+                }
+                else
+                {
+                    Close();
+                }
                 ModalHelper.Notify(_frameworkElement, EditorNotification.Closed);
                 ClearContent();
                 RaiseClosedEvent(new ModalDialogEventArgs(result));
@@ -306,7 +316,14 @@ namespace Concept.Utils.Wpf
             // The Canceling notification can veto in the same way, keeping the window open.
             if (ModalHelper.Notify(_frameworkElement, EditorNotification.Canceling))
             {
-                DialogResult = false;
+                if (this._shownBlocking)
+                {
+                    DialogResult = false;
+                }
+                else
+                {
+                    Close();
+                }
                 ModalHelper.Notify(_frameworkElement, EditorNotification.Canceled);
                 ClearContent();
                 RaiseClosedEvent(new ModalDialogEventArgs(ModalDialogResult.Cancel));
