@@ -146,7 +146,11 @@ namespace Concept.Ocf
         {
             try
             {
-                container.OcfSetValue("__xml__", container.ToString());
+                if (!container.OcfSetValue("__xml__", container.ToString()))
+                {
+                    error = "Could not reach host";
+                    return false;
+                }
                 error = string.Empty;
                 return true;
             }
@@ -204,7 +208,7 @@ namespace Concept.Ocf
         {
             IEnumerable<MetaDataMember> metadatas = null;
             var connector = FindConnectorFor(container);
-            var isValid = connector.IsValid(false);
+            var isValid = connector != null && connector.IsValid(false);
             if (isValid)
             {
                 try
@@ -229,7 +233,7 @@ namespace Concept.Ocf
         public static IEnumerable<string> OcfEvaluateResults(this ConceptContainer container, string memberName, params object[] parameters)
         {
             var connector = FindConnectorFor(container);
-            var isValid = connector.IsValid(false);
+            var isValid = connector != null && connector.IsValid(false);
             if (isValid)
             {
                 var results = FindOcfClientFor(container).EvaluateResults(memberName, parameters);
@@ -241,7 +245,7 @@ namespace Concept.Ocf
         public static string OcfEvaluate(this ConceptContainer container, string memberName, params object[] parameters)
         {
             var connector = FindConnectorFor(container);
-            var isValid = connector.IsValid(false);
+            var isValid = connector != null && connector.IsValid(false);
             if (isValid)
             {
                 var result = FindOcfClientFor(container).Evaluate(memberName, parameters);
@@ -253,7 +257,7 @@ namespace Concept.Ocf
         public static void OcfExecute(this ConceptContainer container, string memberName, params object[] parameters)
         {
             var connector = FindConnectorFor(container);
-            var isValid = connector.IsValid(false);
+            var isValid = connector != null && connector.IsValid(false);
             if (isValid)
                 FindOcfClientFor(container).Execute(memberName, parameters);
         }
@@ -261,7 +265,7 @@ namespace Concept.Ocf
         public static IOcfClient OcfGetChild(this ConceptContainer container, string childName, bool forceBind)
         {
             var connector = FindConnectorFor(container);
-            var isValid = connector.IsValid(false);
+            var isValid = connector != null && connector.IsValid(false);
             if (isValid)
                 return FindOcfClientFor(container).GetChild(childName, forceBind);
             return null;
@@ -270,7 +274,7 @@ namespace Concept.Ocf
         public static bool OcfSetValue(this ConceptContainer container, string memberName, string value)
         {
             var connector = FindConnectorFor(container);
-            var isValid = connector.IsValid(false);
+            var isValid = connector != null && connector.IsValid(false);
             if (isValid)
             {
                 FindOcfClientFor(container).SetValue(memberName, value);
@@ -282,13 +286,13 @@ namespace Concept.Ocf
         public static string OcfGetName(this ConceptContainer container)
         {
             var client = FindOcfClientFor(container);
-            return client.Name;
+            return client != null ? client.Name : null;
         }
 
         public static IOcfClient OcfGetContainer(this ConceptContainer container)
         {
             var connector = FindConnectorFor(container);
-            var isValid = connector.IsValid(false);
+            var isValid = connector != null && connector.IsValid(false);
             if (isValid)
             {
                 var client = FindOcfClientFor(container);

@@ -138,6 +138,20 @@ namespace Concept.Tests.Ocf
         }
 
         [Fact]
+        public void ContainerWithoutConnectionGetsNothingAndFailsToReadOrWrite()
+        {
+            var loose = new Generators { Name = "Generators" };
+            string error;
+
+            Assert.Null(loose.OcfEvaluate("Amplitude"));
+            Assert.Null(loose.OcfGetMetaData());
+            Assert.False(loose.OcfRead(out error));
+            Assert.Equal("Could not reach host", error);
+            Assert.False(loose.OcfWrite(out error));
+            Assert.Equal("Could not reach host", error);
+        }
+
+        [Fact]
         public void StoppedServerFailsCallsInvalidatesTheConnectorAndReconnects()
         {
             using (var session = new OcfClientSession(true))
