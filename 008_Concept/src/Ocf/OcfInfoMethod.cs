@@ -29,8 +29,7 @@ namespace Concept.Ocf
 
         public OcfInfoMethod()
         {
-            // Only removals are handled here; handlers are attached when ManageMethodName adds a
-            // parameter.
+            // Only removals are handled here; handlers are attached in ManageMethodName.
             this.Params.CollectionChanged += new NotifyCollectionChangedEventHandler(Params_CollectionChanged);
         }
 
@@ -265,6 +264,14 @@ namespace Concept.Ocf
                     {
                         throw new NotSupportedException("OcfInfoMethod cannot manage methods with duplicated parameters.\nEach parameter must have a unique name.");
                     }
+                }
+            }
+            else
+            {
+                foreach (OcfParams p in this.Params)
+                {
+                    UnregisterPropertyChanged(p);
+                    RegisterPropertyChanged(p);
                 }
             }
             return this.DisplayName.ToString();
