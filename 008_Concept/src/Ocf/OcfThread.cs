@@ -144,15 +144,16 @@ namespace Concept.Ocf
                     }
                     catch (Exception ex)
                     {
-                        // When no handler is subscribed the exception is rethrown, which ends the
-                        // worker thread.
+                        // When no handler is subscribed the exception is traced and only the
+                        // worker thread ends; the process keeps running.
                         if (UnhandledException != null)
                         {
                             UnhandledException(this, new EventArgs<Exception>(ex));
                         }
                         else
                         {
-                            throw; 
+                            Trace.TraceError(ex.ToString());
+                            return;
                         }
                     }
                 }
