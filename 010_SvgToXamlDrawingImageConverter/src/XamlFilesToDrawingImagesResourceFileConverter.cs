@@ -52,7 +52,7 @@ namespace SvgToXamlDrawingImageConverter
                 string iconKey = GetIconKey(System.IO.Path.GetFileNameWithoutExtension(filePath));
 
                 //strip off names(WPF doesn't allow named objects in resource dictionaries)
-                fileContents = Regex.Replace(fileContents, @" x:Name=\""([A-Za-z0-9\-]+)\""", "");
+                fileContents = Regex.Replace(fileContents, @" x:Name=\""([^\""]+)\""", "");
 
                 //wrap the drawing image in a resource dictionary and a DrawingImage
                 fileContents = GetImageDrawingStartSequence(iconKey) + "\t\t" + fileContents + _imageDrawingEndSequence;
