@@ -19,14 +19,15 @@ namespace Concept.Utils
         }
 
         /// <summary>
-        /// Any existing root is emptied before the new element is appended. The old element stays
-        /// as the document element, so the append is only valid on a document with no root yet.
+        /// Any existing root is removed, with the nodes cached under it, before the new element is
+        /// appended as the document element.
         /// </summary>
         internal void CreateRootNode(string rootName)
         {
             if (XmlDocument.DocumentElement != null)
             {
-                XmlDocument.DocumentElement.RemoveAll();
+                XmlDocument.RemoveChild(XmlDocument.DocumentElement);
+                _childrenDataStoreNodes.Clear();
             }
             XmlNode = XmlDocument.CreateElement(NormalizePath(rootName));
             XmlDocument.AppendChild(XmlNode);
@@ -87,7 +88,9 @@ namespace Concept.Utils
                     {
                         if (textNode.ParentNode is XmlElement parentElement)
                         {
-                            parentElement.IsEmpty = true;
+                            parentElement.RemoveChild(textNode);
+                            if (!parentElement.HasChildNodes)
+                                parentElement.IsEmpty = true;
                         }
                     }
                     else
