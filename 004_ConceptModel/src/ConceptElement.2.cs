@@ -783,14 +783,12 @@ namespace Concept.Model
 						ReadFrom(node, factories, null, AllSubjects);
 					}
 
-					// A repository is added here only when this element already resolves a
-					// non-null Repositories that lacks it. When it resolves none, nothing is
-					// added.
+					// A repository is added when this element does not already resolve it.
 					if (source.Repositories != null)
 					{
 						foreach (var repository in source.Repositories)
 						{
-							if ((Repositories != null) && !Repositories.Contains(repository))
+							if ((Repositories == null) || !Repositories.Contains(repository))
 							{
 								AddRepository(repository);
 							}
