@@ -1402,7 +1402,7 @@ namespace Concept.Model.Wpf
 
             // Collection types get no default editor. The null lets RetrievePropertyEditor return
             // no editor for such properties instead of reaching the exception below.
-            if (elementType.IsAssignableFrom(typeof(System.Collections.IList))
+            if ((typeof(System.Collections.IList).IsAssignableFrom(elementType) && !elementType.IsA(typeof(ConceptContainer)))
              || IsGenericList(elementType))
             {
                 return null;
