@@ -54,7 +54,7 @@ namespace Concept.Utils.Wpf
                     if (_allowEmptyValue && string.IsNullOrEmpty(text))
                         return validationResult;
 
-                    if (!Regex.IsMatch(text, item.Pattern, _regexOptions))
+                    if (!Regex.IsMatch(text ?? string.Empty, item.Pattern, _regexOptions))
                     {
                         validationResult = new ValidationResult(false, Intl.Format("Concept.Utils.Wpf.RegexValidationRule.NoMatch", "\"{0}\" is an invalid value! {1}", value, item.Error));
                         // Only the first failing pattern's error is reported. Later patterns are
