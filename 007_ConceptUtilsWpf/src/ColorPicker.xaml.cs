@@ -104,8 +104,12 @@ namespace Concept.Utils.Wpf
         #endregion // Public properties
 
         #region Private behavior
+        private bool _syncingFromBrush;
+
         private void UpdateView()
         {
+            if (_syncingFromBrush)
+                return;
             // Color is a struct, so c is a copy and the current brush is left untouched.
             Color c = this.colorPicker.Brush.Color;
             c.R = Red;
@@ -120,13 +124,20 @@ namespace Concept.Utils.Wpf
             SolidColorBrush brush = (SolidColorBrush)e.NewValue;
             SolidColorBrush oldBrush = (SolidColorBrush)e.OldValue;
             ColorPicker colorPicker = (ColorPicker)sender;
-            // Each write moves a slider, whose ValueChanged rebuilds Brush and re-enters this
-            // handler. The equality check in each channel setter ends that recursion once a slider
-            // already holds the value.
-            colorPicker.Red = brush.Color.R;
-            colorPicker.Green = brush.Color.G;
-            colorPicker.Blue = brush.Color.B;
-            colorPicker.Alpha = brush.Color.A;
+            // Each write moves a slider; while the channels follow the new brush, the sliders'
+            // ValueChanged does not rebuild Brush, so the assigned brush stays.
+            colorPicker._syncingFromBrush = true;
+            try
+            {
+                colorPicker.Red = brush.Color.R;
+                colorPicker.Green = brush.Color.G;
+                colorPicker.Blue = brush.Color.B;
+                colorPicker.Alpha = brush.Color.A;
+            }
+            finally
+            {
+                colorPicker._syncingFromBrush = false;
+            }
         }
         #endregion
 
