@@ -130,7 +130,7 @@ namespace Concept.Utils.Wpf {
                         areValidationRulesValid = AreValidationRulesValid(dependencyObject, localValueEntry, bindingObject.ValidationRules);
                     else {
                         MultiBinding multiBindingObject = BindingOperations.GetMultiBinding(dependencyObject, localValueEntry.Property);
-                        areValidationRulesValid = AreValidationRulesValid(dependencyObject, localValueEntry, multiBindingObject.ValidationRules);
+                        areValidationRulesValid = multiBindingObject == null || AreValidationRulesValid(dependencyObject, localValueEntry, multiBindingObject.ValidationRules);
                     }
 
                     // Stops at the first property that fails. Later properties and children are
