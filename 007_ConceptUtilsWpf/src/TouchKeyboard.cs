@@ -60,7 +60,7 @@ namespace Concept.Utils.Wpf
 
         public static readonly DependencyProperty LayoutProperty =
           DependencyProperty.Register("Layout", typeof(string), typeof(TouchKeyboard),
-                                            new PropertyMetadata(DefaultKeyboardLayout));
+                                            new PropertyMetadata(DefaultKeyboardLayout, (sender, e) => ((TouchKeyboard)sender).LoadLayout((string)e.NewValue)));
 
         public static readonly DependencyProperty DisplayNumericLayoutProperty =
           DependencyProperty.Register("DisplayNumericLayout", typeof(bool), typeof(TouchKeyboard),
@@ -253,8 +253,8 @@ namespace Concept.Utils.Wpf
         #endregion
 
         /// <summary>
-        /// Keys are loaded here from the Layout default value. Setting Layout later only stores the
-        /// value, because the property has no change callback; only LoadLayout reloads the keys.
+        /// Keys are loaded here from the Layout default value. Setting Layout later reloads the
+        /// keys through the property's change callback.
         /// </summary>
         public TouchKeyboard()
         {
