@@ -70,14 +70,12 @@ namespace Concept.Utils.Wpf
 				elementToShow.Visibility = Visibility.Visible;
 			}
 
-			if (elementToHide != null)
+			if (elementToHide != null && elementToShow != null)
 			{
 				_elementToShow = elementToShow;
 				_elementToHide = elementToHide;
 
 				TranslateTransform transform = null;
-				// elementToShow is used here without a null check, so it must be non-null whenever
-				// elementToHide is set.
 				if (!(elementToShow.RenderTransform is TranslateTransform))
 				{
 					transform = new TranslateTransform();
