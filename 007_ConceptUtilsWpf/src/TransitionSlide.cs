@@ -72,7 +72,7 @@ namespace Concept.Utils.Wpf
 				elementToShow.Visibility = Visibility.Visible;
 			}
 
-			if (elementToHide != null)
+			if (elementToHide != null && elementToShow != null)
 			{
 				// Both elements are kept so that Finalize and PrepareReverseAnimation can act on
 				// them after this call returns.
