@@ -211,9 +211,14 @@ namespace Concept.Utils.Wpf
                 _valuePanel.MaxAngle = MaximumAngle;
 
                 // Spacing of all ticks. Defaults: 10 / (9 + 1) = 1, and a 0..100 range gives
-                // ceil(100 / 1) + 1 = 101 ticks.
+                // floor(100 / 1) + 1 = 101 ticks. Only whole steps that fit in the range are drawn
+                // (range 100, step 30: 0, 30, 60, 90); the panel spaces its children evenly up to
+                // MaxAngle, so MaxAngle is moved to the last tick.
                 double increment = Increment / (NumberOfLittleLines + 1);
-                int maxIncrement = (int)Math.Ceiling((Maximum - Minimum) / increment) + 1;
+                int numberOfSteps = (int)Math.Floor((Maximum - Minimum) / increment + Epsilon);
+                int maxIncrement = numberOfSteps + 1;
+                if (Maximum - Minimum > Epsilon)
+                    _valuePanel.MaxAngle = MinimumAngle + numberOfSteps * increment / (Maximum - Minimum) * (MaximumAngle - MinimumAngle);
 
                 for (int i = 0; i < maxIncrement; i++)
                 {
@@ -325,11 +330,13 @@ namespace Concept.Utils.Wpf
                         // degrees between two moves means the pointer crossed the ±180 seam, not a
                         // real swing; the revolution count absorbs it so the drag angle stays
                         // continuous.
-                        if (angleBetween - _previousAngleAfterMouseClick > 300)
+                        if (angleBetween - _previousRawAngleAfterMouseClick > 300)
                             _revolutionsNumberAfterMouseClick--;
 
-                        if (angleBetween - _previousAngleAfterMouseClick < -300)
+                        if (angleBetween - _previousRawAngleAfterMouseClick < -300)
                             _revolutionsNumberAfterMouseClick++;
+
+                        _previousRawAngleAfterMouseClick = angleBetween;
 
                         // The angle the pointer would reach; outside [MinimumAngle, MaximumAngle]
                         // the drag delta is cut so Angle lands exactly on the bound.
@@ -409,6 +416,7 @@ namespace Concept.Utils.Wpf
             _offsetAngle = resettedAngle;
             _revolutionsNumberAfterMouseClick = 0;
             _previousAngleAfterMouseClick = 0;
+            _previousRawAngleAfterMouseClick = 0;
         }
 
         private void AddToOffsetAngle(double angleToAdd)
@@ -416,6 +424,7 @@ namespace Concept.Utils.Wpf
             _offsetAngle = _offsetAngle + angleToAdd;
             _revolutionsNumberAfterMouseClick = 0;
             _previousAngleAfterMouseClick = 0;
+            _previousRawAngleAfterMouseClick = 0;
         }
 
         private void OnValueChanged()
@@ -438,6 +447,7 @@ namespace Concept.Utils.Wpf
         /// </summary>
         private int _revolutionsNumberAfterMouseClick;
         private double _previousAngleAfterMouseClick;
+        private double _previousRawAngleAfterMouseClick;
         private bool _enableMove;
         /// <summary>
         /// Angle at drag start, or the angle of Value after an outside change.
