@@ -51,7 +51,7 @@ namespace Concept.Utils.Wpf
         private void OnTimerTick(object sender, EventArgs e)
         {
             var newTime = DateTime.Now;
-            int elapsed = newTime.Subtract(_currentTime).Milliseconds;
+            int elapsed = (int)newTime.Subtract(_currentTime).TotalMilliseconds;
             _currentTime = newTime;
 
             double moveX = _speed.X * elapsed;
