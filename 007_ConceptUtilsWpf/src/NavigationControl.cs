@@ -225,11 +225,11 @@ namespace Concept.Utils.Wpf
         /// </summary>
         protected virtual void GetItemInformation(object item)
         {
-            var item1 = item as IControlInfoProvider;
-            if (item1 != null)
+            var infoProvider = item as IControlInfoProvider;
+            if (infoProvider != null)
             {
-                ((UIElement)item).SetValue(MenuTitleProperty, item1.MenuTitle);
-                ((UIElement)item).SetValue(MenuImageSourceProperty, item1.MenuImageSource);
+                ((UIElement)item).SetValue(MenuTitleProperty, infoProvider.MenuTitle);
+                ((UIElement)item).SetValue(MenuImageSourceProperty, infoProvider.MenuImageSource);
             }
         }
     }

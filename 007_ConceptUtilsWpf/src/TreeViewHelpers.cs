@@ -107,11 +107,11 @@ namespace Concept.Utils.Wpf
                     var hasToExpand = false;
                     foreach (object item in treeViewItem.Items)
                     {
-                        var item1 = treeViewItem.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
-                        if (item1 != null)
+                        var childItem = treeViewItem.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+                        if (childItem != null)
                         {
-                            item1.IsExpanded = ExpandSubItemsSelectedTreeViewItemPathOnly(item1);
-                            hasToExpand |= item1.IsExpanded;
+                            childItem.IsExpanded = ExpandSubItemsSelectedTreeViewItemPathOnly(childItem);
+                            hasToExpand |= childItem.IsExpanded;
                         }
                     }
                     return (treeViewItem.IsExpanded = hasToExpand);
