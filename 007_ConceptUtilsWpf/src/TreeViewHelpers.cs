@@ -88,6 +88,7 @@ namespace Concept.Utils.Wpf
             foreach (object item in treeView.Items)
             {
                 var treeViewItem = treeView.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+                if (treeViewItem == null) continue;
                 treeViewItem.IsExpanded = ExpandSubItemsSelectedTreeViewItemPathOnly(treeViewItem);
                 if (treeViewItem.IsExpanded) break;
             }
@@ -106,11 +107,11 @@ namespace Concept.Utils.Wpf
                     var hasToExpand = false;
                     foreach (object item in treeViewItem.Items)
                     {
-                        var item1 = treeViewItem.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
-                        if (item1 != null)
+                        var childItem = treeViewItem.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+                        if (childItem != null)
                         {
-                            item1.IsExpanded = ExpandSubItemsSelectedTreeViewItemPathOnly(item1);
-                            hasToExpand |= item1.IsExpanded;
+                            childItem.IsExpanded = ExpandSubItemsSelectedTreeViewItemPathOnly(childItem);
+                            hasToExpand |= childItem.IsExpanded;
                         }
                     }
                     return (treeViewItem.IsExpanded = hasToExpand);
@@ -138,7 +139,7 @@ namespace Concept.Utils.Wpf
         {
             // Only a generator that has not started is driven here. Containers that are already
             // generated are left as they are.
-            if (treeViewItem.ItemContainerGenerator.Status != GeneratorStatus.NotStarted) return;
+            if (treeViewItem == null || treeViewItem.ItemContainerGenerator.Status != GeneratorStatus.NotStarted) return;
 
             IItemContainerGenerator containerGenerator = treeViewItem.ItemContainerGenerator;
             var generatorPosition = containerGenerator.GeneratorPositionFromIndex(0);
