@@ -919,7 +919,6 @@ namespace Concept.Components.Wpf
 
         #region INotifyPropertyChanged
         public event PropertyChangedEventHandler PropertyChanged;
-        private ProjectDisplayItemBase _lastSelectedItem { get; set; }
 
         private void DoPropertyChanged(string propertyName)
         {
