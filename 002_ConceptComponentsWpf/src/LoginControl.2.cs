@@ -216,7 +216,7 @@ namespace Concept.Components.Wpf
                                                       Password = string.Empty;
                                                       // Copies the selected user's name whatever the
                                                       // current Mode is.
-                                                      if (_userListbox!=null)
+                                                      if (_userListbox!=null && _userListbox.SelectedItem!=null)
                                                       Username = ((User)_userListbox.SelectedItem).Name;
 
 
@@ -313,7 +313,7 @@ namespace Concept.Components.Wpf
             // The first match in repository order wins.
             foreach (User user in RightRepository.Instance.Users)
             {
-                if (user.Name.Equals(LastUserLoggedName) && user.IsVisible)
+                if (_userListbox != null && user.Name.Equals(LastUserLoggedName) && user.IsVisible)
                 {
                     _userListbox.SelectedItem = user;
                     return true; 
@@ -324,15 +324,18 @@ namespace Concept.Components.Wpf
 
         private void SelectFirstUser(bool force= false)
         {
-            // && binds tighter than ||, so this reads: (list present and nothing selected) or
-            // force. If no user is visible, the selection is left unchanged.
-            if (_userListbox != null && _userListbox.SelectedIndex == -1 || force)
+            // List present and (nothing selected or force). If no user is visible, the selection
+            // is left unchanged.
+            if (_userListbox != null && (_userListbox.SelectedIndex == -1 || force))
             {
                 foreach (User user in RightRepository.Instance.Users)
                 {
                     if (user.IsVisible)
                     {
-                        _userListbox.SelectedItem = user;
+                        // Reselecting the selected user raises no SelectionChanged, so Username is
+                        // set here.
+                        if (_userListbox.SelectedItem != user) _userListbox.SelectedItem = user;
+                        else Username = user.Name;
                         break;
                     }
                 }

@@ -177,7 +177,8 @@ namespace Concept.Components.Wpf
                                                        SelectFirstUser();
                                                        InformationText = string.Empty;
                                                        Password = string.Empty;
-                                                       Username = (UserListbox.SelectedItem as User).Name;
+                                                       if (UserListbox.SelectedItem != null)
+                                                           Username = (UserListbox.SelectedItem as User).Name;
                                                    };
                 }
                 return _logoutCommand;
@@ -252,7 +253,10 @@ namespace Concept.Components.Wpf
             {
                 if (user.IsVisible)
                 {
-                    UserListbox.SelectedItem = user;
+                    // Reselecting the selected user raises no SelectionChanged, so Username is
+                    // set here.
+                    if (UserListbox.SelectedItem != user) UserListbox.SelectedItem = user;
+                    else Username = user.Name;
                     break;
                 }
             }

@@ -203,7 +203,8 @@ namespace Concept.Components.Wpf {
                         this.SelectFirstUser();
                         this.InformationText = string.Empty;
                         this.Password = string.Empty;
-                        this.Username = ((BaseUser)this.UserListbox.SelectedItem).Name;
+                        if (this.UserListbox.SelectedItem != null)
+                            this.Username = ((BaseUser)this.UserListbox.SelectedItem).Name;
                     };
                 }
                 return _logoutCommand;
@@ -286,7 +287,10 @@ namespace Concept.Components.Wpf {
                 {
                     if (user.IsVisible)
                     {
-                        this.UserListbox.SelectedItem = user;
+                        // Reselecting the selected user raises no SelectionChanged, so Username is
+                        // set here.
+                        if (this.UserListbox.SelectedItem != user) this.UserListbox.SelectedItem = user;
+                        else this.Username = user.Name;
                         return;
                     }
                 }
