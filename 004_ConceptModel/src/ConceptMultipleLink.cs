@@ -48,6 +48,9 @@ namespace Concept.Model
 		#endregion
 
 		readonly ObservableCollection<ConceptElement> _references;
+
+		/// <summary>Index in PathList of the path that each item of _references was resolved from.</summary>
+		readonly List<int> _referencePathIndexes = new List<int>();
 		
 		#region Public methods & properties
 		
@@ -113,6 +116,7 @@ namespace Concept.Model
 				foreach (ConceptElement element in _references)
 					UnRegisterReferenceIdentityChange(element);
 				_references.Clear();
+				_referencePathIndexes.Clear();
 			}
 		}
 
@@ -200,6 +204,7 @@ namespace Concept.Model
 					try
 					{
 						ReleaseReferences();
+						PathList.Clear();
 						if (value != null)
 							foreach(ConceptElement reference in value)
 								AddReference(reference);
@@ -220,10 +225,11 @@ namespace Concept.Model
 				if (reference != null)
 				{
 					OnBeforeChange();
-					// The path and the element are appended together, so PathList and _references
-					// share one index while every path resolves.
+					// The path and the element are appended together, and the element keeps the
+					// index of its path.
 					PathList.Add(LinkedItemPath(reference));
 					_references.Add(reference);
+					_referencePathIndexes.Add(PathList.Count - 1);
 					RegisterReferenceIdentityChange(reference);
 					OnChange();
 				}
@@ -329,7 +335,7 @@ namespace Concept.Model
 			if (LinkedToElement || ElementLinked)
 			{
 				if (_references.Contains(reference))
-					PathList[_references.IndexOf(reference)] = LinkedItemPath(reference);
+					PathList[_referencePathIndexes[_references.IndexOf(reference)]] = LinkedItemPath(reference);
 				else
 					ConceptUtilsUtils.WriteDiagnostic("ConceptMultipleLink warning : Impossible to follow element linked identity change on link : " + Name);
 			}
@@ -346,8 +352,9 @@ namespace Concept.Model
                 {
                     _diagnostic = ConceptLinkDiagnostic.Ok;
                     _diagnosticText = string.Empty;
-                    foreach (string path in LinkPaths)
+                    for (int index = 0; index < PathList.Count; index++)
                     {
+                        string path = PathList[index];
                         ConceptElement? reference = ResolveLink(path);
                         if (IsReferenceValid(reference))
                         {
@@ -356,6 +363,7 @@ namespace Concept.Model
                             {
                                 RegisterReferenceIdentityChange(reference);
                                 _references.Add(reference);
+                                _referencePathIndexes.Add(index);
                             }
                         }
                         else
