@@ -99,14 +99,12 @@ namespace Concept.Model
         {
             // Walks backwards so RemoveAt does not shift entries still to be visited; entries
             // whose target has been collected are pruned at the same time.
-            for (int i = _links.Count - 1; i >= 0; i--)
-            {
-                if ((_links[i].Reference == link) || (_links[i].Reference == null))
+            lock (this)
+                for (int i = _links.Count - 1; i >= 0; i--)
                 {
-                    lock (this)
+                    if ((_links[i].Reference == link) || (_links[i].Reference == null))
                         _links.RemoveAt(i);
                 }
-            }
         }
     }
 }
