@@ -180,8 +180,6 @@ namespace Concept.Model.Wpf
         /// </summary>
         void SetNewPath(string fileSystemPath)
         {
-            // Clean the history of previous item selection.
-            this.PreviousItems.Clear();
             // Known value : Network path beging with "\\".
             _isBrowsingNetwork = fileSystemPath.IndexOf(@"\\") == 0;
             // Paths starting with "\\" are UNC paths and open as a shared drive named after the
@@ -195,6 +193,9 @@ namespace Concept.Model.Wpf
             {
                 this.SelectItem(new SharedDriveItem(GetServerRootName(fileSystemPath), fileSystemPath, ShareType.Disk));
             }
+            // Clean the history of previous item selection, after selecting, as the selection
+            // records the item it leaves.
+            this.PreviousItems.Clear();
         }
         
         // Indicatte that the current selected item is browsed in its host space.
