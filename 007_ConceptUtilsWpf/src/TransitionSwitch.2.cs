@@ -116,13 +116,12 @@ namespace Concept.Utils.Wpf
                 if (!cancel)
                 {
                     _elementToHide.Visibility = Visibility.Hidden;
+                    _elementToShow.Visibility = Visibility.Visible;
                 }
                 else
                 {
                     _elementToShow.Visibility = Visibility.Hidden;
                 }
-
-                _elementToShow.Visibility = Visibility.Visible;
             }
         }
 

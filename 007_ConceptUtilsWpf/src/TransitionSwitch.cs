@@ -123,12 +123,12 @@ namespace Concept.Utils.Wpf
 				if (!cancel)
 				{
 					_elementToHide.Visibility = Visibility.Collapsed;
+					_elementToShow.Visibility = Visibility.Visible;
 				}
 				else
 				{
 					_elementToShow.Visibility = Visibility.Collapsed;
 				}
-				_elementToShow.Visibility = Visibility.Visible;
 			}
 		}
 
