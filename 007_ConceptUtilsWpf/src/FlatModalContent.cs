@@ -79,8 +79,9 @@ namespace Concept.Utils.Wpf
 		void DoEvents()
 		{
 			DispatcherFrame frame = new DispatcherFrame(true);
-			// The frame is stored from a Background callback, so a close that arrives before that
-			// callback runs finds _waitingDispatcherFrame still unset.
+			// The frame is stored before it is pushed, so a close that arrives before the
+			// Background callback runs still stops it.
+			_waitingDispatcherFrame = frame;
 			DispatcherOperation asyncopr = Dispatcher.CurrentDispatcher.BeginInvoke(
 				DispatcherPriority.Background, new SendOrPostCallback(
 						 delegate (object state)
@@ -138,7 +139,9 @@ namespace Concept.Utils.Wpf
 		{
 			this._showDialogResult = e.Result;
 			this._hideRequest = true;
-			this._waitingDispatcherFrame.Continue = false;
+			// No frame is waiting after a plain Show.
+			if (this._waitingDispatcherFrame != null)
+				this._waitingDispatcherFrame.Continue = false;
 			this.RaiseClosedEvent(e);
 			TryNotify(EditorNotification.Closed);
 		}
