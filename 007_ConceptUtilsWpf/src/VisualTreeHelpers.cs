@@ -122,8 +122,8 @@ namespace Concept.Utils.Wpf
             // Confirm parent is valid.
             if (parent == null) return null;
 
-            // Depth-first in child index order. A child of type T is tested by name and returned,
-            // or passed over. Its own descendants are not searched either way.
+            // Depth-first in child index order. A child of type T is tested by name and returned;
+            // when its name differs, its own descendants are searched like any other child's.
             T foundChild = null;
 
             int childrenCount = VisualTreeHelper.GetChildrenCount(parent);
@@ -151,6 +151,10 @@ namespace Concept.Utils.Wpf
                         foundChild = (T)child;
                         break;
                     }
+
+                    // The named child may be nested inside this one.
+                    foundChild = FindChild<T>(child, childName);
+                    if (foundChild != null) break;
                 }
                 else
                 {
