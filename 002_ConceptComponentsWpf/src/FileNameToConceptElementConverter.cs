@@ -25,17 +25,15 @@ namespace Concept.Components.Wpf
         }
 
         /// <summary>
-        /// Returns an element loaded from the file path held in the given element's Name. Values
+        /// Returns the file path held in the given element's Name, for the file name source. Values
         /// that are not elements pass through unchanged.
         /// </summary>
         public override object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             if (value is ConceptElement)
             {
-                var messageCollector = new MessageCollection();
                 var stringValue = ((ConceptElement)value).Name;
-                var c = ConceptElement.CreateObjectFromFile(stringValue, PluginClassManager.AllFactories, messageCollector);
-                return c;
+                return stringValue;
             }
             return value;
         }
