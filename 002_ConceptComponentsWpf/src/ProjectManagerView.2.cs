@@ -220,7 +220,7 @@ namespace Concept.Components.Wpf
 
         /// <summary>
         /// Only the first 100 characters are read, so the Factory element must open and close
-        /// within them; otherwise end is -1 and Substring throws. Example:
+        /// within them; otherwise there is no factory, as for an unknown name. Example:
         /// "&lt;Root&gt;&lt;Factory&gt;Abc&lt;/Factory&gt;" gives start 6 + 9 = 15, end 18 and the
         /// name "Abc".
         /// </summary>
@@ -234,6 +234,8 @@ namespace Concept.Components.Wpf
                 int start = xml.IndexOf("<Factory>");
                 start += "<Factory>".Length;
                 int end = xml.IndexOf("</Factory>");
+                if (start < "<Factory>".Length || end < start)
+                    return null;
                 xml = xml.Substring(start, end - start);
 
                 // A manager-specific factory list takes precedence over the global plugin list.

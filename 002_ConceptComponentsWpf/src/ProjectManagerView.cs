@@ -321,12 +321,14 @@ namespace Concept.Components.Wpf
 			}
 
 			// This does no XML parsing: the text between the first "<Factory>" and the first
-			// "</Factory>" is the lookup key. If the closing tag is missing, the length goes
-			// negative and Substring throws out of FillProjectList.
+			// "</Factory>" is the lookup key. Without both tags there is no factory, as for an
+			// unknown key.
 			int indexStartFactory = fileContent.IndexOf("<Factory>");
 			indexStartFactory += "<Factory>".Length;
 
 			int indexEndFactory = fileContent.IndexOf("</Factory>");
+			if (indexStartFactory < "<Factory>".Length || indexEndFactory < indexStartFactory)
+				return null;
 			fileContent = fileContent.Substring(indexStartFactory, indexEndFactory - indexStartFactory);
 
 			return ProjectManager.RetrievedFactories.Find(fileContent);
