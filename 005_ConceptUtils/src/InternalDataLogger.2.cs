@@ -210,17 +210,23 @@ namespace Concept.Utils
         {
             if (Checksum)
             {
-                if (File.Exists(Filename))
-                {
-                    int newChecksum = ChecksumCalculate();
-                    if (newChecksum != ChecksumLastValue)
+                // The service's lock keeps its thread from flushing meanwhile, and this logger's
+                // lock holds writers back while the file is closed to be read.
+                lock (_service)
+                    lock (this)
                     {
-                        ChecksumLastValue = newChecksum;
-                        return false;
+                        if (File.Exists(Filename))
+                        {
+                            int newChecksum = ChecksumCalculate();
+                            if (newChecksum != ChecksumLastValue)
+                            {
+                                ChecksumLastValue = newChecksum;
+                                return false;
+                            }
+                            return true;
+                        }
+                        return true;
                     }
-                    return true;
-                }
-                return true;
             }
             throw new NotSupportedException("Cannot compute Checksum on an unsecure log");
         }
@@ -338,7 +344,9 @@ namespace Concept.Utils
 
         private bool Enabled
         {
-            get { return Mode != DataLoggerMode.Disabled; }
+            // Under the lock, so a write waits while ChecksumCompute disables the logger for a
+            // moment.
+            get { lock (this) return Mode != DataLoggerMode.Disabled; }
         }
 
         private void Write(string text, bool newLine)

@@ -87,19 +87,25 @@ namespace Concept.Utils
             // changes again. A missing file counts as unchanged.
             if (Checksum)
                 {
-                    if (File.Exists(Filename))
-                        {
-                            var calc = ChecksumCalculate();
-                            if (calc != ChecksumLastValue)
-                                {
-                                    ChecksumLastValue = calc;
-                                    return false;
-                                }
-                            else
-                                return true;
-                        }
-                    else
-                        return true;
+                    // The service's lock keeps its thread from flushing meanwhile, and this
+                    // logger's lock holds writers back while the file is closed to be read.
+                    lock (_service)
+                        lock (this)
+                            {
+                                if (File.Exists(Filename))
+                                    {
+                                        var calc = ChecksumCalculate();
+                                        if (calc != ChecksumLastValue)
+                                            {
+                                                ChecksumLastValue = calc;
+                                                return false;
+                                            }
+                                        else
+                                            return true;
+                                    }
+                                else
+                                    return true;
+                            }
                 }
             throw new NotSupportedException("Cannot compute Checksum on an unsecure log");
         }
@@ -246,7 +252,8 @@ namespace Concept.Utils
                         {
                             // Disabling and flushing writes any pending buffer and closes the
                             // writer, so the reader sees all data and the file is not held open.
-                            // The finally block restores the mode.
+                            // The finally block restores the mode; ChecksumCompute holds the locks
+                            // that keep writers and the service thread out meanwhile.
                             Mode = DataLoggerMode.Disabled;
                             Flush();
                         }
@@ -347,7 +354,9 @@ namespace Concept.Utils
 
         private bool Enabled
         {
-            get { return Mode != DataLoggerMode.Disabled; }
+            // Under the lock, so a write waits while ChecksumCompute disables the logger for a
+            // moment.
+            get { lock (this) return Mode != DataLoggerMode.Disabled; }
         }
 
         private void Write(string text, bool newLine)

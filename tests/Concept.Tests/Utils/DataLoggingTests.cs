@@ -98,10 +98,9 @@ namespace Concept.Tests.Utils
                 {
                     logger = new DataLogger(service, "Rewritten", DataLoggerMode.RewriteFile) { Checksum = true };
                     logger.WriteLine("first");
-                    // Once the line is in the file, the flushing thread is given time to end its flush:
-                    // ChecksumCompute flushes and closes the file from this thread without waiting for it.
+                    // The line is in the file, written by the flushing thread, before ChecksumCompute
+                    // closes that file from this thread.
                     Assert.True(SpinWait.SpinUntil(() => ReadShared(file).Contains("first"), 5000));
-                    Thread.Sleep(50);
                     logger.ChecksumCompute();
                     logger.WriteLine("second");
                 });
@@ -114,6 +113,34 @@ namespace Concept.Tests.Utils
                 });
                 Assert.Equal(new[] { "next session" }, File.ReadAllLines(file));
                 Assert.True(logger.ChecksumCompute());
+            }
+        }
+
+        [Fact]
+        public void LinesWrittenWhileTheChecksumIsComputedAreKeptAndCounted()
+        {
+            using (var folder = new TempFolder())
+            {
+                var errors = 0;
+                Session(folder.Path, service =>
+                {
+                    service.Error += (sender, e) => errors++;
+                    var logger = new DataLogger(service, "Busy", DataLoggerMode.AppendFile) { Checksum = true };
+                    var writer = new Thread(() =>
+                    {
+                        for (var i = 0; i < 500; i++)
+                        {
+                            logger.WriteLine("line " + i);
+                            Thread.Sleep(1);
+                        }
+                    });
+                    writer.Start();
+                    while (writer.IsAlive)
+                        Assert.True(logger.ChecksumCompute());
+                    writer.Join();
+                });
+                Assert.Equal(500, File.ReadAllLines(folder.File("Busy.log")).Length);
+                Assert.Equal(0, errors);
             }
         }
 
