@@ -26,6 +26,8 @@ namespace Concept.Utils
 
         private string _selectedLanguageCode;
         private readonly HashSet<string> _importedFiles;
+        /// <summary>Files whose import is under way, from the loaded file down to the current one.</summary>
+        private readonly HashSet<string> _filesBeingImported = new HashSet<string>(StringComparer.CurrentCultureIgnoreCase);
 
         public IntlDictionnary()
         {
@@ -210,12 +212,13 @@ namespace Concept.Utils
 
         private void ExecuteImport(string callingFileName, string fileName, IMessageCollector messageCollector)
         {
-            // Detects only a file that imports itself directly. A longer cycle, such as A
-            // importing B which imports A, is not caught by this check.
-            if (!StringUtils.SameText(callingFileName, fileName))
+            // Refuses a file that is already being imported up the chain, whether it imports
+            // itself directly or through others, such as A importing B which imports A.
+            if (!StringUtils.SameText(callingFileName, fileName) && !_filesBeingImported.Contains(fileName))
             {
                 if (File.Exists(fileName))
                 {
+                    _filesBeingImported.Add(fileName);
                     try
                     {
                         // Files are read as UTF-16 little-endian unless the file starts with a
@@ -243,6 +246,7 @@ namespace Concept.Utils
                             else
                                 messageCollector.Add(Intl.Format("Concept.Utils.IntlDictionary.LoadingError", "Exception {0} while loading file {1}: '{2}'", E.GetType().FullName, fileName, E.Message));
                     }
+                    _filesBeingImported.Remove(fileName);
                 }
                 else
                     if (messageCollector != null) 

@@ -113,6 +113,25 @@ namespace Concept.Tests.Utils
         }
 
         [Fact]
+        public void FilesThatImportEachOtherAreReadOnceWithAMessage()
+        {
+            using (var folder = new TempFolder())
+            {
+                WriteIntlFile(folder, "b.intl", "#Import \"a.intl\"", "#Language \"English\"=\"EN\"", "EN!Tests.Intl.B=B");
+                var file = WriteIntlFile(folder, "a.intl", "#Import \"b.intl\"", "EN!Tests.Intl.A=A");
+                var dictionnary = new IntlDictionnary();
+                var messages = new MessageCollection();
+
+                dictionnary.LoadFromFile(file, messages);
+
+                Assert.Single(messages);
+                Assert.Contains("a.intl", messages[0]);
+                Assert.Equal("B", dictionnary.Translate("EN", "Tests.Intl.B", "?"));
+                Assert.Equal("A", dictionnary.Translate("EN", "Tests.Intl.A", "?"));
+            }
+        }
+
+        [Fact]
         public void FormatWithTooFewArgumentsGivesTheTextUnformatted()
         {
             Assert.Equal("{0} of {1}", Intl.Format("Tests.Intl.Unknown", "{0} of {1}", 1));
