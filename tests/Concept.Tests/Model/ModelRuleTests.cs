@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Concept.Model;
 using Concept.Utils;
 using Xunit;
@@ -290,6 +291,43 @@ namespace Concept.Tests.Model
             Assert.False(plant.Standby.AllReferencesValid);
             Assert.Throws<ConceptException>(() => plant.Standby.CheckedReferences);
             Assert.Equal(@"MainMotor, ?.\Motors\Nope?", plant.Standby.DisplayValue);
+        }
+
+        [Fact]
+        public void MultipleLinkReplacesItsPathsAndFollowsARenameAtTheTargetsOwnPath()
+        {
+            var plant = new Plant();
+            var m1 = plant.Motors.AddNew<Motor>("M1");
+            plant.Standby.AddReference(plant.MainMotor);
+            plant.Standby.References = new[] { m1 };
+            Assert.Equal(new[] { @".\Motors\M1" }, plant.Standby.LinkPaths);
+
+            plant.Standby.ElementLinked = true;
+            plant.Standby.LinkPaths = new[] { @".\Motors\Nope", @".\Motors\M1" };
+            Assert.Equal(new[] { m1 }, plant.Standby.References);
+            m1.Name = "M2";
+            Assert.Equal(new[] { @".\Motors\Nope", @".\Motors\M2" }, plant.Standby.LinkPaths);
+        }
+
+        [Fact]
+        public void LinksMadeAndDisposedOnSeveralThreadsLeaveTheRegistryWhole()
+        {
+            Exception failure = null;
+            var threads = Enumerable.Range(0, 4).Select(n => new Thread(() =>
+            {
+                try
+                {
+                    for (var i = 0; i < 300; i++)
+                        new ConceptSingleLink<Motor>().Dispose(true);
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            })).ToList();
+            threads.ForEach(thread => thread.Start());
+            threads.ForEach(thread => thread.Join());
+            Assert.Null(failure);
         }
 
         [Fact]
