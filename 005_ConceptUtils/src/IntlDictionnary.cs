@@ -213,8 +213,9 @@ namespace Concept.Utils
         private void ExecuteImport(string callingFileName, string fileName, IMessageCollector messageCollector)
         {
             // Refuses a file that is already being imported up the chain, whether it imports
-            // itself directly or through others, such as A importing B which imports A.
-            if (!StringUtils.SameText(callingFileName, fileName) && !_filesBeingImported.Contains(fileName))
+            // itself directly or through others, such as A importing B which imports A. The
+            // calling file is in the set, compared ignoring case as StringUtils.SameText does.
+            if (!_filesBeingImported.Contains(fileName))
             {
                 if (File.Exists(fileName))
                 {
