@@ -118,9 +118,9 @@ namespace Concept.Utils.Wpf
                              // to keep itself open. A false result skips both the hide and the
                              // callback.
                              _notifiableResult = true;
-                             ((INotifiableEditor)_element).Notification(EditorNotification.BeforeCancel, ref _notifiableResult);
+                             ((INotifiableEditor)_element).Notification(EditorNotification.BeforeValidation, ref _notifiableResult);
                              if (_notifiableResult)
-                                 ((INotifiableEditor)_element).Notification(EditorNotification.AfterCancel, ref _notifiableResult);
+                                 ((INotifiableEditor)_element).Notification(EditorNotification.AfterValidation, ref _notifiableResult);
                              if (_notifiableResult)
                              {
                                  HideLastItem();
